@@ -1,0 +1,7 @@
+namespace NFCReader
+{
+    public class NFC
+    {
+        public static string NfcData { get; set; }
+    }
+}

@@ -1,0 +1,40 @@
+namespace POSLink2.Form
+{
+    using System;
+    using System.Runtime.InteropServices;
+    using System.Text;
+
+    [Guid("F51D60F4-DD67-4DCB-AFE8-B2AA92B22633")]
+    [ClassInterface(ClassInterfaceType.AutoDual)]
+    [ComVisible(true)]
+    public class ShowMessageRsp : Response
+    {
+        public ShowMessageRsp()
+        {
+        }
+
+        internal bool UnPack(byte[] buffer)
+        {
+            string content = Encoding.GetEncoding("iso-8859-1").GetString(buffer);
+            if (content.Length < 5)
+            {
+                return false;
+            }
+            content = content.Substring(3, content.Length - 5);
+
+            string[] tmp = content.Split((char)28);
+
+            tmp = Common.FillStringArray(tmp);
+
+            this._responseCode = tmp[2];
+            this._responseMessage = tmp[3];
+
+            return true;
+        }
+
+        internal override bool UnPackJson(byte[] buffer)
+        {
+            return false;
+        }
+    }
+}

@@ -1,0 +1,194 @@
+using System;
+using telviRo.Repository.Common;
+using telviRo.Entity;
+using telviRo.Common.DB;
+using telviRo.Repository.Loyalty;
+using telviRo.Model;
+using System.Collections.Generic;
+
+namespace telviRo.Core.Loyalty
+{
+
+    /// <summary>
+    /// Member 会员信息
+    /// </summary>
+    public class Customer
+    {
+        /// <summary>
+        /// Repository Object
+        /// </summary>
+        private CustomerRepository Repository { get; set; }
+        bool IsLogin { get; set; }
+        /// <summary>
+        /// 用户Id
+        /// </summary>
+        public int UserId { get; set; }
+        /// <summary>
+        /// 返回码
+        /// </summary>
+        public int Code { get; set; }
+        /// <summary>
+        /// 返回消息
+        /// </summary>
+        public string Message { get; set; }
+        /// <summary>
+        /// 无须登录调用的函数
+        /// </summary>
+        public List<string> IgnoreLogin { get; set; } = new List<string>();
+        ResponseBuilder ResponseBuilder { get; set; }
+        RequestModel Request { get; set; }
+        /// <summary>
+        /// 构造函数
+        /// </summary>
+        /// <param name="_request"></param>
+        public Customer(RequestModel _request)
+        {
+            Request = _request;
+            ResponseBuilder = new ResponseBuilder();
+
+            try
+            {
+                IsLogin = false;
+                if (MySqlORM.DB.Queryable<UserAccessTokens>().Where(tk => tk.TokenableId == Request.UserId).Any()) IsLogin = true;
+                if (!IsLogin && IgnoreLogin.Contains(Request.Method ?? string.Empty)) throw new InvalidOperationException("Login Failed");
+                Repository = new CustomerRepository(Request)
+                {
+                    IsLogin = IsLogin
+                };
+
+            }
+            catch (Exception ex)
+            {
+                Message = ex.Message;
+                Code = 1000001;
+
+            }
+
+        }
+
+
+        /// <summary>
+        /// 根据ID获取
+        /// </summary>
+        /// <param name="id"></param>
+        /// <returns></returns>
+        public string GetOne(string id)
+        {
+            try
+            {
+                return Repository?.GetOne(id) ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(Request.Router).Error(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 获取全部
+        /// </summary>
+        /// <param name="param">为空</param>
+        /// <returns></returns>
+        public string GetAll(string param = null)
+        {
+            try
+            {
+                return Repository?.GetAll() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(Request.Router).Error(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 新增
+        /// </summary>
+        /// <param name="param">为空</param>
+        /// <returns></returns>
+        public string Create(string param = null)
+        {
+            try
+            {
+                return Repository?.Create() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(Request.Router).Error(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 更新
+        /// </summary>
+        /// <param name="param">为空</param>
+        /// <returns></returns>
+        public string Update(string param = null)
+        {
+            try
+            {
+                return Repository?.Update() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(Request.Router).Error(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 通过主键和外键更新，如果不存在则插入一条数据
+        /// </summary>
+        /// <param name="param">为空</param>
+        /// <returns></returns>
+        public string UpdateOrCreate(string param = null)
+        {
+            try
+            {
+                return Repository?.UpdateOrCreate() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(Request.Router).Error(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// 删除
+        /// </summary>
+        /// <param name="id">主键</param>
+        /// <returns></returns>
+        public string Remove(string id)
+        {
+            try
+            {
+                return Repository?.Remove(id) ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(Request.Router).Error(ex.Message);
+            }
+        }
+        public string GetByMemberId(string id)
+        {
+            try
+            {
+                return Repository?.GetByMemberId(id) ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(Request.Router).Error(ex.Message);
+            }
+        }
+        public string SearchMember(string param = null)
+        {
+            try
+            {
+                return Repository?.SearchMember() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(Request.Router).Error(ex.Message);
+            }
+        }
+    }
+}

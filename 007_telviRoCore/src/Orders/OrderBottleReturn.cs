@@ -1,0 +1,120 @@
+using telviRo.Model;
+using telviRo.Common.DB;
+using telviRo.Entity;
+using telviRo.Repository.Orders;
+using telviRo.Repository.Common;
+using telviRo.ShareData;
+
+namespace telviRo.Core.Orders;
+
+// 客户端的退瓶订单业务逻辑处理类：处理用户运行时的退瓶订单信息，包括创建、获取、更新和删除等操作。
+// 该类通过 OrderBottleReturnRepository 方法执行具体业务逻辑，并通过 ResponseBuilder 构建错误响应结果
+// ResponseBuilder 提供了一个链式调用的方式来构建响应结果，方便客户端进行处理。
+// Repository类与ResponseBuilder类之间的关系：Repository 负责具体业务逻辑的处理，而 ResponseBuilder 则专注于构建和返回结果。
+public class OrderBottleReturn
+{
+    // 退瓶订单仓储
+    private OrderBottleReturnRepository Repository { get; set; }
+
+    // 是否登录
+    private bool IsLogin { get; set; }
+
+    // 用户ID
+    public int UserId { get; set; }
+
+    // 响应代码
+    public int Code { get; set; }
+
+    // 响应消息
+    public string Message { get; set; }
+
+    private ResponseBuilder ResponseBuilder { get; set; }
+    // 请求模型
+    private RequestModel Request { get; set; }
+    // 发送套接字消息的委托
+    public CoreFactory.SocketSendMSG? SendMyMSG { get; set; } = null!;
+    // 构造函数，初始化退瓶订单相关的服务和请求模型
+    public OrderBottleReturn(RequestModel _request)
+    {
+        Request = _request;
+        ResponseBuilder = new ResponseBuilder();
+        try
+        {
+            //验证身份是否登陆
+            IsLogin = false;
+            if (MySqlORM.DB.Queryable<UserAccessTokens>().Where(tk => tk.TokenableId == Request.UserId).Any())//没有找到用户的IsLogedIn属性
+            {
+                IsLogin = true;
+            }
+            Repository = new OrderBottleReturnRepository(Request) { IsLogin = IsLogin };
+        }
+        catch (Exception e)
+        {
+            Message = e.Message;
+            Code = 1000001;
+        }
+    }
+
+    // 获取所有退瓶订单
+    public string GetAll(string param = null!)
+    {
+        try
+        {
+            return Repository?.GetAll() ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+
+    // 创建新的退瓶订单
+    public string Create(string param = null!)
+    {
+        try
+        {
+            return Repository?.Create() ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+    // 更新或创建退瓶订单
+    public string UpdateOrCreate(string param = null!)
+    {
+        try
+        {
+            return Repository?.UpdateOrCreate() ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+
+    // 删除退瓶订单
+    public string Remove(string id)
+    {
+        try
+        {
+            return Repository?.Remove(id) ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+
+    public string RefundBottles(string param = null!)
+    {
+        try
+        {
+            return Repository?.RefundBottles() ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).WithData(Request.Body?? string.Empty).Error(e.Message);
+        }
+    }
+}

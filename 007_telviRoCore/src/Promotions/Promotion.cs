@@ -1,0 +1,160 @@
+using telviRo.Model;
+using telviRo.Entity;
+using telviRo.Repository.Promotions;
+using telviRo.Repository.Common;
+using telviRo.Common.DB;
+
+namespace telviRo.Core.Promotions;
+
+// 客户端的Promotion类：处理用户运行时的推广活动信息，包括创建、获取、更新和删除等操作。
+// 该类通过 PromotionRepository 方法执行具体业务逻辑，并通过 ResponseBuilder 构建错误响应结果
+// ResponseBuilder 提供了一个链式调用的方式来构建响应结果，方便客户端进行处理。
+// 该类主要用于处理推广活动相关的操作，例如创建新的推广活动、获取推广活动列表、更新推广活动信息等。
+// Repository类与ResponseBuilder类之间的关系：Repository 负责具体业务逻辑的处理，而 ResponseBuilder 则专注于构建和返回结果。
+public class Promotion
+{
+    // 促销活动仓储
+    private PromotionRepository Repository { get; set; }
+
+    // 是否登录
+    private bool IsLogin { get; set; }
+
+    // 用户ID
+    public int UserId { get; set; }
+
+    // 响应代码
+    public int Code { get; set; }
+
+    // 响应消息
+    public string Message { get; set; }
+
+    private ResponseBuilder ResponseBuilder { get; set; }
+    // 请求模型
+    private RequestModel Request { get; set; }
+
+    // 构造函数，初始化促销活动相关的服务和请求模型
+    public Promotion(RequestModel _request)
+    {
+        Request = _request;
+        ResponseBuilder = new ResponseBuilder();
+        try
+        {
+            //验证身份是否登陆
+            IsLogin = false;
+            if (MySqlORM.DB.Queryable<UserAccessTokens>().Where(tk => tk.TokenableId == Request.UserId).Any())//没有找到用户的IsLogedIn属性
+            {
+                IsLogin = true;
+            }
+            Repository = new PromotionRepository(Request)
+            {
+                IsLogin = IsLogin
+            };
+        }
+        catch (Exception e)
+        {
+            Message = e.Message;
+            Code = 1000001;
+        }
+    }
+
+    // 根据ID获取促销活动信息
+    public string GetOne(string id)
+    {
+        try
+        {
+            return Repository?.GetOne(id) ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+
+    // 获取所有促销活动信息
+    public string GetAll(string param = null!)
+    {
+        try
+        {
+            return Repository?.GetAll() ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+
+    // 创建新的促销活动
+    public string Create(string param = null!)
+    {
+        try
+        {
+            return Repository?.Create() ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+    // 更新促销活动
+    public string Update(string param = null!)
+    {
+        try
+        {
+            return Repository?.Update() ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+
+    // 更新或创建促销活动
+    public string UpdateOrCreate(string param = null!)
+    {
+        try
+        {
+            return Repository?.UpdateOrCreate() ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+
+    // 为促销活动添加项目
+    public string PushItem(string param = null!)
+    {
+        try
+        {
+            return Repository?.PushItem() ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+
+    public string RemoveItem(string param = null!)
+    {
+        try
+        {
+            return Repository?.RemoveItem() ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+    // 删除促销活动
+    public string Remove(string id)
+    {
+        try
+        {
+            return Repository?.Remove(id) ?? string.Empty;
+        }
+        catch (Exception e)
+        {
+            return ResponseBuilder.WithRouter(Request.Router).Error(e.Message);
+        }
+    }
+}

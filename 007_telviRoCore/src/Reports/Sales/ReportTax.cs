@@ -1,0 +1,88 @@
+using FreeSql;
+
+using telviRo.Common.DB;
+using telviRo.Entity;
+using telviRo.LicenseService;
+using telviRo.Model;
+using telviRo.Repository.Common;
+using telviRo.Repository.Reports.Sales;
+using telviRo.ShareData;
+using telviRo.Common.Helpers;
+using System;
+using System.Linq;
+
+namespace telviRo.Core.Reports.Sales
+{
+    /// <summary>
+    /// Reports Tax Core
+    /// </summary>
+    public class ReportTax
+    {
+        private ReportTaxRepository? Repository { get; set; }
+        private bool IsLogin { get; set; }
+        public int UserId { get; set; }
+        public int Code { get; set; }
+        public string Message { get; set; }
+        private ResponseBuilder ResponseBuilder { get; set; }
+        private RequestModel Request { get; set; }
+        public ReportTax(RequestModel _request)
+        {
+            this.Request = _request;
+            this.ResponseBuilder = new ResponseBuilder();
+
+            try
+            {
+                this.IsLogin = false;
+                var checkToken = MySqlORM.DB.Queryable<UserAccessTokens>()
+                                                    .Where(tk => tk.TokenableId == this.Request.UserId)
+                                                    .Any();
+                if (checkToken)
+                {
+                    IsLogin = true;
+                }
+
+                
+                this.Repository = new ReportTaxRepository(this.Request) {IsLogin = this.IsLogin };
+            }
+            catch (Exception ex)
+            {
+                this.Message = ex.Message;
+                this.Code = 1000001;
+            }
+        }
+
+        /// <summary>
+        /// Get Tax By Summary
+        /// </summary>
+        /// <param name="param"></param>
+        /// <returns></returns>
+        public string GetTaxSummary(string param = null)
+        {
+            try
+            {
+                return this.Repository?.GetTaxSummary() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return this.ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        /// <summary>
+        /// Get Tax By Daily Summary
+        /// </summary>
+        /// <param name="param"></param>
+        /// <returns></returns>
+        public string GetTaxDailySummary(string param = null)
+        {
+            try
+            {
+                return this.Repository?.GetTaxDailySummary() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return this.ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+    }
+}

@@ -1,0 +1,37 @@
+using System;
+using Newtonsoft.Json;
+using FreeSql.DataAnnotations;
+namespace telviRo.Entity
+{
+    /// <summary>
+    /// 菜单属性值类型
+    /// </summary>
+    [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
+	[Table(Name = "menu_item_value")]
+    public class MenuItemValue
+    {
+		
+		/// <summary>
+		/// id
+		/// </summary>
+		[JsonProperty] 
+		[Snowflake]
+		[Column(Name = "id",DbType = "varchar(45)",IsPrimary = true)]
+        public string Id { get; set; }
+		
+		/// <summary>
+		/// 属性id
+		/// </summary>
+		[JsonProperty] 
+		[Column(Name = "attribute_id",DbType = "int")]
+        public int? AttributeId { get; set; }
+		
+		/// <summary>
+		/// 名称
+		/// </summary>
+		[JsonProperty] 
+		[Column(Name = "name",DbType = "varchar(45)")]
+        public string Name { get; set; } = string.Empty;
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Collections.Generic;
+using telviRo.Common.DB;
+using telviRo.Common.Helper;
+using telviRo.Entity;
+
+namespace telviRo.Repository.Loyalty
+{
+    public class LevelRepository
+    {
+        private Common.ResponseBuilder ResponseBuilder { get; set; }
+        public string Data { get; set; }
+        public string Key { get; set; }
+        public string Token { get; set; }
+        public string UserId { get; set; }
+        public string Router { get; set; }
+        public string Parameters { get; set; }
+        public bool IsLogin { get; set; } = false;
+        public List<string> IgnoreLogin { get; set; } = new List<string>();
+
+        public string StationId { get; set; }
+        public LevelRepository(telviRo.Model.RequestModel request)
+        {
+            if (!IsLogin && IgnoreLogin.Contains(request.Method ?? "")) throw new InvalidOperationException("Login Failed");
+            Data = request.Body?.ToString();
+            Key = request.Key;
+            Token = request.Token;
+            Router = request.Router;
+            Parameters = request.Parameters;
+            UserId = request.UserId;
+            StationId = request.StationId ?? string.Empty;
+            ResponseBuilder = new Common.ResponseBuilder();
+            ResponseBuilder.SetRecall(request.Recall ?? "").SetStation(StationId);
+        }
+
+        public string GetOne(string id)
+        {
+            var result = MySqlORM.DB.Select<LoyaltyLevels>()
+                .Where(item => item.Id == id)
+                .IncludeMany(p => p.Promotions, then => then.IncludeMany(pp => pp.Promotions))
+                .ToOne();
+            if (result != null)
+            {
+                return ResponseBuilder.WithRouter(Router).Success(result);
+            }
+            return ResponseBuilder.WithRouter(Router).Error("Get Item Failed");
+        }
+
+        public string GetAll()
+        {
+            var result = MySqlORM.DB.Select<LoyaltyLevels>()
+                .IncludeMany(p => p.Promotions, then => then.IncludeMany(pp => pp.Promotions))
+                .ToList();
+            return ResponseBuilder.WithRouter(Router).Success(result);
+        }
+
+        public string Create()
+        {
+            var option = SerializeData.DeserializeObject<LoyaltyLevels>(Data);
+            var result = MySqlORM.DB.GetRepository<LoyaltyLevels>().InsertOrUpdate(option);
+            if (result != null)
+            {
+                return ResponseBuilder.WithRouter(Router).Success(result);
+            }
+            return ResponseBuilder.WithRouter(Router).Error("Create Failed");
+        }
+
+        public string Update()
+        {
+            var option = SerializeData.DeserializeObject<LoyaltyLevels>(Data);
+            var result = MySqlORM.DB.Update<LoyaltyLevels>().SetSource(option).ExecuteAffrows();
+            if (result > 0)
+            {
+                return ResponseBuilder.WithRouter(Router).Success(result);
+            }
+            return ResponseBuilder.WithRouter(Router).Error("Update Failed");
+        }
+
+        public string UpdateOrCreate()
+        {
+            var option = SerializeData.DeserializeObject<LoyaltyLevels>(Data);
+            var result = MySqlORM.DB.GetRepository<LoyaltyLevels>().InsertOrUpdate(option);
+            if (result != null)
+            {
+                return ResponseBuilder.WithRouter(Router).Success(result);
+            }
+            return ResponseBuilder.WithRouter(Router).Error("UpdateOrCreate Failed");
+        }
+
+        public string Remove(string id)
+        {
+            var result = MySqlORM.DB.Delete<LoyaltyLevels>().Where(item => item.Id == id).ExecuteAffrows();
+            if (result > 0)
+            {
+                return ResponseBuilder.WithRouter(Router).Success(id);
+            }
+            return ResponseBuilder.WithRouter(Router).Error("Remove Failed");
+        }
+
+        public string BindPromotion(string levelId)
+        {
+            var items = SerializeData.DeserializeObject<List<LoyaltyLevelPromotions>>(Data);
+            MySqlORM.DB.Delete<LoyaltyLevelPromotions>().Where(item => item.LevelId == levelId).ExecuteAffrows();
+            foreach (var item in items)
+            {
+                MySqlORM.DB.Insert<LoyaltyLevelPromotions>(item).ExecuteAffrows();
+            }
+            var result = ResponseBuilder.WithRouter(Router).Success(null);
+            return result;
+        }
+    }
+}

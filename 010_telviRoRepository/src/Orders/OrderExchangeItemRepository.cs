@@ -1,0 +1,139 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using Newtonsoft.Json;
+using FreeSql.Internal.Model;
+using telviRo.Entity;
+using telviRo.Model;
+using telviRo.Repository.Common;
+using telviRo.Common.DB;
+using telviRo.Common.Helper;
+using telviRo.Repository.Transactions;
+using telviRo.Repository.Services;
+using System.Web;
+using telviRo.Common.Property;
+
+namespace telviRo.Repository.Orders
+{
+    public class OrderExchangeItemRepository
+    {
+        ResponseBuilder ResponseBuilder { get; set; }
+        public string? Data { get; set; }
+        public string? Key { get; set; }
+        public string? Token { get; set; }
+        public string? UserId { get; set; }
+        public string? Router { get; set; }
+        public string? Parameters { get; set; }
+        public string? Recall { get; set; }
+        public string? StationId { get; set; }
+        public bool IsLogin { get; set; }
+        public List<string> IgnoreLogin { get; set; } = new();
+
+        public OrderExchangeItemRepository(RequestModel request)
+        {
+            if (!IsLogin && IgnoreLogin.Contains(request.Method ?? string.Empty)) throw new InvalidOperationException("Login Failed");
+            this.Data = request.Body?.ToString();
+            this.Key = request.Key;
+            this.Token = request.Token;
+            this.Router = request.Router;
+            this.Parameters = request.Parameters;
+            this.UserId = request.UserId;
+            this.StationId = request.StationId ?? string.Empty;
+            this.ResponseBuilder = new();
+            this.ResponseBuilder.SetRecall(request.Recall ?? string.Empty)
+                .SetStation(StationId);
+        }
+
+        public string GetOne(string id)
+        {
+            var item = MySqlORM.DB.Select<OrderExchangeItems>()
+                .Where(item => item.Id == id)
+                .ToOne();
+            if (item != null)
+            {
+                return ResponseBuilder.WithRouter(this.Router).Success(item);
+            }
+            else
+            {
+                return ResponseBuilder.WithRouter(this.Router).Error("Get Item Failed");
+            }
+        }
+
+        public string GetAll()
+        {
+            DynamicFilterInfo? filter = null;
+            var getString = HttpUtility.ParseQueryString(Parameters ?? string.Empty);
+            int page = int.TryParse(getString.Get("page"), out var p) ? p : 0;
+            int perpage = int.TryParse(getString.Get("perpage"), out var pp) ? pp : 10;
+            var searchCondition = getString.Get("filter");
+            if (searchCondition != null) filter = JsonConvert.DeserializeObject<DynamicFilterInfo>(searchCondition);
+            var query = MySqlORM.DB.Select<OrderExchangeItems>();
+
+            if (filter != null && filter.Filters.Count > 0)
+            {
+                query.WhereDynamicFilter(filter);
+            }
+            query.Count(out var total);
+            if (page > 0 && perpage > 0) query.Page(page, perpage);
+            query.OrderByDescending(c => c.Id);
+            var items = query.ToList();
+            return ResponseBuilder.WithRouter(this.Router).WithTotal(total).Success(items);
+        }
+
+        public string Create()
+        {
+            var item = SerializeData.DeserializeObject<OrderExchangeItems>(Data);
+            var created = MySqlORM.DB.GetRepository<OrderExchangeItems>().InsertOrUpdate(item);
+            if (created != null)
+            {
+                return ResponseBuilder.WithRouter(this.Router).Success(created);
+            }
+
+            return ResponseBuilder.WithRouter(this.Router).Error("Create Failed");
+        }
+
+        public string Update()
+        {
+            var item = SerializeData.DeserializeObject<OrderExchangeItems>(Data);
+            var updated = MySqlORM.DB.Update<OrderExchangeItems>()
+                .SetSource(item)
+                .ExecuteAffrows();
+            if (updated > 0)
+            {
+                return ResponseBuilder.WithRouter(this.Router).Success(updated);
+            }
+            else
+            {
+                return ResponseBuilder.WithRouter(this.Router).Error("Update Failed");
+            }
+        }
+
+        public string UpdateOrCreate()
+        {
+            var item = SerializeData.DeserializeObject<OrderExchangeItems>(Data);
+            var created = MySqlORM.DB.GetRepository<OrderExchangeItems>().InsertOrUpdate(item);
+            if (created != null)
+            {
+                return ResponseBuilder.WithRouter(this.Router).Success(created);
+            }
+
+            return ResponseBuilder.WithRouter(this.Router).Error("UpdateOrCreate Failed");
+        }
+
+        public string Remove(string id)
+        {
+            var removed = MySqlORM.DB.Delete<OrderExchangeItems>()
+                .Where(item => item.Id == id)
+                .ExecuteAffrows();
+            if (removed > 0)
+            {
+                return ResponseBuilder.WithRouter(this.Router).Success(id);
+            }
+            else
+            {
+                return ResponseBuilder.WithRouter(this.Router).Error("Remove Failed");
+            }
+        }
+    }
+}

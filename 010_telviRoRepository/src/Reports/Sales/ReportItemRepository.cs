@@ -1,0 +1,111 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Web;
+using FreeSql;
+using FreeSql.Internal.Model;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using telviRo.Common.DB.MySqlORM;
+using telviRo.Entity;
+using telviRo.Model;
+using telviRo.Repository.Common;
+
+namespace telviRo.Repository.Reports.Sales
+{
+    public class ReportItemRepository
+    {
+        private ResponseBuilder ResponseBuilder { get; set; }
+        public string Data { get; set; }
+        public string Key { get; set; }
+        public string Token { get; set; }
+        public string UserId { get; set; }
+        public string Router { get; set; }
+        public string Parameters { get; set; }
+        public bool IsLogin { get; set; }
+        public string StationId { get; set; }
+
+        public List<string> IgnoreLogin { get; set; } = new List<string>();
+
+        public ReportItemRepository(RequestModel request)
+        {
+            if (!IsLogin && IgnoreLogin.Contains(request.Method ?? string.Empty)) throw new InvalidOperationException("Login Failed");
+            Data = request.Body?.ToString();
+            Key = request.Key;
+            Token = request.Token;
+            Router = request.Router;
+            Parameters = request.Parameters;
+            UserId = request.UserId;
+            StationId = request.StationId ?? string.Empty;
+            ResponseBuilder = new ResponseBuilder();
+            ResponseBuilder.SetRecall(request.Recall ?? string.Empty).SetStation(StationId);
+        }
+
+        public string GetCategoryRanking()
+        {
+            //{"filters":[{"field":"CreatedAt","operator":15,"value":"2020-08-01T07:43:30.698,2024-08-12T07:43:30.698"}]}
+            DynamicFilterInfo filter = null;
+            var nvc = HttpUtility.ParseQueryString(Parameters ?? string.Empty);
+            string filterQry = nvc.Get("filter");
+
+            if (filterQry != null)
+                filter = JsonConvert.DeserializeObject<DynamicFilterInfo>(filterQry);
+
+            var itemsQuery = MySqlORM.DB.Select<OrderItems>();
+
+            if (filter != null && filter.Filters.Count > 0)
+            {
+                itemsQuery.WhereDynamicFilter(filter);
+            }
+
+            var items = itemsQuery.ToList();
+
+            Hashtable groups = new Hashtable();  
+    
+            var categories = MySqlORM.DB.Select<MenuCategories>()
+                .ToList();
+
+            foreach (var category in categories)
+            {
+                var total = items.Where(t => t.CategoryId == category.Id).Sum(t => t.Total + t.Tax);
+                var quantity = items.Where(t => t.CategoryId == category.Id).Sum(t => t.Quantity);
+                //根据信息创建JSON对象
+                JArray groupList = new JArray
+                    {
+                        category.Name,
+                        total,
+                        quantity
+                    };
+                //组合数据
+                groups.Add(category.Id, groupList);
+            }
+            
+
+
+            string response = ResponseBuilder
+                .WithRouter(Router)
+                .Success(groups, "");
+            return response;
+        }
+
+        /// <summary>
+        /// 辅助类，与你的查询返回的数据类型相匹配。
+        /// </summary>
+        public class OrderItemInfo
+        {
+            public string ItemId { get; set; }
+            public string Name { get; set; }
+            public string SkuCode { get; set; }
+            public string Barcode { get; set; }
+            public MenuCategories Category { get; set; }
+            public decimal Total { get; set; }
+            public decimal Tax { get; set; }
+            public decimal Quantity { get; set; }
+            public decimal Discount { get; set; }
+
+            public decimal RefundAmount { get; set; }
+            public decimal RefundQuantity { get; set; }
+        }
+    }
+}

@@ -1,0 +1,120 @@
+using telviRo.Common.DB;
+using telviRo.Common.Helper;
+using telviRo.Entity;
+using telviRo.Model;
+using telviRo.Repository.Common;
+using FreeSql.Internal.Model;
+using Newtonsoft.Json;
+using System.Web;
+using System;
+using System.Collections.Generic;
+
+namespace telviRo.Repository.Setting;
+
+public class BrandRepository
+{
+    ResponseBuilder ResponseBuilder { get; set; }
+    public string Data { get; set; }
+    public string Key { get; set; }
+    public string Token { get; set; }
+    public string UserId { get; set; }
+    public string Router { get; set; }
+    public string Parameters { get; set; }
+    public List<string> IgnoreLogin { get; set; } = new List<string>();
+    public bool IsLogin { get; set; }
+    public string StationId { get; set; }
+
+    public BrandRepository(RequestModel request)
+    {
+        if (!IsLogin && IgnoreLogin.Contains(request.Method ?? ""))
+            throw new InvalidOperationException("Login Failed");
+
+        Data = request.Body?.ToString();
+        Key = request.Key;
+        Token = request.Token;
+        Router = request.Router;
+        Parameters = request.Parameters;
+        UserId = request.UserId;
+        StationId = request.StationId ?? "";
+        ResponseBuilder = new ResponseBuilder();
+        ResponseBuilder.SetRecall(request.Recall ?? "").SetStation(StationId);
+    }
+
+    public string GetOne(string id)
+    {
+        var data = MySqlORM.DB.Select<SettingBrand>().Where(item => item.Id == id).ToOne();
+        if (data != null)
+        {
+            return this.ResponseBuilder.WithRouter(Router).Success(data);
+        }
+        else
+            return this.ResponseBuilder.WithRouter(Router).Error("Get Item Failed");
+    }
+
+    public string GetAll()
+    {
+        DynamicFilterInfo filter = null;
+        var parameters = HttpUtility.ParseQueryString(Parameters ?? "");
+        int page = int.TryParse(parameters.Get("page"), out var pVal) ? pVal : 0;
+        int perpage = int.TryParse(parameters.Get("perpage"), out var pgVal) ? pgVal : 10;
+        var filterValue = parameters.Get("filter");
+        if (filterValue != null)
+            filter = JsonConvert.DeserializeObject<DynamicFilterInfo>(filterValue);
+
+        var data = MySqlORM.DB.Select<SettingBrand>();
+        if (filter != null && filter.Filters.Count > 0)
+        {
+            data.WhereDynamicFilter(filter);
+        }
+        data.Count(out var count);
+        if (page > 0 && perpage > 0)
+            data.Page(page, perpage);
+        var items = data.ToList();
+
+        return this.ResponseBuilder.WithRouter(this.Router).WithTotal(count).Success(items);
+    }
+
+    public string Create()
+    {
+        var data = SerializeData.DeserializeObject<SettingBrand>(this.Data);
+        var res = MySqlORM.DB.GetRepository<SettingBrand>().InsertOrUpdate(data);
+        if (res != null)
+        {
+            return this.ResponseBuilder.WithRouter(this.Router).Success(res);
+        }
+        return this.ResponseBuilder.WithRouter(this.Router).Error("Create Failed");
+    }
+
+    public string Update()
+    {
+        var data = SerializeData.DeserializeObject<SettingBrand>(this.Data);
+        var res = MySqlORM.DB.Update<SettingBrand>().SetSource(data).ExecuteAffrows();
+        if (res > 0)
+        {
+            return this.ResponseBuilder.WithRouter(this.Router).Success(res);
+        }
+        return this.ResponseBuilder.WithRouter(this.Router).Error("Update Failed");
+    }
+
+    public string UpdateOrCreate()
+    {
+        var data = SerializeData.DeserializeObject<SettingBrand>(this.Data);
+        var res = MySqlORM.DB.GetRepository<SettingBrand>().InsertOrUpdate(data);
+        if (res != null)
+        {
+            return this.ResponseBuilder.WithRouter(this.Router).Success(res);
+        }
+        return this.ResponseBuilder.WithRouter(this.Router).Error("UpdateOrCreate Failed");
+    }
+
+    public string Remove(string id)
+    {
+        var res = MySqlORM.DB.Delete<SettingBrand>().Where(item => item.Id == id).ExecuteAffrows();
+        if (res > 0)
+        {
+
+            return this.ResponseBuilder.WithRouter(this.Router).Success(id);
+        }
+        return this.ResponseBuilder.WithRouter(this.Router).Error("Remove Failed");
+    }
+}

@@ -1,0 +1,135 @@
+using Newtonsoft.Json;
+using telviRo.Entity;
+using telviRo.Entity.Model;
+using telviRo.Model;
+using telviRo.Repository.Common;
+
+namespace telviRo.Repository.Setting
+{
+    public class ParameterRepository
+    {
+        private ResponseBuilder ResponseBuilder { get; set; }
+        public string? Data { get; set; }
+        public string? Key { get; set; }
+        public string? Token { get; set; }
+        public string? UserId { get; set; }
+        public string? Router { get; set; }
+        public string? Parameters { get; set; }
+        public string StationId { get; set; }
+
+        public List<string> IgnoreLogin { get; set; } = new List<string>();
+        public bool IsLogin { get; set; } = false;
+        public ParameterRepository(RequestModel request)
+        {
+            if (!IsLogin && IgnoreLogin.Contains(request.Method ?? string.Empty))
+                throw new InvalidOperationException("Login Failed");
+
+            Data = request.Body?.ToString();
+            Key = request.Key;
+            Token = request.Token;
+            Router = request.Router;
+            Parameters = request.Parameters;
+            UserId = request.UserId;
+            StationId = request.StationId??string.Empty;
+
+            ResponseBuilder = new ResponseBuilder();
+            ResponseBuilder.SetRecall(request.Recall??string.Empty).SetStation(StationId);
+        }
+
+        public string GetOne(string id)
+        {
+            var data = telviRo.Common.DB.MySqlORM.DB.Select<SettingParameters>()
+                .Where(item => item.Id == id)?.ToOne();
+            if (data != null)
+            {
+                return ResponseBuilder.WithRouter(Router)
+                                        .Success(data);
+            }
+            return ResponseBuilder.WithRouter(Router)
+                                        .Error("Get Item Failed");
+        }
+        public string GetAll()
+        {
+            var data = telviRo.Common.DB.MySqlORM.DB.Select<SettingParameters>().ToList();
+
+            return ResponseBuilder.WithRouter(Router)
+                                    .Success(data);
+        }
+        public string Create()
+        {
+            var modal=telviRo.Common.Helper.SerializeData.DeserializeObject<SettingParameters>(Data);
+
+            var resposne=telviRo.Common.DB.MySqlORM.DB.GetRepository<SettingParameters>().InsertOrUpdate(modal);
+
+            if (resposne != null)
+            {
+                InitialRepository.CacheParameter();
+                return ResponseBuilder.WithRouter(Router)
+                                        .Success(resposne);
+            }
+            return ResponseBuilder.WithRouter(Router)
+                                .Error("Create Failed");
+        }
+        public string Update()
+        {
+            var modal = telviRo.Common.Helper.SerializeData.DeserializeObject<SettingParameters>(Data);
+
+            var resposne = telviRo.Common.DB.MySqlORM.DB.Update<SettingParameters>()
+                .SetSource(modal)
+                .ExecuteAffrows();
+
+            if (resposne>0)
+            {
+                InitialRepository.CacheParameter();
+                return ResponseBuilder.WithRouter(Router)
+                                        .Success(resposne);
+            }
+            return ResponseBuilder.WithRouter(Router)
+                                .Error("Update Failed");
+        }
+        public string UpdateOrCreate()
+        {
+            var modal = telviRo.Common.Helper.SerializeData.DeserializeObject<SettingParameters>(Data);
+
+            var resposne = telviRo.Common.DB.MySqlORM.DB.GetRepository<SettingParameters>().InsertOrUpdate(modal);
+
+            if (resposne != null)
+            {
+                InitialRepository.CacheParameter();
+                return ResponseBuilder.WithRouter(Router)
+                                        .Success(resposne);
+            }
+            return ResponseBuilder.WithRouter(Router)
+                                .Error("UpdateOrCreate Failed");
+        }
+        public string UpdateSettings()
+        {
+            var modal = telviRo.Common.Helper.SerializeData.DeserializeObject<List<SettingParameters>>(Data);
+            foreach (var item in modal)
+            {
+                telviRo.Common.DB.MySqlORM.DB.Update<SettingParameters>()
+                .SetSource(item)
+                .ExecuteAffrows();
+            }
+            InitialRepository.CacheParameter();
+            return ResponseBuilder.WithRouter(Router)
+                .Success("Updated");
+        }
+        public string Remove(string id)
+        {
+            var resposne =telviRo.Common.DB.MySqlORM.DB.Delete<SettingParameters>()
+                .Where(item => item.Id == id)
+                .ExecuteAffrows();
+
+            if (resposne > 0)
+            {
+                InitialRepository.CacheParameter();
+                return ResponseBuilder.WithRouter(Router)
+                                        .Success(id);
+            }
+            return ResponseBuilder.WithRouter(Router)
+                                .Error("Remove Failed");
+        }
+
+    }
+}

@@ -1,0 +1,124 @@
+using Newtonsoft.Json.Linq;
+using System.Data.Common;
+using telviRo.Common.DB;
+using telviRo.Common.Helper;
+using telviRo.Entity;
+using telviRo.Model;
+using telviRo.Repository.Common;
+
+namespace telviRo.Repository.Setting
+{
+    public class TipsRepository
+    {
+        ResponseBuilder ResponseBuilder { get; set; }
+        public string? Data { get; set; }
+        public string? Key { get; set; }
+        public string? Token { get; set; }
+        public string? UserId { get; set; }
+        public string? Router { get; set; }
+        public string? Parameters { get; set; }
+        public bool IsLogin { get; set; }
+        public List<string>? IgnoreLogin { get; set; } = new List<string>();
+        public string? StationId { get; set; }
+        public TipsRepository(RequestModel request)
+        {
+            if (!IsLogin && IgnoreLogin.Contains(request.Method ?? string.Empty)) throw new InvalidOperationException("Login Failed");
+            Data = request.Body?.ToString();
+            Key = request.Key;
+            Token = request.Token;
+            Router = request.Router;
+            Parameters = request.Parameters;
+            UserId = request.UserId;
+            StationId = request.StationId ?? string.Empty;
+            ResponseBuilder = new ResponseBuilder();
+            ResponseBuilder.SetRecall(request.Recall ?? string.Empty)
+                           .SetStation(StationId);
+        }
+
+        public string GetOne(string id)
+        {
+            SettingTips model = MySqlORM.DB.Select<SettingTips>()
+                                            .Where(item => item.Id == id)
+                                            .ToOne();
+            if (model != null)
+            {
+                return ResponseBuilder.WithRouter(Router)
+                                      .Success(model);
+
+            }
+            return ResponseBuilder.WithRouter(Router)
+                                  .Error("Get Item Failed");
+        }
+
+        public string GetAll()
+        {
+            List<SettingTips> model = MySqlORM.DB.Select<SettingTips>().ToList();
+            return ResponseBuilder.WithRouter(Router)
+                                  .Success(model);
+        }
+
+        public string Create()
+        {
+            SettingTips tips = SerializeData.DeserializeObject<SettingTips>(Data);
+            SettingTips resp = MySqlORM.DB.GetRepository<SettingTips>().InsertOrUpdate(tips);
+            if (resp != null)
+            {
+                return ResponseBuilder.WithRouter(Router)
+                                    .Success(resp);
+            }
+            return ResponseBuilder.WithRouter(Router)
+                                  .Error("Create Failed");
+        }
+        public string Update()
+        {
+            SettingTips tips = SerializeData.DeserializeObject<SettingTips>(Data);
+            int resp = MySqlORM.DB.Update<SettingTips>().SetSource(tips).ExecuteAffrows();
+            if (resp > 0)
+            {
+                return ResponseBuilder.WithRouter(Router)
+                                    .Success(resp);
+            }
+            return ResponseBuilder.WithRouter(Router)
+                                  .Error("Update Failed");
+        }
+
+        public string UpdateOrCreate()
+        {
+            SettingTips tips = SerializeData.DeserializeObject<SettingTips>(Data);
+            SettingTips resp = MySqlORM.DB.GetRepository<SettingTips>().InsertOrUpdate(tips);
+            if (resp != null)
+            {
+                return ResponseBuilder.WithRouter(Router)
+                                    .Success(resp);
+            }
+            return ResponseBuilder.WithRouter(Router)
+                                  .Error("UpdateOrCreate Failed");
+        }
+
+        public string Remove(string id)
+        {
+            int resp = MySqlORM.DB.Delete<SettingTips>().Where(item => item.Id == id).ExecuteAffrows();
+            if (resp > 0)
+            {
+                return ResponseBuilder.WithRouter(Router)
+                                    .Success(id);
+            }
+            return ResponseBuilder.WithRouter(Router)
+                                    .Error("Remove Failed");
+        }
+
+        public string SortItems()
+        {
+            List<SettingTips> reqModel = SerializeData.DeserializeObject<List<SettingTips>>(Data);
+            foreach (SettingTips item in reqModel)
+            {
+                MySqlORM.DB.Update<SettingTips>(item.Id)
+                            .Set(m => m.Sort, item.Sort)
+                            .ExecuteAffrows();
+            }
+            string resp = ResponseBuilder.WithRouter(Router)
+                                        .Success(true);
+            return resp;
+        }
+    }
+}
