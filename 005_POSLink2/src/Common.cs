@@ -1,11 +1,11 @@
 using System;
 using System.ComponentModel;
 using POSLink2.Manage;
-using static POSLink2.Const;
+using POSLink2.Const;
 
 namespace POSLink2
 {
-    static class Common
+    static partial class Common
     {
         internal enum LogTypeEnum
         {

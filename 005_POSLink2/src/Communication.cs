@@ -51,27 +51,27 @@ namespace POSLink2
             initVar();
             _commSetting = terminal.CommSetting;
             _terminal = terminal;
-            if (_commSetting.GetType() == typeof(POSLink2.CommSetting.TcpSetting))
+            if (_commSetting.GetType() == typeof(global::POSLink2.CommSetting.TcpSetting))
             {
                 _plCommunication = new PlTcp(terminal);
             }
-            else if (_commSetting.GetType() == typeof(POSLink2.CommSetting.SslSetting))
+            else if (_commSetting.GetType() == typeof(global::POSLink2.CommSetting.SslSetting))
             {
                 _plCommunication = new PlSsl(terminal);
             }
-            else if (_commSetting.GetType() == typeof(POSLink2.CommSetting.HttpSetting))
+            else if (_commSetting.GetType() == typeof(global::POSLink2.CommSetting.HttpSetting))
             {
                 _plCommunication = new PlHttp(terminal);
             }
-            else if (_commSetting.GetType() == typeof(POSLink2.CommSetting.HttpsSetting))
+            else if (_commSetting.GetType() == typeof(global::POSLink2.CommSetting.HttpsSetting))
             {
                 _plCommunication = new PlHttps(terminal);
             }
-            else if (_commSetting.GetType().BaseType == typeof(POSLink2.CommSetting.CustomerCommSetting))
+            else if (_commSetting.GetType().BaseType == typeof(global::POSLink2.CommSetting.CustomerCommSetting))
             {
                 _plCommunication = new PlExtraCommunication(terminal);
             }
-            else if(_commSetting.GetType().BaseType == typeof(POSLink2.CommSetting.AidlSetting))
+            else if(_commSetting.GetType().BaseType == typeof(global::POSLink2.CommSetting.AidlSetting))
             {
                 _aidlCommunication = new AidlCommunication(terminal);
             }
@@ -730,7 +730,7 @@ namespace POSLink2
         private string FindCommandName(object data)
         {
             string commandName = "";
-            if(data.GetType() == new POSLink2.Manage.ResourceFileData().GetType())
+            if(data.GetType() == new global::POSLink2.Manage.ResourceFileData().GetType())
             {
                 commandName = "UpdateResourceFile";
             }
@@ -739,7 +739,7 @@ namespace POSLink2
 
         private Response CreateResponse(object request)
         {
-            if (request.GetType() == new POSLink2.Manage.ResourceFileData().GetType())
+            if (request.GetType() == new global::POSLink2.Manage.ResourceFileData().GetType())
             {
                 return new UpdateResourceFileRsp();
             }

@@ -151,7 +151,7 @@ namespace POSLink2
                         break;
 
                     case "A13":
-                        Form.ClearMessageRsp clearMessageRsp = new Form.ClearMessageRsp();
+                        Form.Responses.ClearMessageRsp clearMessageRsp = new Form.Responses.ClearMessageRsp();
                         clearMessageRsp.UnPack(responseBufferForUnpack);
                         _object[recordCnt++] = clearMessageRsp;
                         break;

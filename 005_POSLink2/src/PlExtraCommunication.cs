@@ -1,11 +1,7 @@
 using System;
 using System.Runtime.CompilerServices;
 using POSLink2.CommSetting;
-using POSLink2.Communication;
 using System.Net.Sockets;
-using static POSLink2.Communication.PosLink;
-using POSLink2.CommSetting.PA800PayLib;
-using POSLink2.CommSetting.P310PayLib;
 
 namespace POSLink2
 {

@@ -8,5 +8,6 @@ namespace POSLink2
     [ClassInterface(ClassInterfaceType.AutoDual)]
     public abstract class Request
     {
+        internal const string ENCODING_UTF8 = "utf-8";
     }
 }

@@ -31,7 +31,7 @@ namespace POSLink2.Batch
             requestList.Add(request.Pack());
             List<byte[]> responseList = new List<byte[]>();
             ExecutionResult executionResult = _terminal.Communication.DoProcess(requestList, out responseList);
-            if (executionResult.GetErrorCode() == ExecutionResult.ErrorCode.Ok)
+            if (executionResult.GetErrorCode() == ErrorCode.Ok)
             {
                 response.UnPack(responseList[0]);
             }
@@ -58,7 +58,7 @@ namespace POSLink2.Batch
             requestList.Add(request.Pack());
             List<byte[]> responseList = new List<byte[]>();
             ExecutionResult executionResult = _terminal.Communication.DoProcess(requestList, out responseList);
-            if (executionResult.GetErrorCode() == ExecutionResult.ErrorCode.Ok)
+            if (executionResult.GetErrorCode() == ErrorCode.Ok)
             {
                 response.UnPack(responseList[0]);
             }
@@ -85,7 +85,7 @@ namespace POSLink2.Batch
             requestList.Add(request.Pack());
             List<byte[]> responseList = new List<byte[]>();
             ExecutionResult executionResult = _terminal.Communication.DoProcess(requestList, out responseList);
-            if (executionResult.GetErrorCode() == ExecutionResult.ErrorCode.Ok)
+            if (executionResult.GetErrorCode() == ErrorCode.Ok)
             {
                 response.UnPack(responseList[0]);
             }
@@ -112,7 +112,7 @@ namespace POSLink2.Batch
             requestList.Add(request.Pack());
             List<byte[]> responseList = new List<byte[]>();
             ExecutionResult executionResult = _terminal.Communication.DoProcess(requestList, out responseList);
-            if (executionResult.GetErrorCode() == ExecutionResult.ErrorCode.Ok)
+            if (executionResult.GetErrorCode() == ErrorCode.Ok)
             {
                 response.UnPack(responseList[0]);
             }
@@ -139,7 +139,7 @@ namespace POSLink2.Batch
             requestList.Add(request.Pack());
             List<byte[]> responseList = new List<byte[]>();
             ExecutionResult executionResult = _terminal.Communication.DoProcess(requestList, out responseList);
-            if (executionResult.GetErrorCode() == ExecutionResult.ErrorCode.Ok)
+            if (executionResult.GetErrorCode() == ErrorCode.Ok)
             {
                 response.UnPack(responseList[0]);
             }
@@ -166,7 +166,7 @@ namespace POSLink2.Batch
             requestList.Add(request.Pack());
             List<byte[]> responseList = new List<byte[]>();
             ExecutionResult executionResult = _terminal.Communication.DoProcess(requestList, out responseList);
-            if (executionResult.GetErrorCode() == ExecutionResult.ErrorCode.Ok)
+            if (executionResult.GetErrorCode() == ErrorCode.Ok)
             {
                 response.UnPack(responseList[0]);
             }
@@ -193,7 +193,7 @@ namespace POSLink2.Batch
             requestList.Add(request.Pack());
             List<byte[]> responseList = new List<byte[]>();
             ExecutionResult executionResult = _terminal.Communication.DoProcess(requestList, out responseList);
-            if (executionResult.GetErrorCode() == ExecutionResult.ErrorCode.Ok)
+            if (executionResult.GetErrorCode() == ErrorCode.Ok)
             {
                 response.UnPack(responseList[0]);
             }

@@ -47,7 +47,7 @@ namespace POSLink2.Batch
 
             byte lrc = Common.CreateLrc(reqData);
             byte[] packet = new byte[reqData.Length + 2];
-            packet[0] = Common.STX;
+            packet[0] = Const.Common.STX;
             Array.Copy(reqData, 0, packet, 1, reqData.Length);
             packet[reqData.Length + 1] = lrc;
             return packet;

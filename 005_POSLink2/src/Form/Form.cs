@@ -1,9 +1,7 @@
 namespace POSLink2.Form
 {
-    using POSLink2.Form.Beans;
-    using POSLink2.Form.Requests;
-    using POSLink2.Form.Responses;
-    using POSLink2.Util.Communication;
+    using global::POSLink2.Form.Requests;
+    using global::POSLink2.Form.Responses;
     using System.Collections.Generic;
 
     public class Form

@@ -45,7 +45,7 @@ namespace POSLink2.FullIntegration
             strAdditionalPrompts = "" + ExpiryDatePrompt + "\u001F" + CvvPrompt + "\u001F" + ZipCodePrompt;
             string removeClassField = "";
             removeClassField += '\u001F';
-            strAdditionalPrompts = Util.Common.RemoveUslessSeparator(strAdditionalPrompts, removeClassField);
+            strAdditionalPrompts = Common.RemoveUslessSeparator(strAdditionalPrompts, removeClassField);
             return strAdditionalPrompts;
         }
     }

@@ -138,7 +138,7 @@ namespace POSLink2.FullIntegration
             strMsg += '\u0003';
             byte[] lrcbuf = Encoding.GetEncoding("utf-8").GetBytes(strMsg.Substring(1, strMsg.Length - 1));
 
-            byte lrc = Util.Common.CreateLrc(lrcbuf);
+            byte lrc = Common.CreateLrc(lrcbuf);
 
             byte[] bufArray = new byte[lrcbuf.Length + 2];
             bufArray[0] = 0x02;

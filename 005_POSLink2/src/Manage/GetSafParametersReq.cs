@@ -6,7 +6,7 @@ namespace POSLink2.Manage
     /// <summary>
     /// GetSafParametersReq: Get SAF parameters(A78) request implementation.
     /// </summary>
-    class GetSafParametersReq : POSLink2.Request
+    class GetSafParametersReq : global::POSLink2.Request
     {
         /// <summary>
         /// Constructor.

@@ -5,7 +5,7 @@ namespace POSLink2.Manage
     /// <summary>
     /// GetSignatureReq: Get Signature(A08) request implementation.
     /// </summary>
-    class GetSignatureReq : POSLink2.Request
+    class GetSignatureReq : global::POSLink2.Request
     {
         /// <summary>
         /// Offset - Required field with default value

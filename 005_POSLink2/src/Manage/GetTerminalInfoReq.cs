@@ -5,7 +5,7 @@ namespace POSLink2.Manage
     /// <summary>
     /// GetTerminalInfoReq: Get Terminal Information(I00) request implementation.
     /// </summary>
-    class GetTerminalInfoReq : POSLink2.Request
+    class GetTerminalInfoReq : global::POSLink2.Request
     {
         /// <summary>
         /// Constructor.

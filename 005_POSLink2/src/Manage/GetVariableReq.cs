@@ -10,7 +10,7 @@ namespace POSLink2.Manage
     [ComVisible(true)]
     [Guid("2D49CED4-FC02-46C3-ABBA-D6E1CEDE9993")]
     [ClassInterface(ClassInterfaceType.AutoDual)]
-    public class GetVariableReq : POSLink2.Request
+    public class GetVariableReq : global::POSLink2.Request
     {
 
         /// <summary>

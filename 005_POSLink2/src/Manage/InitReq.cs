@@ -5,7 +5,7 @@ namespace POSLink2.Manage
     /// <summary>
     /// InitReq: Init(A00) request implementation.
     /// </summary>
-    class InitReq : POSLink2.Request
+    class InitReq : global::POSLink2.Request
     {
         internal InitReq()
         {

@@ -13,7 +13,7 @@ namespace POSLink2.Manage
     [ComVisible(true)]
     [Guid("318665A7-7D43-4A9A-8F1E-1EA330F1F7F8")]
     [ClassInterface(ClassInterfaceType.AutoDual)]
-    public class InputAccountReq : POSLink2.Request
+    public class InputAccountReq : global::POSLink2.Request
     {
 
 

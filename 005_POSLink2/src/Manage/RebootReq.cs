@@ -5,7 +5,7 @@ namespace POSLink2.Manage
     /// <summary>
     /// RebootReq: Reboot(A26) request implementation.
     /// </summary>
-    class RebootReq : POSLink2.Request
+    class RebootReq : global::POSLink2.Request
     {
         
         /// <summary>

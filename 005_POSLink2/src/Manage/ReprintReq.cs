@@ -13,7 +13,7 @@ namespace POSLink2.Manage
     [ComVisible(true)]
     [Guid("4C7122D6-9606-4A4E-B13B-7263A4D2A697")]
     [ClassInterface(ClassInterfaceType.AutoDual)]
-    public class ReprintReq : POSLink2.Request
+    public class ReprintReq : global::POSLink2.Request
     {
 
         /// <summary>

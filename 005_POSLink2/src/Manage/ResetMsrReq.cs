@@ -5,7 +5,7 @@ namespace POSLink2.Manage
     /// <summary>
     /// ResetMsrReq: Reset MSR(A32) request implementation.
     /// </summary>
-    class ResetMsrReq : POSLink2.Request
+    class ResetMsrReq : global::POSLink2.Request
     {
         
 

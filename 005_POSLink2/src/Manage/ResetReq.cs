@@ -5,7 +5,7 @@ namespace POSLink2.Manage
     /// <summary>
     /// ResetReq: Reset(A16) request implementation.
     /// </summary>
-    class ResetReq : POSLink2.Request
+    class ResetReq : global::POSLink2.Request
     {
         
 

@@ -9,7 +9,7 @@ namespace POSLink2.Manage
     [ComVisible(true)]
     [Guid("15F0978A-CC73-46B5-B4C1-B8C059697651")]
     [ClassInterface(ClassInterfaceType.AutoDual)]
-    public class SetSafParametersReq : POSLink2.Request
+    public class SetSafParametersReq : global::POSLink2.Request
     {
         /// <summary>
         /// SafMode

@@ -141,38 +141,38 @@ namespace POSLink2.Report
 	[ClassInterface(ClassInterfaceType.AutoDual)]
 	public class HostDetailReportRsp : Response
 	{
-		private POSLink2.Util.HostRsp _hostInformation;
+		private global::POSLink2.Util.HostRsp _hostInformation;
 
 		private string _edcType;
 		private string _transactionType;
 		private string _originalTransactionType;
 
-		private POSLink2.Util.AmountRsp _amountInformation;
-		private POSLink2.Util.AccountRsp _accountInformation;
-		private POSLink2.Util.TraceRsp _traceInformation;
-		private POSLink2.Util.CashierRsp _cashierInformation;
-		private POSLink2.Util.CommercialRsp _commercialInformation;
-		private POSLink2.Util.CheckRsp _checkInformation;
+		private global::POSLink2.Util.AmountRsp _amountInformation;
+		private global::POSLink2.Util.AccountRsp _accountInformation;
+		private global::POSLink2.Util.TraceRsp _traceInformation;
+		private global::POSLink2.Util.CashierRsp _cashierInformation;
+		private global::POSLink2.Util.CommercialRsp _commercialInformation;
+		private global::POSLink2.Util.CheckRsp _checkInformation;
 
-		private POSLink2.Util.TorRsp _torInformation;
-		private POSLink2.Util.AvsRsp _avsInformation;
+		private global::POSLink2.Util.TorRsp _torInformation;
+		private global::POSLink2.Util.AvsRsp _avsInformation;
 
-		private POSLink2.Util.MotoECommerceRsp _motoECommerceInformation;
+		private global::POSLink2.Util.MotoECommerceRsp _motoECommerceInformation;
 
 		public HostDetailReportRsp()
 		{
-			_hostInformation = new POSLink2.Util.HostRsp();
-			_amountInformation = new POSLink2.Util.AmountRsp();
-			_accountInformation = new POSLink2.Util.AccountRsp();
-			_traceInformation = new POSLink2.Util.TraceRsp();
-			_cashierInformation = new POSLink2.Util.CashierRsp();
-			_commercialInformation = new POSLink2.Util.CommercialRsp();
-			_checkInformation = new POSLink2.Util.CheckRsp();
+			_hostInformation = new global::POSLink2.Util.HostRsp();
+			_amountInformation = new global::POSLink2.Util.AmountRsp();
+			_accountInformation = new global::POSLink2.Util.AccountRsp();
+			_traceInformation = new global::POSLink2.Util.TraceRsp();
+			_cashierInformation = new global::POSLink2.Util.CashierRsp();
+			_commercialInformation = new global::POSLink2.Util.CommercialRsp();
+			_checkInformation = new global::POSLink2.Util.CheckRsp();
 
-			_torInformation = new POSLink2.Util.TorRsp();
-			_avsInformation = new POSLink2.Util.AvsRsp();
+			_torInformation = new global::POSLink2.Util.TorRsp();
+			_avsInformation = new global::POSLink2.Util.AvsRsp();
 
-			_motoECommerceInformation = new POSLink2.Util.MotoECommerceRsp();
+			_motoECommerceInformation = new global::POSLink2.Util.MotoECommerceRsp();
 		}
 
 		internal bool UnPack(byte[] buffer)
@@ -219,79 +219,79 @@ namespace POSLink2.Report
 			return (false);
 		}
 
-		public POSLink2.Util.HostRsp HostInformation
+		public global::POSLink2.Util.HostRsp HostInformation
 		{
 			get { return _hostInformation; }
 			set { _hostInformation = value; }
 		}
 
-		public POSLink2.Const.EdcType EdcType
+		public global::POSLink2.Const.EdcType EdcType
 		{
 			get { return Common.ParseStringToEdcType(_edcType); }
 			set { _edcType = Common.ParseEdcTypeToString(value); }
 		}
 
-		public POSLink2.Const.TransType TransactionType
+		public global::POSLink2.Const.TransType TransactionType
 		{
 			get { return Common.ParseStringToTransType(_transactionType); }
 			set { _transactionType = Common.ParseTransTypeToString(value); }
 		}
 
-		public POSLink2.Const.TransType OriginalTransactionType
+		public global::POSLink2.Const.TransType OriginalTransactionType
 		{
 			get { return Common.ParseStringToTransType(_originalTransactionType); }
 			set { _originalTransactionType = Common.ParseTransTypeToString(value); }
 		}
 
-		public POSLink2.Util.AmountRsp AmountInformation
+		public global::POSLink2.Util.AmountRsp AmountInformation
 		{
 			get { return _amountInformation; }
 			set { _amountInformation = value; }
 		}
 
-		public POSLink2.Util.AccountRsp AccountInformation
+		public global::POSLink2.Util.AccountRsp AccountInformation
 		{
 			get { return _accountInformation; }
 			set { _accountInformation = value; }
 		}
 
-		public POSLink2.Util.TraceRsp TraceInformation
+		public global::POSLink2.Util.TraceRsp TraceInformation
 		{
 			get { return _traceInformation; }
 			set { _traceInformation = value; }
 		}
 
-		public POSLink2.Util.CashierRsp CashierInformation
+		public global::POSLink2.Util.CashierRsp CashierInformation
 		{
 			get { return _cashierInformation; }
 			set { _cashierInformation = value; }
 		}
 
-		public POSLink2.Util.CommercialRsp CommercialInformation
+		public global::POSLink2.Util.CommercialRsp CommercialInformation
 		{
 			get { return _commercialInformation; }
 			set { _commercialInformation = value; }
 		}
 
-		public POSLink2.Util.CheckRsp CheckInformation
+		public global::POSLink2.Util.CheckRsp CheckInformation
 		{
 			get { return _checkInformation; }
 			set { _checkInformation = value; }
 		}
 
-		public POSLink2.Util.TorRsp TorInformation
+		public global::POSLink2.Util.TorRsp TorInformation
 		{
 			get { return _torInformation; }
 			set { _torInformation = value; }
 		}
 
-		public POSLink2.Util.AvsRsp AvsInformation
+		public global::POSLink2.Util.AvsRsp AvsInformation
 		{
 			get { return _avsInformation; }
 			set { _avsInformation = value; }
 		}
 
-		public POSLink2.Util.MotoECommerceRsp MotoECommerceInformation
+		public global::POSLink2.Util.MotoECommerceRsp MotoECommerceInformation
 		{
 			get { return _motoECommerceInformation; }
 			set { _motoECommerceInformation = value; }

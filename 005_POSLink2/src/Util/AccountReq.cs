@@ -48,15 +48,15 @@ namespace POSLink2.Util
         {
             string sAccountRequest = "";
             sAccountRequest += _account;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _cardExpireDate;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _cvvCode;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _ebtType;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _voucherNumber;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             if (TransactionBehavior != null && !string.IsNullOrEmpty(TransactionBehavior.ForceDuplicate))
             {
                 sAccountRequest += TransactionBehavior.ForceDuplicate;
@@ -65,27 +65,27 @@ namespace POSLink2.Util
             {
                 sAccountRequest += _dupOverrideFlag;
             }
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _firstName;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _lastName;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _countryCode;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _stateCode;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _cityName;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _emailAddress;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _giftCardType;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _cvvBypassReason;
-            sAccountRequest += Common.FS;
+            sAccountRequest += Common.US;
             sAccountRequest += _giftTenderType;
 
             string regex = "";
-            regex += Common.FS;
+            regex += Common.US;
             sAccountRequest = Common.RemoveUslessSeparator(sAccountRequest, regex);
             return sAccountRequest;
         }

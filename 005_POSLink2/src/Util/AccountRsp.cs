@@ -31,7 +31,7 @@ namespace POSLink2.Util
 
         internal bool UnPack(string strAccountInfo)
         {
-            string[] Accounts = strAccountInfo.Split(Common.FS);
+            string[] Accounts = strAccountInfo.Split(Common.US);
             Accounts = Common.FillStringArray(Accounts);
             _account = Accounts[0];
             _entryMode = Accounts[1];

@@ -18,7 +18,7 @@ namespace POSLink2.Util
 
         internal bool UnPack(string strAdditionalAccountInfo)
         {
-            string[] Accounts = strAdditionalAccountInfo.Split(Common.FS);
+            string[] Accounts = strAdditionalAccountInfo.Split(Common.US);
             Accounts = Common.FillStringArray(Accounts);
             _expiryDate = Accounts[0];
             _cardHolderName = Accounts[1];

@@ -28,16 +28,16 @@ namespace POSLink2.Util
         }
         internal string MakeAmountRequestInfo()
         {
-            string sAmountRequest = _transactionAmount + Common.FS +
-                _tipAmount + Common.FS +
-                _cashBackAmount + Common.FS +
-                _merchantFee + Common.FS +
-                _taxAmount + Common.FS +
-                _fuelAmount + Common.FS +
+            string sAmountRequest = _transactionAmount + Common.US +
+                _tipAmount + Common.US +
+                _cashBackAmount + Common.US +
+                _merchantFee + Common.US +
+                _taxAmount + Common.US +
+                _fuelAmount + Common.US +
                 _serviceFee;
   
             string regex = "";
-            regex += Common.FS;
+            regex += Common.US;
             return Common.RemoveUslessSeparator(sAmountRequest, regex);
         }
 

@@ -26,7 +26,7 @@ namespace POSLink2.Util
         public AmountRsp() { }
         internal bool UnPack(string strAmountInfo)
         {
-            string[] Amounts = strAmountInfo.Split(Common.FS);
+            string[] Amounts = strAmountInfo.Split(Common.US);
             Amounts = Common.FillStringArray(Amounts);
             _approveAmount = Amounts[0];
             _amountDue = Amounts[1];

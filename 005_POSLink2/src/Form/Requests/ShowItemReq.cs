@@ -1,6 +1,6 @@
 namespace POSLink2.Form.Requests
 {
-    using POSLink2.Util;
+    using global::POSLink2.Util;
     using System;
     using System.Runtime.InteropServices;
     using System.Text;
@@ -89,7 +89,7 @@ namespace POSLink2.Form.Requests
             _itemIndex = "";
         }
 
-        public void SetItemDetail(POSLink2.Util.ItemDetail[] itemDetails)
+        public void SetItemDetail(global::POSLink2.Util.ItemDetail[] itemDetails)
         {
             if(itemDetails == null || itemDetails.Length == 0)
             {

@@ -1,0 +1,40 @@
+namespace POSLink2.Const
+{
+    public enum VehicleClassId
+    {
+        Empty,
+        Mini,
+        Subcompact,
+        Economy,
+        Compact,
+        Midsize,
+        Intermediate,
+        Standard,
+        Fullsize,
+        Luxury,
+        Premium,
+        Minivan,
+        TwelvePassengerVan,
+        MovingVan,
+        FifteenPassengerVan,
+        CargoVan,
+        TwelveFootTruck,
+        TwentyFootTruck,
+        TwentyFourFootTruck,
+        TwentySixFootTruck,
+        Moped,
+        Stretch,
+        Regular,
+        Unique,
+        Exotic,
+        SmallMediumTruck,
+        LargeTruck,
+        SmallSuv,
+        MediumSuv,
+        LargeSuv,
+        ExoticSuv,
+        FourWheelDrive,
+        Special,
+        Miscellaneous
+    }
+}
