@@ -119,7 +119,7 @@ namespace telviRo.RazorTemplate
                     var viewData = File.ReadAllText(item.FullName);
                     var compiledTemplate = razorEngine.Compile(viewData);
                     string name = Path.GetFileNameWithoutExtension(item.Name);
-                    compiledTemplate.SaveToFile(basePath + @"\" + name);
+                    compiledTemplate.SaveToFile(Path.Combine(basePath, name));
                 }
             });
 
@@ -131,7 +131,7 @@ namespace telviRo.RazorTemplate
         /// <returns></returns>
         private string GetTemplate()
         {
-            var Csharp = String.Format(@"{0}\View\{1}", AppDomain.CurrentDomain.BaseDirectory, TemplateDll);
+            var Csharp = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "View", TemplateDll);
             string OrderBarcodeBase64Data = null;
             if (DataModel is telviRo.Model.Interface.IPrintModel data)
             {

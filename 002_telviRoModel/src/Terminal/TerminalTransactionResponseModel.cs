@@ -1,0 +1,25 @@
+namespace telviRo.Model.Terminal
+{
+    /// <summary>
+    /// 终端交易应答
+    /// </summary>
+    [System.Serializable]
+    public class TerminalTransactionResponseModel
+    {
+        public string ResponseCode { get; set; }
+        public string ResponseMessage { get; set; }
+        public decimal ApproveAmount { get; set; }
+        public decimal TipAmount { get; set; }
+        public decimal Balance { get; set; }
+        public decimal Balance2 { get; set; }
+        public string AuthCode { get; set; }
+        public string Account { get; set; }
+        public string CardHolder { get; set; }
+        public string EdcType { get; set; }
+        public string EbtType { get; set; }
+        public string EcrRefNum { get; set; }
+        public string OrigRefNum { get; set; }
+        public string EntryMode { get; set; }
+        public string SignatureData { get; set; }
+    }
+}

@@ -1,0 +1,10 @@
+using telviRo.Entity;
+
+namespace telviRo.Model
+{
+    public class UserLoginModel
+    {
+        public Users User { get; set; }
+        public UserAccessTokens Token { get; set; }
+    }
+}

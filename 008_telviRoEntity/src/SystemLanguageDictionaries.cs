@@ -1,0 +1,43 @@
+using FreeSql.DataAnnotations;
+using Newtonsoft.Json;
+using System;
+
+namespace telviRo.Entity
+{
+    /// <summary>
+    /// Words of each language(system_language_dictionaries)
+    /// </summary>
+    [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
+    [Table(Name = "system_language_dictionaries")]
+    public class SystemLanguageDictionaries
+    {
+        /// <summary>
+        /// PK ID
+        /// </summary>
+        [JsonProperty]
+        [Snowflake]
+        [Column(Name = "id", DbType = "varchar(45)", IsPrimary = true)]
+        public string Id { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "language_id", DbType = "varchar(45)")]
+        public string LanguageId { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "key", DbType = "varchar(100)")]
+        public string Key { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "value", DbType = "varchar(245)")]
+        public string Value { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "created_at", DbType = "timestamp", CanUpdate = false, ServerTime = DateTimeKind.Local)]
+        public DateTime? CreatedAt { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "updated_at", DbType = "timestamp", ServerTime = DateTimeKind.Local)]
+        public DateTime? UpdatedAt { get; set; }
+    }
+}

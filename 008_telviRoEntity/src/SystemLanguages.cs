@@ -1,0 +1,47 @@
+using FreeSql.DataAnnotations;
+using Newtonsoft.Json;
+using System;
+
+namespace telviRo.Entity
+{
+    /// <summary>
+    /// Languages(system_languages)
+    /// </summary>
+    [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
+    [Table(Name = "system_languages")]
+    public class SystemLanguages
+    {
+        /// <summary>
+        /// PK ID
+        /// </summary>
+        [JsonProperty]
+        [Snowflake]
+        [Column(Name = "id", DbType = "varchar(45)", IsPrimary = true)]
+        public string Id { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "name", DbType = "varchar(45)")]
+        public string Name { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "code", DbType = "varchar(45)")]
+        public string Code { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "sort", DbType = "int")]
+        public int? Sort { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "status", DbType = "tinyint")]
+        public sbyte? Status { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "created_at", DbType = "timestamp", CanUpdate = false, ServerTime = DateTimeKind.Local)]
+        public DateTime? CreatedAt { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "updated_at", DbType = "timestamp", ServerTime = DateTimeKind.Local)]
+        public DateTime? UpdatedAt { get; set; }
+    }
+}

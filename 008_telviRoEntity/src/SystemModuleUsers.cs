@@ -1,0 +1,48 @@
+using FreeSql.DataAnnotations;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+
+namespace telviRo.Entity
+{
+    /// <summary>
+    /// User modules(system_module_users)
+    /// </summary>
+    [Serializable]
+    [JsonObject(MemberSerialization.OptIn)]
+    [Table(Name = "system_module_users")]
+    public class SystemModuleUsers
+    {
+        /// <summary>
+        /// PK ID
+        /// </summary>
+        [JsonProperty]
+        [Snowflake]
+        [Column(Name = "id", DbType = "varchar(45)", IsPrimary = true)]
+        public string Id { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "user_id", DbType = "varchar(45)")]
+        public string UserId { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "module_id", DbType = "varchar(45)")]
+        public string ModuleId { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "created_at", DbType = "timestamp", CanUpdate = false, ServerTime = DateTimeKind.Local)]
+        public DateTime? CreatedAt { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "updated_at", DbType = "timestamp", ServerTime = DateTimeKind.Local)]
+        public DateTime? UpdatedAt { get; set; }
+
+        [JsonProperty]
+        [Navigate("ModuleId")]
+        public SystemModules SystemModule { get; set; }
+
+        [JsonProperty]
+        [Navigate("Id", TempPrimary = "ModuleId")]
+        public List<SystemModules> SystemModuleList { get; set; }
+    }
+}

@@ -1,0 +1,11 @@
+namespace telviRo.Entity.Utility
+{
+    /// <summary>
+    /// inventory_stock_logs.type
+    /// </summary>
+    public enum InventoryLogsType
+    {
+        In = 1,
+        Out = 2
+    }
+}
