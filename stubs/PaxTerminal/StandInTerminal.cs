@@ -193,14 +193,16 @@ namespace PaxTerminal
             }
             else
             {
-                string refNum, authCode, batchNo;
+                string refNum, authCode, batchNo, approved;
                 lock (gate)
                 {
                     int n = ++sequence;
                     refNum = n.ToString("D6");
                     authCode = "A" + (n * 7919 % 100000).ToString("D5");
                     batchNo = batchNumber.ToString();
-                    long cents = amount.Length > 0 ? long.Parse(amount) : 0;
+                    long.TryParse(Field(f, 3).Split(Us).ElementAtOrDefault(1), out long tip);
+                    long cents = (amount.Length > 0 ? long.Parse(amount) : 0) + tip;
+                    approved = amount.Length > 0 ? cents.ToString() : amount;
                     int voided = batch.FindIndex(t => t.Ref == origRefNum);
                     if (int.TryParse(transType, out int type) && type >= 16 && type <= 22 && voided >= 0)
                         batch.RemoveAt(voided);
@@ -208,7 +210,7 @@ namespace PaxTerminal
                         batch.Add((refNum, tender, transType == "02" ? -cents : cents));
                 }
                 string host = string.Join(Us, "00", "APPROVAL", authCode, refNum, refNum, batchNo);
-                string amounts = string.Join(Us, amount, "0", Field(f, 3).Split(Us).ElementAtOrDefault(1) ?? "", "", "", "",
+                string amounts = string.Join(Us, approved, "0", Field(f, 3).Split(Us).ElementAtOrDefault(1) ?? "", "", "", "",
                     transType == "23" ? "10000" : "", transType == "23" ? "5000" : "");
                 result.AddRange(new[] { "000000", "APPROVED", host, transType, amounts });
                 if (tender != 5 && tender != 6)

@@ -59,8 +59,8 @@ namespace telviRo.Common.Enum
         {
             Payment = 1,
             Refund = 2,
-            Return = 3,
-            Adjust = 4,
+            Return = 2,
+            Adjust = 6,
             Void = 16
         }
 
