@@ -69,7 +69,6 @@ namespace FreeSql
 
         public Type Type;
         public string Name;
-        public bool HasTableAttribute;
         public List<ColMeta> Columns = new List<ColMeta>();
         public Dictionary<string, ColMeta> ByProp = new Dictionary<string, ColMeta>();
         public Dictionary<string, NavMeta> Navs = new Dictionary<string, NavMeta>();
@@ -82,7 +81,6 @@ namespace FreeSql
         {
             Type = type;
             var table = type.GetCustomAttribute<TableAttribute>();
-            HasTableAttribute = table != null;
             Name = string.IsNullOrEmpty(table?.Name) ? type.Name : table.Name;
             foreach (var p in type.GetProperties(BindingFlags.Public | BindingFlags.Instance))
             {
@@ -131,17 +129,15 @@ namespace FreeSql
     {
         public MappingAttribute[] GetAttributes(Type type)
         {
-            if (type.IsPrimitive || type == typeof(string) || !type.IsClass) return Array.Empty<MappingAttribute>();
+            if (!type.IsClass || type.GetCustomAttribute<TableAttribute>() == null) return Array.Empty<MappingAttribute>();
             var meta = TableMeta.Get(type);
-            if (!meta.HasTableAttribute && meta.Columns.Count == 0) return Array.Empty<MappingAttribute>();
             return new MappingAttribute[] { new LinqToDB.Mapping.TableAttribute(meta.Name) };
         }
 
         public MappingAttribute[] GetAttributes(Type type, MemberInfo memberInfo)
         {
-            if (!type.IsClass || type == typeof(string) || memberInfo is not PropertyInfo p) return Array.Empty<MappingAttribute>();
+            if (!type.IsClass || memberInfo is not PropertyInfo p || type.GetCustomAttribute<TableAttribute>() == null) return Array.Empty<MappingAttribute>();
             var meta = TableMeta.Get(type);
-            if (!meta.HasTableAttribute && meta.Columns.Count == 0) return Array.Empty<MappingAttribute>();
             if (meta.ByProp.TryGetValue(p.Name, out var col) && col.Prop.DeclaringType == p.DeclaringType)
             {
                 var list = new List<MappingAttribute>
