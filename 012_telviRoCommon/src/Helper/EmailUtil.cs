@@ -41,7 +41,7 @@ namespace telviRo.Common.Helper
             message.Subject = subject;
             message.Body = builder.ToMessageBody();
             using var client = new SmtpClient();
-            client.Connect(setting.Smtp, setting.Port, setting.IsSSL ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.Auto);
+            client.Connect(setting.Smtp, setting.Port, setting.IsSSL ? (setting.Port == 465 ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTls) : SecureSocketOptions.None);
             if (!string.IsNullOrEmpty(setting.Username)) client.Authenticate(setting.Username, setting.Password);
             client.Send(message);
             client.Disconnect(true);
