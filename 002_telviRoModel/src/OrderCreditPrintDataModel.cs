@@ -24,5 +24,7 @@ namespace telviRo.Model
         /// 订单债权当前已支付
         /// </summary>
         public decimal OrderCreditPaid { get; set; }
+
+        public System.DateTime? OrderCreditExpireDate { get; set; }
     }
 }

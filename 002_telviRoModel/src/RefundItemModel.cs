@@ -80,6 +80,19 @@ namespace telviRo.Model
 
         public string OrderId { get; set; }
         public string CustomerId { get; set; }
+
+        public string PaymentProcessor { get; set; }
+        public int PaymentType { get; set; }
+        public decimal PaymentAmount { get; set; }
+        public decimal ChangeAmount { get; set; }
+        public decimal AvailableCash { get; set; }
+        public decimal CreditAmount { get; set; }
+        public string CcName { get; set; }
+        public string CcNum { get; set; }
+        public string FsResultCode { get; set; }
+        public string Reference { get; set; }
+        public string SubReference { get; set; }
+        public string RecordNo { get; set; }
     }
 
     public class RefundOrderModel

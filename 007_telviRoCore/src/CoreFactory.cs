@@ -1,11 +1,11 @@
 using System.Diagnostics;
 using System.Reflection;
-using telviRo.Common.DB.MySqlORM;
+using telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;
-using telviRo.Model.Terminals;
 using telviRo.Repository;
+using GlobalCache = telviRo.Repository.GlobalCache;
 using telviRo.Repository.Common;
 using telviRo.ShareData;
 

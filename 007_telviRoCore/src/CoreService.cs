@@ -1,4 +1,4 @@
-using telviRo.Common.DB.MySqlORM;
+using telviRo.Common.DB;
 using telviRo.LicenseBase;
 using telviRo.Repository;
 using telviRo.ShareData;

@@ -38,5 +38,8 @@ namespace telviRo.Entity
 	
 	    [JsonProperty, Column(Name = "updated_at", DbType = "timestamp", ServerTime = DateTimeKind.Local)]
 	    public DateTime? UpdatedAt {get;set;}
+	
+	    [JsonProperty, Navigate("CustomerId")]
+	    public LoyaltyCustomers Customer {get;set;}
 	}
 }

@@ -88,6 +88,9 @@ namespace telviRo.Entity
 	    [JsonProperty, Column(IsIgnore = true)]
 	    public List<LoyaltyPromotions> LoyaltyPromotions {get;set;}
 	
+	    [JsonProperty, Column(IsIgnore = true)]
+	    public List<Transactions> Transactions {get;set;}
+	
 	    [JsonProperty, Navigate("Level")]
 	    public LoyaltyLevels Levels {get;set;}
 	

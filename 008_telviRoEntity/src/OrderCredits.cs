@@ -59,6 +59,34 @@ namespace telviRo.Entity
         public sbyte? Status { get; set; }
 
         [JsonProperty]
+        [Column(Name = "card_num", DbType = "varchar(45)")]
+        public string CardNum { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "credit_issued", DbType = "decimal(10,2)")]
+        public decimal CreditIssued { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "credit_redeemed", DbType = "decimal(10,2)")]
+        public decimal CreditRedeemed { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "cur_credit", DbType = "decimal(10,2)")]
+        public decimal CurCredit { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "action", DbType = "varchar(45)")]
+        public string Action { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "type", DbType = "varchar(45)")]
+        public string Type { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "expiredate", DbType = "datetime")]
+        public DateTime? Expiredate { get; set; }
+
+        [JsonProperty]
         [Column(Name = "created_at", DbType = "timestamp", ServerTime = DateTimeKind.Local, CanUpdate = false)]
         public DateTime CreatedAt { get; set; }
 

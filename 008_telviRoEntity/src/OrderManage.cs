@@ -168,6 +168,12 @@ namespace telviRo.Entity
         public sbyte HasRefund { get; set; }
         [JsonProperty, Column(Name = "has_exchange", DbType = "tinyint")]
         public sbyte HasExchange { get; set; }
+        [JsonProperty, Column(Name = "order_id", DbType = "varchar(45)")]
+        public string OrderId { get; set; }
+        [JsonProperty, Column(Name = "bill_payer", DbType = "varchar(45)")]
+        public string BillPayer { get; set; }
+        [JsonProperty, Column(Name = "integrated_amt")]
+        public decimal IntegratedAmt { get; set; }
         [JsonProperty, Column(Name = "created_at", DbType = "timestamp", ServerTime = DateTimeKind.Local, CanUpdate = false)]
         public DateTime CreatedAt { get; set; }
         [JsonProperty, Column(Name = "updated_at", DbType = "timestamp", ServerTime = DateTimeKind.Local)]

@@ -60,6 +60,10 @@ namespace telviRo.Entity
         public string? Terminal { get; set; }
 
         [JsonProperty]
+        [Column(Name = "expire", DbType = "int")]
+        public int Expire { get; set; }
+
+        [JsonProperty]
         [Column(Name = "created_at", DbType = "timestamp", CanUpdate = false, ServerTime = DateTimeKind.Local)]
         public DateTime? CreatedAt { get; set; }
 

@@ -25,6 +25,10 @@ namespace telviRo.Entity
         public string TransId { get; set; }
 
         [JsonProperty]
+        [Column(Name = "tx_items", DbType = "text")]
+        public string TxItems { get; set; }
+
+        [JsonProperty]
         [Column(Name = "created_at", DbType = "timestamp", CanUpdate = false, ServerTime = DateTimeKind.Local)]
         public DateTime? CreatedAt { get; set; }
 

@@ -190,6 +190,46 @@ namespace telviRo.Entity
         public string TransactionResponse { get; set; }
 
         [JsonProperty]
+        [Column(Name = "payment_processor", DbType = "varchar(45)")]
+        public string PaymentProcessor { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "cc_name", DbType = "varchar(100)")]
+        public string CcName { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "paid_amount", DbType = "decimal(10,2)")]
+        public decimal PaidAmount { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "due_amount", DbType = "decimal(10,2)")]
+        public decimal DueAmount { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "change_amount", DbType = "decimal(10,2)")]
+        public decimal ChangeAmount { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "integrated_payment", DbType = "tinyint")]
+        public sbyte IntegratedPayment { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "fs_result_code", DbType = "varchar(45)")]
+        public string FsResultCode { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "reference", DbType = "varchar(45)")]
+        public string Reference { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "sub_reference", DbType = "varchar(45)")]
+        public string SubReference { get; set; }
+
+        [JsonProperty]
+        [Column(Name = "record_no", DbType = "varchar(45)")]
+        public string RecordNo { get; set; }
+
+        [JsonProperty]
         [Column(Name = "created_at", DbType = "timestamp", CanUpdate = false, ServerTime = DateTimeKind.Local)]
         public DateTime CreatedAt { get; set; }
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Serialization;
-using telviRo.Common.DB.MySqlORM;
+using static telviRo.Common.DB.MySqlORM;
 using telviRo.Repository.Services;
 using telviRo.ShareData;
 using telviRo.Entity;

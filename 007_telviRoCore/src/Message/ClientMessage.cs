@@ -1,7 +1,5 @@
-using CoreFactory;
-using telviRo.Entity.Constants;
+using static telviRo.Core.CoreFactory;
 using telviRo.Model;
-using telviRo.Model.Requests;
 using telviRo.Repository.Common;
 using telviRo.Repository.Message;
 

@@ -1,11 +1,7 @@
-using CoreFactory;
-using telviRo.Entity.Constants;
+using static telviRo.Core.CoreFactory;
 using telviRo.Model;
-using telviRo.Model.Requests;
 using telviRo.Repository.Common;
 using telviRo.Repository.Orders;
-using telviRo.ShareData.Sockets.JSON.Data;
-using telviRo.ShareData.States.Local;
 
 namespace telviRo.Core.Orders;
 

@@ -1,6 +1,4 @@
-using telviRo.Entity.Constants;
 using telviRo.Model;
-using telviRo.Model.Requests;
 using telviRo.Repository.Common;
 using telviRo.Repository.Orders;
 

@@ -4,7 +4,7 @@ using telviRo.Model;
 using telviRo.Repository.Common;
 using telviRo.Repository.Store;
 using FreeSql;
-using static CoreFactory;
+using static telviRo.Core.CoreFactory;
 
 namespace telviRo.Core.Store
 {

@@ -1,4 +1,4 @@
-using telviRo.Common.DB.MySqlORM;
+using telviRo.Common.DB;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.Common;
@@ -38,7 +38,7 @@ namespace telviRo.Core.Systems
         }
 
 
-        public string GetOne(CoreFactory.SocketSendMSG socketSendMSG, string id)
+        public string GetOne(string id)
         {
             try 
             {

@@ -1,4 +1,4 @@
-using telviRo.Common.DB.MySqlORM;
+using telviRo.Common.DB;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.Common;

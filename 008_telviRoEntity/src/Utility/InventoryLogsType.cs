@@ -1,4 +1,4 @@
-namespace telviRo.Entity.Utility
+namespace telviRo.Entity
 {
     /// <summary>
     /// inventory_stock_logs.type

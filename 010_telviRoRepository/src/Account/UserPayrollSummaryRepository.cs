@@ -10,7 +10,6 @@ using static telviRo.Common.DB.MySqlORM;
 using telviRo.Common.Helper;
 using telviRo.LicenseBase;
 using telviRo.Model;
-using telviRo.Printer;
 using telviRo.Repository.Common;
 using Model = telviRo.Model;
 using telviRo.Entity;

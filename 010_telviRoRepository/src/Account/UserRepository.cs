@@ -9,7 +9,6 @@ using telviRo.Common.DB;
 using FreeSql;
 using System.Linq.Expressions;
 using telviRo.Repository.Common;
-using telviRo.Common.ORM;
 using System.Security.Cryptography;
 using System.Security.Policy;
 using System.Security.Principal;

@@ -12,20 +12,12 @@ using Newtonsoft.Json.Linq;
 using telviRo.Common;
 using telviRo.Common.Enum;
 using telviRo.Common.Helper;
-using telviRo.Common.Http;
-using telviRo.Common.Snowflake;
-using telviRo.Common.Socket;
-using telviRo.Common.Templete;
 using telviRo.Entity;
 using telviRo.Model;
-using telviRo.Model.ResultModel;
 using telviRo.Model.Terminal;
-using telviRo.Printer;
-using telviRo.Printer.Models;
 using telviRo.Repository.Common;
 using telviRo.Repository.Services;
-using telviRo.ShareData.Common;
-using telviRo.ShareData.Utils;
+using DB = telviRo.Common.DB;
 
 namespace telviRo.Repository.Board
 {

@@ -9,11 +9,9 @@ using FreeSql.Internal.Model;
 using telviRo.Common.Helper;
 using telviRo.Common.DB;
 using telviRo.Entity;
-using telviRo.Model.Data;
 using telviRo.Model;
 using telviRo.Repository.Common;
 using telviRo.Common;
-using telviRo.Common.Caching;
 using telviRo.Repository.Services;
 using System.Diagnostics.Metrics;
 

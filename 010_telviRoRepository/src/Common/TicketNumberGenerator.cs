@@ -1,6 +1,6 @@
 using Newtonsoft.Json;
 
-using telviRo.Common.DB.CSRedisORM;
+using static telviRo.Common.DB.CSRedisORM;
 
 namespace telviRo.Repository.Common
 {

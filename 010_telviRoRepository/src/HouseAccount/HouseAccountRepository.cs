@@ -7,7 +7,6 @@ using System.Web;
 using telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Entity;
-using telviRo.Entity.Utility;
 using telviRo.Model;
 using telviRo.Repository.Common;
 

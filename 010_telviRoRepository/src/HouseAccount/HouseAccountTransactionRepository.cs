@@ -1,16 +1,13 @@
 using telviRo.LicenseBase;
 using telviRo.Common;
-using telviRo.Common.Extension;
 using telviRo.Common.DB;
 using telviRo.Common.Enum;
 using telviRo.Entity;
 using telviRo.Repository.Services;
 using telviRo.Model;
 using telviRo.Repository.Common;
-using telviRo.Repository.Services.Interface;
 using telviRo.Repository.GlobalCache;
 using telviRo.Repository.Devices;
-using telviRo.Repository.Extension;
 using telviRo.Common.Helper;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json;

@@ -1,5 +1,5 @@
 using System.Web;
-using telviRo.Common.DB.MySqlORM;
+using static telviRo.Common.DB.MySqlORM;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;

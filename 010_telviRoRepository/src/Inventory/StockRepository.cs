@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 using telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Entity;
-using telviRo.Entity.Utility;
 using telviRo.Model;
 using telviRo.Repository.Common;
 using FreeSql.Internal.Model;

@@ -6,18 +6,12 @@ using FreeSql;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using telviRo.Common.Context;
-using telviRo.Common.DB.MySqlORM;
-using telviRo.Common.DB.Redis;
+using static telviRo.Common.DB.MySqlORM;
 using telviRo.Common.Helper;
-using telviRo.Common.Services;
-using telviRo.Common.TerminalConnection;
 using telviRo.Entity;
 using telviRo.Repository.Common;
-using telviRo.Repository.Menu.PluViewModel;
 using telviRo.Repository.Systems;
 using telviRo.Repository.Terminals;
-using telviRo.Terminals.Enums;
 using static System.Web.HttpUtility;
 
 namespace telviRo.Repository.Menu

@@ -1,4 +1,4 @@
-using telviRo.Common.DB.MySqlORM;
+using static telviRo.Common.DB.MySqlORM;
 using telviRo.Common.Helper;
 using telviRo.Model;
 using telviRo.Repository.Common;

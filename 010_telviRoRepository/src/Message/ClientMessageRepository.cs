@@ -3,11 +3,8 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 
-using telviRo.Common.SignalR;
-using telviRo.Common.SignalR.Enum;
 using telviRo.Repository.Common;
 using telviRo.Repository.Services;
-using telviRo.Repository.Stations;
 
 
 namespace telviRo.Repository.Message

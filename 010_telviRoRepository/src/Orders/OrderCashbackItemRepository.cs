@@ -6,7 +6,7 @@ using System.Web;
 using telviRo.Common.Helper;
 using telviRo.Model;
 using telviRo.Repository.Common;
-using telviRo.Common.DB;
+using DB = telviRo.Common.DB;
 using telviRo.Entity;
 using FreeSql;
 

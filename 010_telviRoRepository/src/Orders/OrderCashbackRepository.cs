@@ -7,7 +7,7 @@ using telviRo.Common.Helper;
 using telviRo.Model;
 using telviRo.Repository.Common;
 using telviRo.Repository.Services;
-using telviRo.Common.DB;
+using DB = telviRo.Common.DB;
 using telviRo.Entity;
 using FreeSql;
 

@@ -9,10 +9,8 @@ using telviRo.Model;
 using telviRo.Repository.Common;
 using telviRo.Common.DB;
 using telviRo.Common.Helper;
-using telviRo.Repository.Transactions;
 using telviRo.Repository.Services;
 using System.Web;
-using telviRo.Common.Property;
 
 namespace telviRo.Repository.Orders
 {

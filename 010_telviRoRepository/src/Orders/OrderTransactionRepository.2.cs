@@ -1,10 +1,8 @@
 using CSRedis;
 using FreeSql;
 using FreeSql.Extensions.QueryData;
-using Microsoft.AspNetCore.Http;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
-using SnowflakeIDGenerator;
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
@@ -17,26 +15,17 @@ using System.Threading.Tasks;
 using telviRo.Common;
 using telviRo.Common.DB;
 using telviRo.Common.Enum;
-using telviRo.Common.Model;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.Common;
-using telviRo.Repository.Common.HttpInvoker;
 using telviRo.Repository.GlobalCache;
 using telviRo.Repository.Services;
 using Flurl;
 using Flurl.Http;
 using telviRo.Common.Helper;
-using telviRo.Common.Enum.PMSEnums;
-using telviRo.Common.Enum.GMSEnum;
-using telviRo.Common.Enum.IntegrationEnums.EbtEnums;
-using telviRo.Printer;
 using MailKit.Search;
 using System.Net.Http.Json;
 using System.Net.Http;
-using telviRo.Common.Constant;
-using telviRo.Common.Enum.IntegrationEnums.ThirdParty;
-using telviRo.LicenseBase.ShareDataKeyConnection;
 
 namespace telviRo.Repository.Orders
 {
@@ -341,7 +330,7 @@ namespace telviRo.Repository.Orders
                 orderLists = MySqlORM.DB.GetRepository<OrderLists>().InsertOrUpdate(orderLists);
                 order = orderLists;
                 orderTransaction.OrderId = order.Id;
-                paymentService.CreatePayment();
+                paymentService.Execute();
             });
 
             #region 补充信息
@@ -423,7 +412,7 @@ namespace telviRo.Repository.Orders
                     }
                 }
 
-                orderTask = Task.Run(() => orderPayService.PrintReceipt(orderModel));
+                orderTask = Task.Run(() => new PrinterService(StationId).PrintReceipt(orderModel));
                 Task.Run(() => orderPayService.CoverTable(orderModel, this.license.LicenseType));
             }
 

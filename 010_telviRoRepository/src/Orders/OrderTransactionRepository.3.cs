@@ -6,7 +6,6 @@ using System.Linq;
 using telviRo.Common.DB;
 using telviRo.Common.Extensions;
 using telviRo.Common.Helper;
-using telviRo.Common.Serilog;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.Common;

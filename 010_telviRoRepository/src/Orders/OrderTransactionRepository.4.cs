@@ -1,14 +1,12 @@
 using CSRedis;
 using FreeSql;
-using SnowFlake;
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Linq.Expressions;
 using System.Threading.Tasks;
-using telviRo.Common.Base;
-using telviRo.Common.DB;
+using DB = telviRo.Common.DB;
 using telviRo.Common.Enum;
 using telviRo.Common.Helper;
 using telviRo.Entity;
@@ -16,7 +14,6 @@ using telviRo.Model;
 using telviRo.Repository.Common;
 using telviRo.Repository.GlobalCache;
 using telviRo.Repository.Services;
-using telviRo.Term.Common;
 
 namespace telviRo.Repository.Orders
 {
@@ -218,7 +215,7 @@ namespace telviRo.Repository.Orders
             #region 保存 Transactions
 
             var paymentService = new TransactionService(orderTransaction);
-            var order = new OrderLists();
+            var order = orderLists;
             DB.MySqlORM.DB.Transaction(() =>
             {
                 // 支付流程

@@ -17,16 +17,8 @@ using System.Security.Cryptography;
 
 namespace telviRo.Repository.Orders
 {
-    public class OrderTransactionRepository
+    public partial class OrderTransactionRepository
     {
-        private ResponseBuilder ResponseBuilder { get; set; }
-
-        public string Data { get; set; }
-        public string UserId { get; set; }
-        public string ShiftId { get; set; }
-        public string Router { get; set; }
-        public string StationId { get; set; }
-        protected TransactionService orderPayService { get; set; }
         public string Signature()
         {
             TransactionModel orderTransaction = SerializeData.DeserializeObject<TransactionModel>(Data);
@@ -212,9 +204,9 @@ namespace telviRo.Repository.Orders
                 }
 
 
-                Task.Run(() => orderPayService.SetKitchenData(defOrder));
+                Task.Run(() => new PrinterService(StationId).PrintKitchen(defOrder));
 
-                Task.Run(() => orderPayService.SetEmailData(defOrder));
+                Task.Run(() => new PrinterService(StationId).EmailReceipt(defOrder));
 
                 OrderService orderService = new OrderService();
                 orderService.LoyaltyRefund(defOrder);

@@ -4,24 +4,15 @@ using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
 using telviRo.Common;
-using telviRo.Common.DB;
+using DB = telviRo.Common.DB;
 using telviRo.Common.Helper;
-using telviRo.Common.TerminalTypes;
-using telviRo.Common.TransactionTypes;
-using telviRo.DemoData;
 using telviRo.Entity;
 using telviRo.LicenseBase;
 using telviRo.Model;
-using telviRo.Promotion;
-using telviRo.Promotion.Helper;
 using telviRo.Repository.Common;
 using telviRo.Repository.GlobalCache;
-using telviRo.Repository.GlobalCache.DataSigns;
-using telviRo.Repository.HardWare;
 using telviRo.Repository.Services;
 using telviRo.ShareData;
-using telviRo.Terminals.Abstracts;
-using telviRo.Terminals.Extensions;
 using static FreeSql.Internal.GlobalFilter;
 
 namespace telviRo.Repository.Orders

@@ -6,18 +6,12 @@ using telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;
-using telviRo.Model.Core.Devices.Promotions;
-using telviRo.Model.Core.OrderDevice;
-using telviRo.Model.Properties;
 using telviRo.Repository.Services;
 using telviRo.Repository.GlobalCache;
 using telviRo.Repository.Devices;
-using telviRo.Repository.RequestRepository;
-using telviRo.SnowflakeIDGenerator;
-using Promotion = telviRo.Promotions.Promotion;
+using SnowflakeID;
 using System.Threading.Tasks;
 using CSRedis;
-using telviRo.Terminals.Core;
 
 namespace telviRo.Repository.Orders
 {

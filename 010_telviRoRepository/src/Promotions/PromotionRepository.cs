@@ -4,13 +4,10 @@ using Newtonsoft.Json;
 using System.Collections.Specialized;
 using System.Web;
 using telviRo.Common.Helper;
-using telviRo.Common.RedisData;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.Common;
-using telviRo.Repository.Programs;
-using telviRo.Common.DB;
-using telviRo.Entity.Uploads;
+using DB = telviRo.Common.DB;
 using Pos.Entity;
 
 namespace telviRo.Repository.Promotions

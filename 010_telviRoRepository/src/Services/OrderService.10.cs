@@ -1,13 +1,11 @@
 using telviRo.Common;
-using telviRo.Common.Constants;
-using telviRo.Common.DB.MySqlORM;
+using static telviRo.Common.DB.MySqlORM;
 using telviRo.Common.Extensions;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Terminals;
 using telviRo.Repository.GlobalCache;
-using telviRo.Repository.Redis;
 using FreeSql.Internal;
 
 namespace telviRo.Repository.Services;

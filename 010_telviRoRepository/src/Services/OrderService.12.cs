@@ -10,19 +10,17 @@ using System.Runtime.CompilerServices;
 using System.Threading.Tasks;
 using telviRo.Common;
 using telviRo.Common.DB;
-using telviRo.Common.DB.CSRedisORM;
-using telviRo.Common.DB.MySqlORM;
+using static telviRo.Common.DB.MySqlORM;
 using telviRo.Common.Enum;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.GlobalCache;
 using telviRo.ShareData;
-using static telviRo.Model.AboutPapModel;
 
 namespace telviRo.Repository.Services
 {
-    public class OrderService
+    public partial class OrderService
     {
         /// <summary>
         /// 折扣订单 
@@ -173,7 +171,7 @@ namespace telviRo.Repository.Services
 
                 foreach (var promo in orderModel.Order.Customer.LoyaltyPromotions)
                 {
-                    switch ((Common.Enum.LoyaltyEnum.PromotionType)promo.Type)
+                    switch ((LoyaltyEnum.PromotionType)promo.Type)
                     {
                         case LoyaltyEnum.PromotionType.DISCOUNT:
                             decimal percentage = HelperFunctions.IsPercentage(promo.Data) ? HelperFunctions.GetNum(promo.Data, '%') : Convert.ToDecimal(promo.Data);
@@ -220,7 +218,7 @@ namespace telviRo.Repository.Services
             {
                 //拆分订单的item
                 SplitPromotionItems(orderModel);
-                string promotionList = DB_SYNC.Get("promotion_items_" + orderModel.RedisId);
+                string promotionList = CSRedisORM.DB_SYNC.Get("promotion_items_" + orderModel.RedisId);
                 List<OrderItemModel> itemLists = JsonConvert.DeserializeObject<List<OrderItemModel>>(promotionList);
 
 
@@ -287,7 +285,7 @@ namespace telviRo.Repository.Services
                 Task.Run(() =>
                 {
                     string redisId = orderModel.RedisId;
-                    DB_SYNC.DelAsync("promotion_items_" + redisId);
+                    CSRedisORM.DB_SYNC.DelAsync("promotion_items_" + redisId);
                 });
                 return orderModel;
             }
@@ -443,8 +441,8 @@ namespace telviRo.Repository.Services
             orderModel.Order.Items = itemLists;
 
             string promotionSessionId = orderModel.RedisId;
-            DB_SYNC.Set("promotion_items_" + promotionSessionId, itemLists);
-            DB_SYNC.Expire("promotion_items_" + promotionSessionId, TimeSpan.FromDays(1));
+            CSRedisORM.DB_SYNC.Set("promotion_items_" + promotionSessionId, itemLists);
+            CSRedisORM.DB_SYNC.Expire("promotion_items_" + promotionSessionId, TimeSpan.FromDays(1));
 
             return promotionSessionId;
         }
@@ -491,7 +489,7 @@ namespace telviRo.Repository.Services
             {
                 //拆分订单的item
                 SplitPromotionItems(orderModel);
-                string promotionList = DB_SYNC.Get("promotion_items_" + orderModel.RedisId);
+                string promotionList = CSRedisORM.DB_SYNC.Get("promotion_items_" + orderModel.RedisId);
                 List<OrderItemModel> itemLists = JsonConvert.DeserializeObject<List<OrderItemModel>>(promotionList);
 
 
@@ -558,7 +556,7 @@ namespace telviRo.Repository.Services
                 Task.Run(() =>
                 {
                     string redisId = orderModel.RedisId;
-                    DB_SYNC.DelAsync("promotion_items_" + redisId);
+                    CSRedisORM.DB_SYNC.DelAsync("promotion_items_" + redisId);
                 });
                 return orderModel;
             }

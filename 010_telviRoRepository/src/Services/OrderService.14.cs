@@ -4,17 +4,12 @@ using System;
 using System.IO;
 using System.Linq;
 using telviRo.Common;
-using telviRo.Common.Cache;
 using telviRo.Common.DB;
 using telviRo.Common.Enum;
 using telviRo.Common.Helper;
-using telviRo.Common.Notification;
-using telviRo.Common.Notification.Log;
-using telviRo.Common.Notification.Print;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.Common;
-using telviRo.Repository.Common.NetCore;
 using telviRo.ShareData;
 using static telviRo.Common.Enum.TransactionEnum;
 
@@ -22,6 +17,9 @@ namespace telviRo.Repository.Services
 {
     public partial class OrderService
     {
+        private Transactions orderTransactions;
+        private bool HasPaymentError { get; set; }
+
         /// <summary>
         /// 处理订单退款
         /// </summary>

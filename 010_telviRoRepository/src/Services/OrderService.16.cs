@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using SnowflakeIDGenerator;
 using telviRo.Common;
 using telviRo.Common.DB;
 using telviRo.Entity;

@@ -11,17 +11,13 @@ using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using telviRo.Common;
-using telviRo.Common.DB;
+using DB = telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;
-using telviRo.Model.JsonModel;
-using telviRo.Printer;
-using telviRo.Repository.Core;
 using telviRo.Repository.GlobalCache;
 using telviRo.RazorTemplate;
 using telviRo.ShareData;
-using telviRo.Terminals.Enums;
 
 namespace telviRo.Repository.Services;
 

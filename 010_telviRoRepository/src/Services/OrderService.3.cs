@@ -9,8 +9,8 @@ using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.GlobalCache;
 using telviRo.ShareData;
-using DB = telviRo.Common.DB.MySqlORM.DB;
-using RedisDB = telviRo.Common.DB.CSRedisORM.DB;
+using static telviRo.Common.DB.MySqlORM;
+using RedisDB = telviRo.Common.DB.CSRedisORM;
 
 namespace telviRo.Repository.Services
 {
@@ -18,11 +18,11 @@ namespace telviRo.Repository.Services
     {
         public OrderModel AddItemByBarcode(OrderModel data) //订单数据(保证数据完整)
         {
-            if (!RedisDB.Exists(data.RedisId)) return data;
+            if (!RedisDB.DB.Exists(data.RedisId)) return data;
 
             string redisKey = data.RedisId;
 
-            string prevData = RedisDB.Get(data.RedisId);
+            string prevData = RedisDB.DB.Get(data.RedisId);
 
             OrderModel order = SerializeData.DeserializeObject<OrderModel>(prevData);
 
@@ -233,8 +233,8 @@ namespace telviRo.Repository.Services
             if (order.Order != null && order.Order.Items != null && order.Order.Items.Any())
                 order = CalculateOrder(order); //计算每个orderItem总价
 
-            RedisDB.Set(redisKey, order);
-            RedisDB.Expire(redisKey, TimeSpan.FromDays(ParameterCache.RedisOrderSaveDays));
+            RedisDB.DB.Set(redisKey, order);
+            RedisDB.DB.Expire(redisKey, TimeSpan.FromDays(ParameterCache.RedisOrderSaveDays));
 
             return order;
         }

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using telviRo.Common;
-using telviRo.Common.DB;
+using DB = telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;
@@ -158,7 +158,7 @@ public OrderModel AddItemBySkuId(OrderModel data) {
                         CategoryId = menuCategory.Id,
                         ItemId = menuItem.Id,
                         BottleDepositName = menuItem.BottleDepositList == null ? null : menuItem.BottleDepositList.Name,
-                        BottleDeposit = menuItem.BottleDepositList == null ? null : menuItem.BottleDepositList.Value,
+                        BottleDeposit = menuItem.BottleDepositList == null ? 0 : menuItem.BottleDepositList.Value,
                         IsCheckId = menuItem.IsCheckId,
                         IsDiscountable = menuItem.IsDiscountable,
                         IsEbt = item.IsCustomEbt == 1 ? item.IsEbt : menuItem.IsEbt,

@@ -6,15 +6,12 @@ using telviRo.Entity;
 using telviRo.Model;
 using SnowflakeID;
 using telviRo.Common.Helper;
-using Common.Helper;
 using System.IO;
 using CSRedis;
 using telviRo.Repository.GlobalCache;
 using FreeSql.Internal;
 using Newtonsoft.Json;
-using telviRo.Repository.Model;
 using Flurl.Http;
-using telviRo.Common.PrintTicket;
 using telviRo.ShareData;
 
 namespace telviRo.Repository.Services

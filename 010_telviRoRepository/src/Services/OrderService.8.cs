@@ -2,17 +2,14 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using MySqlDB = telviRo.Common.DB.MySqlORM.DB;
-using telviRo.Common.Models;
+using MySqlDB = telviRo.Common.DB.MySqlORM;
 using telviRo.Model;
 using telviRo.Common.Helper;
-using DB = telviRo.Common.DB.CSRedisORM.DB;
+using static telviRo.Common.DB.CSRedisORM;
 using CSRedis;
-using telviRo.Entity.StoreData;
 using telviRo.Repository.GlobalCache;
 using telviRo.Entity.Model;
 using telviRo.Entity;
-using telviRo.Common.SnowflakeIds;
 
 namespace telviRo.Repository.Services
 {
@@ -71,7 +68,7 @@ namespace telviRo.Repository.Services
                     foreach (var d in deleteitems)
                     {
                         if (!string.IsNullOrEmpty(d.Id))
-                            MySqlDB.Delete<OrderItems>(d.Id).ExecuteAffrows();
+                            MySqlDB.DB.Delete<OrderItems>(d.Id).ExecuteAffrows();
                         orderModel.Order.ExchangeItems.Remove(d);
                     }
                 }
@@ -123,7 +120,7 @@ namespace telviRo.Repository.Services
                     foreach (var d in deleteitems)
                     {
                         if (!string.IsNullOrEmpty(d.Id))
-                            MySqlDB.Delete<OrderItems>(d.Id).ExecuteAffrows();
+                            MySqlDB.DB.Delete<OrderItems>(d.Id).ExecuteAffrows();
                         orderModel.Order.Items.Remove(d);
                     }
                 }
@@ -169,7 +166,7 @@ namespace telviRo.Repository.Services
                     foreach (var d in deleteditems)
                     {
                         if (!string.IsNullOrEmpty(d.Id))
-                            MySqlDB.Delete<LotteryTransactions>(d.Id).ExecuteAffrows();
+                            MySqlDB.DB.Delete<LotteryTransactions>(d.Id).ExecuteAffrows();
                         orderModel.Order.Lotteries.Remove(d);
                     }
                 }
@@ -237,7 +234,7 @@ namespace telviRo.Repository.Services
                     foreach (var d in deleteitems)
                     {
                         if (!string.IsNullOrEmpty(d.Id))
-                            MySqlDB.Delete<OrderItems>(d.Id).ExecuteAffrows();
+                            MySqlDB.DB.Delete<OrderItems>(d.Id).ExecuteAffrows();
                         orderModel.Order.Items.Remove(d);
                     }
                 }
@@ -285,7 +282,7 @@ namespace telviRo.Repository.Services
                     foreach (var d in deleteditems)
                     {
                         if (!string.IsNullOrEmpty(d.Id))
-                            MySqlDB.Delete<LotteryTransactions>(d.Id).ExecuteAffrows();
+                            MySqlDB.DB.Delete<LotteryTransactions>(d.Id).ExecuteAffrows();
                         orderModel.Order.Lotteries.Remove(d);
                     }
                 }
@@ -340,7 +337,7 @@ namespace telviRo.Repository.Services
                     foreach (var d in deleteitems)
                     {
                         if (!string.IsNullOrEmpty(d.Id))
-                            MySqlDB.Delete<OrderItems>(d.Id).ExecuteAffrows();
+                            MySqlDB.DB.Delete<OrderItems>(d.Id).ExecuteAffrows();
                         orderModel.Order.Items.Remove(d);
                     }
                 }
@@ -367,13 +364,13 @@ namespace telviRo.Repository.Services
                 //退回订单，更新原主订单的备注和状态
                 orderModel.Id = null;
                 orderModel.RedisId = null;
-                MySqlDB.Update<OrderLists>().Set(o => o.Notes == orderModel.Order.Notes).Set(o => o.Status == -1).Where(o => o.Id == orderModel.Order.Id).ExecuteAffrows();
+                MySqlDB.DB.Update<OrderLists>().Set(o => o.Notes == orderModel.Order.Notes).Set(o => o.Status == -1).Where(o => o.Id == orderModel.Order.Id).ExecuteAffrows();
                 //修改兑换明细订单状态
-                MySqlDB.Update<OrderExchangeItems>().Set(o => o.Status == -1).Where(o => o.OrderId == orderModel.Order.Id).ExecuteAffrows();
+                MySqlDB.DB.Update<OrderExchangeItems>().Set(o => o.Status == -1).Where(o => o.OrderId == orderModel.Order.Id).ExecuteAffrows();
                 //修改抽奖序号状态
-                MySqlDB.Update<LotteryTransactions>().Set(o => o.Status == -1).Where(o => o.OrderId == orderModel.Order.Id).ExecuteAffrows();
+                MySqlDB.DB.Update<LotteryTransactions>().Set(o => o.Status == -1).Where(o => o.OrderId == orderModel.Order.Id).ExecuteAffrows();
                 //删除单品税表
-                MySqlDB.Delete<telviRo.Entity.OrderItemTax>().Where(i => i.OrderId == orderModel.Order.Id).ExecuteAffrows();
+                MySqlDB.DB.Delete<telviRo.Entity.OrderItemTax>().Where(i => i.OrderId == orderModel.Order.Id).ExecuteAffrows();
                 orderModel.Order.Status = -1;
 
 
@@ -463,7 +460,7 @@ namespace telviRo.Repository.Services
                 MenuItems menu = null;
                 if (attr != null && attr.Status == 1)
                 {
-                    menu = MySqlDB
+                    menu = MySqlDB.DB
                         .Select<MenuItems>().Where(p => p.UPC == result.UPC)
                         .IncludeMany(p => p.Languages)
                         .IncludeMany(c => c.Categories)
@@ -471,7 +468,7 @@ namespace telviRo.Repository.Services
                 }
                 else
                 {
-                    menu = MySqlDB
+                    menu = MySqlDB.DB
                         .Select<MenuItems>().Where(p => p.UPC == result.UPC)
                         .IncludeMany(p => p.Languages)
                         .ToOne();
@@ -486,8 +483,8 @@ namespace telviRo.Repository.Services
                     if (menu != null)
                     {
                         if (!string.IsNullOrEmpty(menu.BottleDepositId))
-                            menu.BottleDepositList = MySqlDB.Select<SettingBottleDeposit>(menu.BottleDepositId).ToOne();
-                        var category = MySqlDB.Select<MenuCategoriesToItems>().Where(c => c.ItemId == menu.Id).Include(c => c.ItemCategory).ToOne();
+                            menu.BottleDepositList = MySqlDB.DB.Select<SettingBottleDeposit>(menu.BottleDepositId).ToOne();
+                        var category = MySqlDB.DB.Select<MenuCategoriesToItems>().Where(c => c.ItemId == menu.Id).Include(c => c.ItemCategory).ToOne();
                         menu.CategoryId = category.ItemCategory.Id;
                         menu.DepartmentId = category.ItemCategory.DepartmentId;
                     }
@@ -498,7 +495,7 @@ namespace telviRo.Repository.Services
                     SettingBarcodeDepartmentModel tax = taxes.Where(d => d.DeptId == result.Department).FirstOrDefault();
                     if (tax != null)
                     {
-                        result.Taxes = MySqlDB.Select<SettingTax>().Where(d => d.Id == tax.TaxId).ToList();
+                        result.Taxes = MySqlDB.DB.Select<SettingTax>().Where(d => d.Id == tax.TaxId).ToList();
                     }
                 }
                 return result;

@@ -540,7 +540,7 @@ namespace telviRo.Repository.Services
                         loyaltyPointsLog.TransId = orderModel.OrderTransaction.Id;
                         MySqlDB.DB.Transaction(() =>
                         {
-                            ProcessingLog(loyaltyPointsLog);
+                            new LoyaltyService().ProcessingLog(loyaltyPointsLog);
                         });
                     }
                     RenewLevel(orderModel);
@@ -580,10 +580,10 @@ namespace telviRo.Repository.Services
                                 loyaltyLog.Point = 0;
                                 loyaltyLog.TransId = transaction.Id;
                                 loyaltyLog.Status = 1;
-                                var r = ProcessingDraftLog(loyaltyLog);
+                                var r = loyaltyService.ProcessingDraftLog(loyaltyLog);
                                 if (r.Result == ResultTypes.Fail) throw new Exception(r.Message);
                                 var loyaltyPointsLog = (LoyaltyPointsLogs)r.ReturnData;
-                                r = CalculateDraftLog(loyaltyPointsLog);
+                                r = loyaltyService.CalculateDraftLog(loyaltyPointsLog);
                                 if (r.Result == ResultTypes.Fail) throw new Exception(r.Message);
                                 if (r.ReturnData != null)
                                 {

@@ -1,4 +1,4 @@
-using telviRo.Common.DB;
+using DB = telviRo.Common.DB;
 using CSRedis;
 using System.Linq.Expressions;
 using telviRo.Common.Helper;
@@ -16,7 +16,6 @@ namespace telviRo.Repository.Services;
 /// </summary>
 public partial class OrderService
 {
-    private sbyte CalculateType { get; set; }
     public OrderRefundRepository.SendMSG SendWSMessage { get; set; }
     ResponseBuilder ResponseBuilder { get; set; }
 

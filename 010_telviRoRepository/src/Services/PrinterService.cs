@@ -1,6 +1,5 @@
 using telviRo.Common;
 using telviRo.Common.Enum;
-using telviRo.Common.ThridParty.FreeSqlExtensions;
 using telviRo.Entity;
 using telviRo.Model;
 using System.Drawing;
@@ -12,11 +11,10 @@ using telviRo.ShareData;
 using telviRo.Common.Extensions;
 using telviRo.Common.Helper;
 using telviRo.melraViaPrinter.UsbPrinter;
-using telviRo.Entity.Enum;
-using Entity=telviRo.Common.ThridParty.Entity;
 using telviRo.Entity.Model;
 using System.Drawing.Imaging;
 using System.IO.Compression;
+using DB = telviRo.Common.DB;
 
 namespace telviRo.Repository.Services
 {

@@ -11,19 +11,15 @@ using telviRo.Common.Enum;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;
-using telviRo.Model.Protocol.Receive;
 using telviRo.Model.Terminal;
 using telviRo.Repository.Common;
 using telviRo.Repository.GlobalCache;
-using telviRo.Repository.PayComponent;
 using telviRo.ShareData;
 using telviRo.Terminals;
-using telviRo.Terminals.CustomExtensions;
-using telviRo.Terminals.Interface;
 
 namespace telviRo.Repository.Services
 {
-    public class TransactionService
+    public partial class TransactionService
     {
         public TransactionModel Transaction { get; set; }
         public string OrderId { get; set; }

@@ -2,7 +2,7 @@
 
 using FreeSql;
 using telviRo.Entity;
-using telviRo.Common.DB;
+using DB = telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Repository.Common;
 using telviRo.Model;

@@ -1,7 +1,7 @@
 #region Namespaces
 
 using Newtonsoft.Json;
-using telviRo.Common.DB;
+using DB = telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;

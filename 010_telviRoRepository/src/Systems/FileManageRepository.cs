@@ -1,6 +1,5 @@
 using System.Security.AccessControl;
 using System.IO.Compression;
-using SnowflakeIDGenerator;
 using System.Linq;
 using FreeSql;
 using System;

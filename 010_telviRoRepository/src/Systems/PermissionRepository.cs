@@ -1,5 +1,4 @@
 using telviRo.Common.DB;
-using telviRo.Common.Extension;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;

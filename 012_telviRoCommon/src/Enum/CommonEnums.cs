@@ -22,4 +22,124 @@ namespace telviRo.Common
         CashPayout = 1,
         SafeDrop = 4
     }
+
+    /// <summary>
+    /// order_lists.status
+    /// </summary>
+    public enum OrderStatus
+    {
+        Draft = 1
+    }
+
+    /// <summary>
+    /// order_lists.status (as OrderEnum.OrderStatus)
+    /// </summary>
+    public enum OrderStatusEnum
+    {
+        PAID = 1
+    }
+
+    /// <summary>
+    /// order_lists.is_collected
+    /// </summary>
+    public enum IsCollected
+    {
+        NOT = 0
+    }
+
+    /// <summary>
+    /// order_items.status 1输出/0不显示
+    /// </summary>
+    public enum OrderItemStatusEnums
+    {
+        NotConfirmed = 1
+    }
+
+    /// <summary>
+    /// order_items.item_type
+    /// </summary>
+    public enum ItemType
+    {
+        Lottery = 7,
+        ScratchOff = 8,
+        MoneyOrderFee = 9
+    }
+
+    /// <summary>
+    /// order_items.is_tax_free: 0 取分类/设置的默认值
+    /// </summary>
+    public enum ItemModifyScope
+    {
+        UseDefault = 0
+    }
+
+    /// <summary>
+    /// order_items.is_tax_free
+    /// </summary>
+    public enum TaxFreeEnums
+    {
+        TaxFree = 1
+    }
+
+    /// <summary>
+    /// lottery_transactions.status
+    /// </summary>
+    public enum LotteryStatus
+    {
+        Confirmed = 1
+    }
+
+    /// <summary>
+    /// transactions.trans_type
+    /// </summary>
+    public enum TransactionTypeEnums
+    {
+        Payment = 1
+    }
+
+    /// <summary>
+    /// setting_parameters IsItemPriceWithCdp (0: 价格不含CDP, 1: 价格含CDP)
+    /// </summary>
+    public enum CdpType
+    {
+        ExcludeCdp = 0,
+        IncludeCdp = 1
+    }
+
+    /// <summary>
+    /// 退款方式 (1: 原支付退回, 2: 退为 Credit)
+    /// </summary>
+    public enum OrderRefundType
+    {
+        OriginalPayment = 1,
+        ToCredit = 2
+    }
+
+    public static class LogType
+    {
+        /// <summary>
+        /// loyalty_credits_logs.type 【1：增加 2：退回 0：减】
+        /// </summary>
+        public enum AccMgmtType
+        {
+            Refund = 2
+        }
+    }
+
+    /// <summary>
+    /// loyalty_points_logs.status, loyalty_credits_logs.status
+    /// </summary>
+    public enum StatusType
+    {
+        Voided = -1,
+        Settled = 1
+    }
+
+    /// <summary>
+    /// ResponseBuilder.Success 的 code
+    /// </summary>
+    public static class ReplyEnum
+    {
+        public const int Success = 0;
+    }
 }

@@ -34,7 +34,7 @@ namespace telviRo.Core.Reports.Board
             {
                 IsLogin = false;
                 // 初始化登录账户
-                if (DB.MySqlORM.DB.Queryable<UserAccessTokens>().Where(tk => tk.TokenableId == Request.UserId).Any())
+                if (Common.DB.MySqlORM.DB.Queryable<UserAccessTokens>().Where(tk => tk.TokenableId == Request.UserId).Any())
                 {
                     IsLogin = true;
                 }

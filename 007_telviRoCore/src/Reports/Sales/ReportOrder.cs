@@ -2,12 +2,10 @@ using FreeSql;
 
 using telviRo.Common.DB;
 using telviRo.Entity;
-using telviRo.LicenseService;
 using telviRo.Model;
 using telviRo.Repository.Common;
 using telviRo.Repository.Reports.Sales;
 using telviRo.ShareData;
-using telviRo.Common.Helpers;
 using System;
 using System.Linq;
 

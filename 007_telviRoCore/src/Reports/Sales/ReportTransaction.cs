@@ -2,7 +2,6 @@ using FreeSql;
 
 using telviRo.Common.DB;
 using telviRo.Entity;
-using telviRo.LicenseService;
 using telviRo.Model;
 using telviRo.Repository.Common;
 using telviRo.Repository.Reports.Sales;

@@ -81,6 +81,22 @@ namespace telviRo.Repository.Reports.Inventory
             return ResponseBuilder.WithRouter(Router).Success(data);
         }
 
+        public string GetStockByMonth()
+        {
+            var query = HttpUtility.ParseQueryString(Parameters ?? string.Empty);
+            var itemId = query.Get("itemId") ?? string.Empty;
+            string sql = @"SELECT 
+                YEAR(created_at) AS Year,
+                MONTH(created_at) AS Month,
+                COUNT(*) AS Count,
+				SUM(total) AS Amount
+            FROM order_items WHERE item_id = @itemId
+            GROUP BY Year, Month
+			ORDER BY Year DESC , Month DESC";
+            var data = MySqlORM.DB.Ado.Query<dynamic>(sql, new { itemId });
+            return ResponseBuilder.WithRouter(Router).Success(data);
+        }
+
         public string GetInventorySummary()
         {
             DynamicFilterInfo? filter = null;

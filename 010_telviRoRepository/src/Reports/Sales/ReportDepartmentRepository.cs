@@ -5,7 +5,7 @@ using System.Web;
 using FreeSql;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json;
-using telviRo.Common.DB.MySqlORM;
+using telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;

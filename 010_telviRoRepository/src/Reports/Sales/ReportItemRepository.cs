@@ -7,7 +7,7 @@ using FreeSql;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using telviRo.Common.DB.MySqlORM;
+using telviRo.Common.DB;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.Common;
@@ -87,6 +87,64 @@ namespace telviRo.Repository.Reports.Sales
                 .WithRouter(Router)
                 .Success(groups, "");
             return response;
+        }
+
+        public string GetItemsSales()
+        {
+            var items = GetItemInfos();
+            return ResponseBuilder
+                .WithRouter(Router)
+                .WithTotal(items.Count)
+                .Success(items, "");
+        }
+
+        public string GetItemsRanking()
+        {
+            var items = GetItemInfos().OrderByDescending(t => t.Quantity).ThenByDescending(t => t.Total).ToList();
+            return ResponseBuilder
+                .WithRouter(Router)
+                .WithTotal(items.Count)
+                .Success(items, "");
+        }
+
+        private List<OrderItemInfo> GetItemInfos()
+        {
+            DynamicFilterInfo filter = null;
+            var nvc = HttpUtility.ParseQueryString(Parameters ?? string.Empty);
+            string filterQry = nvc.Get("filter");
+
+            if (filterQry != null)
+                filter = JsonConvert.DeserializeObject<DynamicFilterInfo>(filterQry);
+
+            var itemsQuery = MySqlORM.DB.Select<OrderItems>();
+            var refundsQuery = MySqlORM.DB.Select<OrderItemRefunds>();
+
+            if (filter != null && filter.Filters.Count > 0)
+            {
+                itemsQuery.WhereDynamicFilter(filter);
+                refundsQuery.WhereDynamicFilter(filter);
+            }
+
+            var items = itemsQuery.ToList();
+            var refunds = refundsQuery.ToList();
+            var categories = MySqlORM.DB.Select<MenuCategories>().ToList();
+
+            return items.GroupBy(t => new { t.ItemId, t.SkuCode })
+                .Select(g => new OrderItemInfo
+                {
+                    ItemId = g.Key.ItemId,
+                    Name = g.First().Name,
+                    SkuCode = g.Key.SkuCode,
+                    Barcode = g.First().Barcode,
+                    Category = categories.FirstOrDefault(c => c.Id == g.First().CategoryId),
+                    Total = g.Sum(t => t.Total),
+                    Tax = g.Sum(t => t.Tax),
+                    Quantity = g.Sum(t => t.Quantity),
+                    Discount = g.Sum(t => t.Discount),
+                    RefundAmount = refunds.Where(r => r.ItemId == g.Key.ItemId).Sum(r => r.Amount),
+                    RefundQuantity = refunds.Where(r => r.ItemId == g.Key.ItemId).Sum(r => r.Quantity)
+                })
+                .ToList();
         }
 
         /// <summary>

@@ -6,8 +6,6 @@ using Newtonsoft.Json.Linq;
 
 using telviRo.Common;
 using telviRo.Common.DB;
-using telviRo.Common.CacheManager;
-using telviRo.Common.Log;
 using telviRo.Common.Helper;
 using telviRo.Common.Enum;
 
@@ -15,7 +13,6 @@ using telviRo.Entity;
 using System.Linq.Expressions;
 using telviRo.Repository.Common;
 using telviRo.Repository.GlobalCache;
-using telviRo.Repository.Procedures;
 using telviRo.Repository.Services;
 
 namespace telviRo.Repository.Reports.Sales

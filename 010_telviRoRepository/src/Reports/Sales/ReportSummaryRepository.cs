@@ -1,15 +1,12 @@
 using FreeSql.DataAnnotations;
 using FreeSql.Internal.Model;
 using Newtonsoft.Json;
-using telviRo.Common.DB;
+using DB = telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Repository.Common;
-using telviRo.Repository.Stations;
 using System.Text.Json.Nodes;
 using System.Web;
-using telviRo.Repository.Reports.Tax;
-using telviRo.Repository.Common.AccessLog;
 using JsonConvert = Newtonsoft.Json.JsonConvert;
 using telviRo.Model;
 using FreeSql;

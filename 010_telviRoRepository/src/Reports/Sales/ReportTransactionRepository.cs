@@ -7,6 +7,7 @@ using FreeSql.Internal.Model;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using DB = telviRo.Common.DB;
+using telviRo.Common.Enum;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.Common;

@@ -1,0 +1,172 @@
+using telviRo.Common.DB;
+using telviRo.Entity;
+using telviRo.Model;
+using telviRo.Repository.Common;
+using telviRo.Repository.Board;
+
+namespace telviRo.Core.Board
+{
+    public class Shift
+    {
+        private ShiftRepository? Repository { get; set; }
+        private bool IsLogin { get; set; }
+        public int UserId { get; set; }
+        public int Code { get; set; }
+        public string? Message { get; set; }
+        private ResponseBuilder ResponseBuilder { get; set; }
+
+        private RequestModel Request { get; set; }
+
+        public Shift(RequestModel _request)
+        {
+            this.Request = _request;
+            this.ResponseBuilder = new ResponseBuilder();
+            try
+            {
+                IsLogin = false;
+                if (MySqlORM.DB.Queryable<UserAccessTokens>().Where(tk => tk.TokenableId == Request.UserId).Any())
+                {
+                    IsLogin = true;
+                }
+                this.Repository = new ShiftRepository(Request) { IsLogin = this.IsLogin };
+            }
+            catch (Exception ex)
+            {
+                this.Message = ex.Message;
+                this.Code = 1000001;
+            }
+        }
+
+        public string GetOne(string id)
+        {
+            try
+            {
+                return this.Repository?.GetOne(id) ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        public string GetAll(string? param = null)
+        {
+            try
+            {
+                return this.Repository?.GetAll() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        public string Create(string? param = null)
+        {
+            try
+            {
+                return this.Repository?.Create() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        public string Update(string? param = null)
+        {
+            try
+            {
+                return this.Repository?.Update() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        public string UpdateOrCreate(string? param = null)
+        {
+            try
+            {
+                return this.Repository?.UpdateOrCreate() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        public string Remove(string id)
+        {
+            try
+            {
+                return this.Repository?.Remove(id) ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        public string ShiftStatus(string? param = null)
+        {
+            try
+            {
+                return this.Repository?.ShiftStatus() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        public string ShiftIn(string? param = null)
+        {
+            try
+            {
+                return this.Repository?.ShiftIn() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        public string ShiftOut(string? param = null)
+        {
+            try
+            {
+                return this.Repository?.ShiftOut() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        public string Print(string? param = null)
+        {
+            try
+            {
+                return this.Repository?.Print() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+
+        public string CheckShift(string? param = null)
+        {
+            try
+            {
+                return this.Repository?.CheckShift() ?? string.Empty;
+            }
+            catch (Exception ex)
+            {
+                return ResponseBuilder.WithRouter(this.Request.Router).Error(ex.Message);
+            }
+        }
+    }
+}

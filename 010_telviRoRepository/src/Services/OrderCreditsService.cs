@@ -1,0 +1,10 @@
+namespace telviRo.Repository.Services
+{
+    public class OrderCreditsService
+    {
+        public enum Status
+        {
+            Inactive = 0
+        }
+    }
+}

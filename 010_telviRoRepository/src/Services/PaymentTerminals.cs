@@ -1,0 +1,6 @@
+namespace telviRo.Repository.Services
+{
+    public class PaymentTerminals
+    {
+    }
+}
