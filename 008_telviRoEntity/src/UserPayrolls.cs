@@ -31,7 +31,7 @@ namespace telviRo.Entity
         [Column(Name = "user_id", DbType = "varchar(45)")] public string UserId { get; set; }
 
         [JsonProperty]
-        [Column(Name = "detail")] public string Detail { get; set; }
+        [Column(Name = "detail", DbType = "text")] public string Detail { get; set; }
 
         [JsonProperty]
         [Column(Name = "created_at", ServerTime = DateTimeKind.Local, CanUpdate = false, DbType = "timestamp")] public DateTime CreatedAt { get; set; }

@@ -163,6 +163,8 @@ namespace telviRo.Repository.Setting
                             .Set(m => m.IsDefault, flag)
                             .ExecuteAffrows();
             }
+            GlobalCache.Tax.Taxes = MySqlORM.DB.Select<SettingTax>().ToList();
+            GlobalCache.Tax.DefaultTax = GlobalCache.Tax.Taxes.Where(x => x.IsDefault == 1).FirstOrDefault();
             string resp = ResponseBuilder.WithRouter(Router)
                                         .Success(true);
             return resp;

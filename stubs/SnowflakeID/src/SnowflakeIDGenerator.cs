@@ -9,6 +9,8 @@ namespace SnowflakeID
         private static readonly DateTime Epoch = new DateTime(2020, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         private static readonly ConcurrentDictionary<ulong, State> States = new ConcurrentDictionary<ulong, State>();
 
+        private static ulong lastMachineId;
+
         private readonly ulong machineId;
         private readonly State state;
 
@@ -21,6 +23,7 @@ namespace SnowflakeID
         public SnowflakeIDGenerator(ulong machineId)
         {
             this.machineId = machineId & 0x3FF;
+            lastMachineId = this.machineId;
             state = States.GetOrAdd(this.machineId, _ => new State());
         }
 
@@ -43,6 +46,8 @@ namespace SnowflakeID
                 return ((ulong)time << 22) | (machineId << 12) | state.Sequence;
             }
         }
+
+        public static ulong Id => GetCode(lastMachineId);
 
         public static ulong GetCode(ulong machineId)
         {
