@@ -42,6 +42,11 @@ namespace telviRo.Model
         public OrderListModel Order { get; set; }
 
         /// <summary>
+        /// 当前订单所在班次
+        /// </summary>
+        public string ShiftId { get; set; }
+
+        /// <summary>
         /// 出票机交易Entity
         /// </summary>
         public LotteryTransactions LotteryTransactions { get; set; }

@@ -138,6 +138,8 @@ namespace telviRo.Entity
         public string StationId { get; set; }
         [JsonProperty, Column(Name = "shift_id", DbType = "varchar(45)")]
         public string ShiftId { get; set; }
+        [JsonProperty, Column(Name = "merchant_id", DbType = "varchar(45)")]
+        public string MerchantId { get; set; }
         [JsonProperty, Column(Name = "status", DbType = "tinyint")]
         public sbyte? Status { get; set; }
         [JsonProperty, Column(Name = "subtotal")]

@@ -135,7 +135,7 @@ namespace telviRo.Entity
 
         [JsonProperty]
         [Column(Name = "status", DbType = "tinyint")]
-        public sbyte? Status { get; set; }
+        public sbyte? Status { get; set; } = 1;
 
         [JsonProperty]
         [Column(Name = "is_merge_pay", DbType = "tinyint")]
@@ -186,7 +186,7 @@ namespace telviRo.Entity
         public string SignatureId { get; set; }
 
         [JsonProperty]
-        [Column(Name = "transaction_response", DbType = "varchar(45)")]
+        [Column(Name = "transaction_response", DbType = "text")]
         public string TransactionResponse { get; set; }
 
         [JsonProperty]
@@ -251,6 +251,7 @@ namespace telviRo.Entity
 
         [JsonProperty]
         [Column(IsIgnore = true)]
+        [Navigate(nameof(SignatureId))]
         public TransactionSignatures SignatureData { get; set; }
 
         [JsonProperty]

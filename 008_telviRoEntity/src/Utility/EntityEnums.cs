@@ -16,6 +16,7 @@ namespace telviRo.Entity
     {
         public const int NoPaidYet = 0;
         public const int Completed = 1;
+        public const int Paid = 1;
     }
 
     /// <summary>

@@ -15,6 +15,7 @@ using System.Threading.Tasks;
 using telviRo.Common;
 using telviRo.Common.DB;
 using telviRo.Common.Enum;
+using static telviRo.Common.Enum.TransactionEnum;
 using telviRo.Entity;
 using telviRo.Model;
 using telviRo.Repository.Common;
@@ -325,10 +326,11 @@ namespace telviRo.Repository.Orders
             MySqlORM.DB.Transaction(() =>
             {
                 //修改订单信息
-                orderLists.MerchantId = App.MerchantId;
+                orderLists.MerchantId = ShareData.SharedCache.PlatformStoreMid;
                 orderModel.ShiftId = ShiftId;
                 orderLists = MySqlORM.DB.GetRepository<OrderLists>().InsertOrUpdate(orderLists);
                 order = orderLists;
+                orderModel.Order.Id = order.Id;
                 orderTransaction.OrderId = order.Id;
                 paymentService.Execute();
             });

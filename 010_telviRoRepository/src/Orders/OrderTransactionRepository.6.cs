@@ -3,6 +3,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using telviRo.Common;
 using telviRo.Common.DB;
 using telviRo.Common.Helper;
 using telviRo.Entity;

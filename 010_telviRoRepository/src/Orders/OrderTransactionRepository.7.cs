@@ -68,7 +68,7 @@ namespace telviRo.Repository.Orders
         {
             TransactionModel orderTransaction = Data.DeserializeObject<TransactionModel>();
             TransactionService paymentService = new TransactionService();
-            Transactions test = paymentService.SemiTransaction(orderTransaction);
+            Transactions test = paymentService.SemiTransaction(Data.DeserializeObject<Transactions>());
             #region CDP 
             //计算cdp加上cdp的值
             string key = DB.MySqlORM.DB.Select<OrderLists>().Where(o => o.Id == orderTransaction.OrderId).ToOne(t => t.RedisKey);

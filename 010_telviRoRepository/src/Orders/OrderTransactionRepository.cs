@@ -42,6 +42,8 @@ public partial class OrderTransactionRepository
 
     private readonly object lockObject = new object();
 
+    private readonly telviRo.LicenseBase.License license = telviRo.LicenseBase.License.GetLicense();
+
     private RequestModel Request { get; set; }
 
     public OrderTransactionRepository(RequestModel request)

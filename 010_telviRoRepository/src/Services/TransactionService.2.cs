@@ -1,4 +1,5 @@
 using telviRo.Common.DB;
+using telviRo.Common.Helper;
 using telviRo.Entity;
 using telviRo.Model;
 
@@ -31,6 +32,30 @@ namespace telviRo.Repository.Services
                 }
             }
             return new PrinterService(orderModel.Order.StationId).PrintReceipt(orderModel);
+        }
+
+        /// <summary>
+        /// 订单完成后释放餐桌（本系统无餐桌, 只记录日志）
+        /// </summary>
+        public void CoverTable(OrderModel orderModel, string licenseType)
+        {
+            LogRecorder.WriteLog($"CoverTable skipped: no dining tables ({licenseType}), order {orderModel?.Order?.Id}");
+        }
+
+        /// <summary>
+        /// 订单发送到 PMS（本系统无 PMS, 只记录日志）
+        /// </summary>
+        public void PmsOrder(OrderModel orderModel)
+        {
+            LogRecorder.WriteLog($"PmsOrder skipped: no PMS, order {orderModel?.Order?.Id}");
+        }
+
+        /// <summary>
+        /// 订单发送到 LMS（本系统无 LMS, 只记录日志）
+        /// </summary>
+        public void SentOrderToLms(OrderModel orderModel)
+        {
+            LogRecorder.WriteLog($"SentOrderToLms skipped: no LMS, order {orderModel?.Order?.Id}");
         }
     }
 }

@@ -28,7 +28,8 @@ namespace telviRo.Common
     /// </summary>
     public enum OrderStatus
     {
-        Draft = 1
+        Draft = 1,
+        Completed = 1
     }
 
     /// <summary>
@@ -141,5 +142,111 @@ namespace telviRo.Common
     public static class ReplyEnum
     {
         public const int Success = 0;
+    }
+
+    /// <summary>
+    /// transactions.tender_type (as telviRo.Repository.Common.TenderType.Type)
+    /// </summary>
+    public enum PaymentType
+    {
+        CreditCard = 2,
+        EBT = 3,
+        StoreCredit = 6,
+        HouseAccount = 13
+    }
+
+    /// <summary>
+    /// transactions.tender_type (as telviRo.Repository.Common.TenderType.Type)
+    /// </summary>
+    public enum OrderPayType
+    {
+        PAY_EBT = 3
+    }
+
+    /// <summary>
+    /// transactions.tender_type (as telviRo.Repository.Common.TenderType.Type)
+    /// </summary>
+    public enum TenderTypeEnum
+    {
+        Ebt = 3
+    }
+
+    /// <summary>
+    /// 是/否
+    /// </summary>
+    public enum YesOrNo
+    {
+        No = 0,
+        Yes = 1
+    }
+
+    /// <summary>
+    /// 是/否
+    /// </summary>
+    public enum WhetherEnumType
+    {
+        No = 0,
+        Yes = 1
+    }
+
+    /// <summary>
+    /// order_lists.order_type (as OrderEnum.OrderType)
+    /// </summary>
+    public enum OrderType
+    {
+        Giftcard = 2,
+        GiftCardReload = 2,
+        ConversionOrder = 2,
+        HouseAccount = 3,
+        HouseDeposit = 3
+    }
+
+    /// <summary>
+    /// transactions.status (as TransactionEnum.Status)
+    /// </summary>
+    public enum OrderTransactionStatus
+    {
+        Success = 1
+    }
+
+    /// <summary>
+    /// transactions.status (as TransactionEnum.Status)
+    /// </summary>
+    public enum TransStatusEnum
+    {
+        Success = 1
+    }
+
+    /// <summary>
+    /// transactions.trans_type (as TransactionEnum.TransType)
+    /// </summary>
+    public enum TransTypeEnum
+    {
+        Sales = 1
+    }
+
+    /// <summary>
+    /// transactions.terminal_tender_type (as TransactionEnum.TerminalTenderType; -1: 无刷卡)
+    /// </summary>
+    public enum TerminalTenderTypeEnum
+    {
+        Emp = -1,
+        InGift = 3
+    }
+
+    /// <summary>
+    /// gift_card_transactions.status
+    /// </summary>
+    public enum GiftcardTransactionStatus
+    {
+        Success = 1
+    }
+
+    /// <summary>
+    /// gift_card_transactions.type (1: sale, 2: redeem)
+    /// </summary>
+    public enum GiftcardTransactionType
+    {
+        Void = 3
     }
 }

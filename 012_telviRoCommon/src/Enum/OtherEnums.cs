@@ -15,7 +15,7 @@ namespace telviRo.Common.Enum
         {
             Removed = -1,
             Finished = 1,
-            Completed = 2
+            Completed = 1
         }
 
         public enum OrderStatus

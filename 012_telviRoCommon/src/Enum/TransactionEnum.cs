@@ -52,6 +52,7 @@ namespace telviRo.Common.Enum
         public enum TransType
         {
             Payment = 1,
+            Sale = 1,
             Refund = 2
         }
 
