@@ -34,7 +34,7 @@ namespace Server.Tests
                 Token = token,
                 StationId = stationId
             };
-            return JObject.Parse(new CoreFactory().Run(request).Body);
+            return JObject.Parse(new CoreFactory().Run(request, message => 0).Body);
         }
     }
 
