@@ -38,6 +38,12 @@ namespace Server.Tests
             string id = (string)created["Data"]["Id"];
 
             Assert.Equal("Drinks", (string)ServerFixture.Call("Menu.MenuCategory", "GetOne", parameters: id)["Data"]["Name"]);
+
+            Assert.Equal(0, (int)ServerFixture.Call("Menu.MenuCategory", "Update", new { Id = id, Name = "Cold Drinks", Status = 1, Languages = new object[0] })["Code"]);
+            Assert.Equal("Cold Drinks", (string)ServerFixture.Call("Menu.MenuCategory", "GetOne", parameters: id)["Data"]["Name"]);
+
+            Assert.Equal(0, (int)ServerFixture.Call("Menu.MenuCategory", "Remove", parameters: id)["Code"]);
+            Assert.Equal("Get Item Failed", (string)ServerFixture.Call("Menu.MenuCategory", "GetOne", parameters: id)["Message"]);
         }
 
         [Fact]
