@@ -220,6 +220,7 @@ namespace telviRo.Repository.Orders
             {
                 // 支付流程
                 paymentService.PayProcessingMySql(orderModel, ref order);
+                orderModel.Order.Id = order.Id;
             });
             var UserModel
               = DB.MySqlORM.DB.Select<Users>()
