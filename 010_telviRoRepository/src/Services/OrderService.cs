@@ -346,7 +346,7 @@ public partial class OrderService
         if (order.Order == null) return order;
 
         DB.MySqlORM.DB.Update<OrderLists>()
-                    .Set(o => o.IsTaxFree, order.Order.IsTaxFree)
+                    .Set(o => o.IsTaxFree, data.Order.IsTaxFree)
                     .Where(o => o.Id == order.Order.Id)
                     .ExecuteAffrows();
 

@@ -149,10 +149,10 @@ namespace telviRo.Repository.Reports.Inventory
                 foreach (var category in categorys)
                 {
                     var dict = new Dictionary<string, decimal>();
-                    dict.Add("Tax", list.Where(c => c.BrandId == brand.Id).Where(c => c.CategoryId == category.Id).Sum(i => i.Tax));
-                    dict.Add("Quantity", list.Where(c => c.BrandId == brand.Id).Where(c => c.CategoryId == category.Id).Sum(i => i.Quantity));
-                    dict.Add("ItemDiscount", list.Where(c => c.BrandId == brand.Id).Where(c => c.CategoryId == category.Id).Sum(i => i.Discount));
-                    dict.Add("Total", list.Where(c => c.BrandId == brand.Id).Where(c => c.CategoryId == category.Id).Sum(i => i.Total));
+                    dict.Add("Tax", list.Where(c => c.BrandId == brand.Id).Where(c => c.ItemId == category.Id).Sum(i => i.Tax));
+                    dict.Add("Quantity", list.Where(c => c.BrandId == brand.Id).Where(c => c.ItemId == category.Id).Sum(i => i.Quantity));
+                    dict.Add("ItemDiscount", list.Where(c => c.BrandId == brand.Id).Where(c => c.ItemId == category.Id).Sum(i => i.Discount));
+                    dict.Add("Total", list.Where(c => c.BrandId == brand.Id).Where(c => c.ItemId == category.Id).Sum(i => i.Total));
                     menus.Add(category.Id + "-" + category.Name, dict);
                 }
                 result.Add(brand.Id+"-"+brand.Name, menus);
