@@ -129,8 +129,8 @@ namespace PaxTerminal
             string answer = Answer(Encoding.Latin1.GetString(frame, 1, frame.Length - 3));
             if (answer == null)
                 return;
-            stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\n\r\n"));
-            Send(stream, Encoding.Latin1.GetBytes(answer));
+            byte[] body = Encoding.Latin1.GetBytes(answer);
+            stream.Write(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Type: text/plain\r\n\r\n").Concat(body).Append(Lrc(body.Skip(1))).ToArray());
         }
 
         private static void Send(NetworkStream stream, byte[] body)
