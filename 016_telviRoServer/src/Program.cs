@@ -35,6 +35,7 @@ namespace telviRo.Server
             var initial = new InitialRepository();
             SharedCache.IsInited = true;
             var isMainServer = INIFileHelper.IniReadValue("SERVER", "MainServer") != "0";
+            StoreCache.IsMasterServer = isMainServer;
             using var timer = new Timer(_ =>
             {
                 initial.RestTicket(isMainServer);

@@ -33,6 +33,7 @@ namespace Fleck
             public Behavior()
             {
                 Connection = new Connection(this);
+                IgnoreExtensions = true;
             }
 
             public void SendText(string message)

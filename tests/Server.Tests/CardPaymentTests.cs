@@ -31,7 +31,7 @@ namespace Server.Tests
         }
 
         // A terminal row at the stand-in's port and a station that uses it.
-        private static (DeviceTerminals Terminal, string Station) Lane(StandInTerminal pax)
+        internal static (DeviceTerminals Terminal, string Station) Lane(StandInTerminal pax)
         {
             var terminal = MySqlORM.DB.GetRepository<DeviceTerminals>().InsertOrUpdate(new DeviceTerminals
             {

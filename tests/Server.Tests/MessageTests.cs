@@ -195,14 +195,11 @@ namespace Server.Tests
             }
         }
 
-        // Queues one paid order in Redis set OrderLists, runs the sync the start runs every minute, and returns the set afterwards.
-        private static string[] SyncOneOrder(StandInPlatform platform, string orderId)
+        // Runs the sync the start runs every minute over the orders queued in Redis set OrderLists, and returns the set afterwards.
+        private static string[] SyncQueuedOrder(StandInPlatform platform, string orderId)
         {
-            MySqlORM.DB.Insert(new OrderLists { Id = orderId, Subtotal = 10m, Tax = 0.8m, Total = 10.8m, TotalPaid = 10.8m, PaymentStatus = 1, Status = 1 }).ExecuteAffrows();
             try
             {
-                CSRedisORM.DB_SYNC.Del("OrderLists");
-                CSRedisORM.DB_SYNC.SAdd("OrderLists", orderId);
                 string[] left = null;
                 WithPlatform(platform, () =>
                 {
@@ -212,7 +209,7 @@ namespace Server.Tests
                     var body = JObject.Parse(request.Body);
                     Assert.Equal("store-7", (string)body["StoreId"]);
                     Assert.Equal("mid-7", (string)body["StoreMid"]);
-                    Assert.Equal(orderId, (string)body["OrderList"].Single()["Id"]);
+                    Assert.Contains(orderId, body["OrderList"].Select(o => (string)o["Id"]));
                     for (int i = 0; i < 50 && platform.Success && CSRedisORM.DB_SYNC.Exists("OrderLists"); i++) Thread.Sleep(100);
                     if (!platform.Success) Thread.Sleep(1000);
                     left = CSRedisORM.DB_SYNC.SMembers("OrderLists");
@@ -222,22 +219,31 @@ namespace Server.Tests
             finally
             {
                 CSRedisORM.DB_SYNC.Del("OrderLists");
-                MySqlORM.DB.Delete<OrderLists>().Where(o => o.Id == orderId).ExecuteAffrows();
             }
         }
 
         [Fact]
-        public void OrderSyncSendsTheQueuedOrdersAndClearsTheSet()
+        public void CashPaidOrderIsSyncedAndTheSetCleared()
         {
             using var platform = new StandInPlatform();
-            Assert.Empty(SyncOneOrder(platform, "900000000000000011"));
+            OrderTests.Licensed(() =>
+            {
+                CSRedisORM.DB_SYNC.Del("OrderLists");
+                var paid = OrderTests.PaidOrder(OrderTests.NewStation(), OrderTests.Item("Tea", 3m, 1));
+                Assert.Empty(SyncQueuedOrder(platform, (string)paid["Order"]["Id"]));
+            });
         }
 
         [Fact]
         public void OrderSyncKeepsTheSetWhenThePlatformSaysNo()
         {
             using var platform = new StandInPlatform { Success = false };
-            Assert.Equal(new[] { "900000000000000012" }, SyncOneOrder(platform, "900000000000000012"));
+            string orderId = "900000000000000012";
+            MySqlORM.DB.Insert(new OrderLists { Id = orderId, Subtotal = 10m, Tax = 0.8m, Total = 10.8m, TotalPaid = 10.8m, PaymentStatus = 1, Status = 1 }).ExecuteAffrows();
+            CSRedisORM.DB_SYNC.Del("OrderLists");
+            CSRedisORM.DB_SYNC.SAdd("OrderLists", orderId);
+            try { Assert.Equal(new[] { orderId }, SyncQueuedOrder(platform, orderId)); }
+            finally { MySqlORM.DB.Delete<OrderLists>().Where(o => o.Id == orderId).ExecuteAffrows(); }
         }
     }
 }

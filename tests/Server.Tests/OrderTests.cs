@@ -45,6 +45,15 @@ namespace Server.Tests
             return Ok(ServerFixture.Call("Orders.OrderList", "SaveOrder", order, stationId: station));
         }
 
+        // Save an order of the given items at a station and pay it in cash; returns the paid order.
+        internal static JObject PaidOrder(string station, params JObject[] items)
+        {
+            var order = SavedOrder(station, items);
+            var request = new telviRo.Model.RequestModel { Key = "Orders.OrderTransaction", Method = "Pay", StationId = station, ShiftId = "cash-shift",
+                Body = JsonConvert.SerializeObject(new { RedisId = (string)order["RedisId"], TenderType = 1, TransType = 1, Amount = (decimal)order["Order"]["Total"] }) };
+            return Ok(JObject.Parse(new telviRo.Core.CoreFactory().Run(request, message => 0).Body));
+        }
+
         internal static JObject Ok(JObject response)
         {
             Assert.True((int)response["Code"] == 0, response.ToString());

@@ -73,6 +73,25 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void TaxReportsAddUpThePaidOrdersItemTaxes()
+        {
+            Licensed(() =>
+            {
+                string station = NewStation();
+                var tax = MySqlORM.DB.GetRepository<SettingTax>().InsertOrUpdate(new SettingTax { Name = Unique("State"), Value = 8m, Status = 1 });
+                foreach (var price in new[] { 10m, 5m })
+                    PaidOrder(station, Item("Soap", price, 1, new { IsTaxFree = 0, ItemId = Unique("item"), Taxes = new[] { new { TaxId = tax.Id, Value = 8m } } }));
+                string key = tax.Id + "-" + tax.Name;
+                Assert.Equal(1.2m, (decimal)Report("Sales.ReportTax", "GetTaxSummary", Filter("StationId", station))["Data"][key]["Tax"]);
+
+                string today = DateTime.Today.ToString("yyyy-MM-dd");
+                var filter = new { Filters = new object[] { new { Field = "StationId", Operator = "Equal", Value = station }, new { Field = "CreatedAt", Operator = "Between", Value = today + "," + today + " 23:59:59" } } };
+                var daily = (JObject)Report("Sales.ReportTax", "GetTaxDailySummary", "filter=" + Uri.EscapeDataString(Newtonsoft.Json.JsonConvert.SerializeObject(filter)))["Data"][key];
+                Assert.Equal(1.2m, daily.Properties().Sum(d => (decimal)d.Value["Tax"]));
+            });
+        }
+
+        [Fact]
         public void InventorySummaryValuesTheStockAtCostAndPrice()
         {
             string itemId = Unique("item");

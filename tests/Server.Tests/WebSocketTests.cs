@@ -1,10 +1,14 @@
 using System;
+using System.Diagnostics;
+using System.IO;
 using System.Net;
+using System.Net.Sockets;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using PaxTerminal;
 using telviRo.Server;
 using Xunit;
 
@@ -68,6 +72,33 @@ namespace Server.Tests
             finally
             {
                 server.Stop();
+            }
+        }
+
+        [Fact]
+        public void BatchCloseThroughTheServerProgramReachesTheTerminal()
+        {
+            using var pax = new StandInTerminal();
+            var lane = CardPaymentTests.Lane(pax);
+            var free = new TcpListener(IPAddress.Loopback, 0);
+            free.Start();
+            int port = ((IPEndPoint)free.LocalEndpoint).Port;
+            free.Stop();
+            string config = Path.Combine(Path.GetTempPath(), $"telviro-{port}.ini");
+            File.WriteAllText(config, File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "config.ini")) + $"\n[SERVER]\nPort={port}\nMainServer=0\n");
+            using var program = Process.Start(new ProcessStartInfo("dotnet", $"\"{Path.Combine(AppContext.BaseDirectory, "telviRo.Server.dll")}\" \"{config}\"") { RedirectStandardOutput = true });
+            try
+            {
+                while (!program.StandardOutput.ReadLine().Contains("listening")) { }
+                using var socket = Connect(port);
+                Send(socket, new { Key = "Terminals.TerminalBatch", Method = "Batch", Body = JsonConvert.SerializeObject(new { lane.Terminal, StationId = lane.Station }), StationId = lane.Station });
+                Assert.Equal("0", (string)Receive(socket)["Data"]["ResponseCode"]);
+                Assert.Contains("B00", pax.Commands);
+            }
+            finally
+            {
+                program.Kill();
+                File.Delete(config);
             }
         }
     }

@@ -404,6 +404,7 @@ namespace telviRo.Repository.Orders
             if (orderStatus == (sbyte)OrderEnum.Status.Completed)
             {
                 CSRedisORM.DB.Set("last_receipt_" + StationId, order.Id);
+                CSRedisORM.DB_SYNC.SAdd("OrderLists", order.Id);
                 //更新库存
                 
                 if (orderModel.Order.Items != null)

@@ -289,6 +289,7 @@ namespace telviRo.Repository.Orders
             if ((sbyte?)valifyOrderStatus == (sbyte)OrderEnum.OrderStatus.Paid)
             {
                 DB.CSRedisORM.DB.Set($"last_receipt_{StationId}", order.Id, 3600);
+                DB.CSRedisORM.DB_SYNC.SAdd("OrderLists", order.Id);
                 // 减掉库存
                 if (orderModel.Order.Items != null)
                 {

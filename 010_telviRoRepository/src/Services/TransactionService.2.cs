@@ -24,6 +24,7 @@ namespace telviRo.Repository.Services
         public OrderModel SetOrderSuccess(OrderModel orderModel)
         {
             CSRedisORM.DB.Set($"last_receipt_{orderModel.Order.StationId}", orderModel.Order.Id);
+            CSRedisORM.DB_SYNC.SAdd("OrderLists", orderModel.Order.Id);
             if (orderModel.Order.Items != null)
             {
                 foreach (var item in orderModel.Order.Items)

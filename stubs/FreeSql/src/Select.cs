@@ -19,6 +19,7 @@ namespace FreeSql
         private readonly List<(LambdaExpression key, bool desc)> _order = new List<(LambdaExpression, bool)>();
         private readonly List<Func<IQueryable<T>, IQueryable<T>>> _include = new List<Func<IQueryable<T>, IQueryable<T>>>();
         private readonly List<Action<DataConnection, List<T>>> _includeMany = new List<Action<DataConnection, List<T>>>();
+        private Func<DataConnection, IQueryable<T>> _source;
         private LambdaExpression _groupBy;
         private bool _random, _forUpdate;
         private int? _skip, _take;
@@ -120,7 +121,37 @@ namespace FreeSql
             return this;
         }
 
-        public ISelect<T> RightJoin(Expression<Func<T, bool>> exp) => this;
+        // RIGHT JOIN of the navigated entity's table on the condition: one row per joined row, the navigation property filled from it.
+        public ISelect<T> RightJoin(Expression<Func<T, bool>> exp)
+        {
+            var join = new NavJoin { From = exp.Parameters[0] };
+            var on = join.Visit(exp.Body);
+            _orm.Sync(join.Nav.PropertyType);
+            _source = (Func<DataConnection, IQueryable<T>>)GetType().GetMethod(nameof(JoinNav), BindingFlags.NonPublic | BindingFlags.Instance)
+                .MakeGenericMethod(join.Nav.PropertyType).Invoke(this, new object[] { Expression.Lambda(on, join.From, join.To), join.Nav });
+            return this;
+        }
+
+        private Func<DataConnection, IQueryable<T>> JoinNav<TNavigate>(Expression<Func<T, TNavigate, bool>> on, PropertyInfo nav) where TNavigate : class
+        {
+            var bindings = TableMeta.Get(typeof(T)).Columns.Select(c => (MemberBinding)Expression.Bind(c.Prop, Expression.Property(on.Parameters[0], c.Prop)));
+            var select = Expression.Lambda<Func<T, TNavigate, T>>(Expression.MemberInit(Expression.New(typeof(T)), bindings.Append(Expression.Bind(nav, on.Parameters[1]))), on.Parameters);
+            return dc => dc.GetTable<T>().RightJoin(dc.GetTable<TNavigate>(), on, select);
+        }
+
+        // Puts a parameter of the navigated type in place of the navigation property read on the entity.
+        private class NavJoin : ExpressionVisitor
+        {
+            public ParameterExpression From, To;
+            public PropertyInfo Nav;
+
+            protected override Expression VisitMember(MemberExpression node)
+            {
+                if (node.Expression != From || !TableMeta.Get(From.Type).Navs.ContainsKey(node.Member.Name)) return base.VisitMember(node);
+                Nav = (PropertyInfo)node.Member;
+                return To ??= Expression.Parameter(Nav.PropertyType, "b");
+            }
+        }
 
         public ISelect<T> GroupBy<TKey>(Expression<Func<T, TKey>> exp)
         {
@@ -168,7 +199,7 @@ namespace FreeSql
 
         private IQueryable<T> Build(DataConnection dc, bool full)
         {
-            IQueryable<T> q = dc.GetTable<T>();
+            IQueryable<T> q = _source?.Invoke(dc) ?? dc.GetTable<T>();
             foreach (var w in _where) q = q.Where(w);
             foreach (var j in _joins) q = q.Where(j(dc));
             if (!full) return q;
