@@ -141,6 +141,8 @@ namespace telviRo.Model
         /// </summary>
         public string CategoryId { get; set; }
 
+        public string BrandId { get; set; }
+
         /// <summary>
         /// 商品ID
         /// </summary>

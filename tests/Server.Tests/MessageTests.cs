@@ -146,10 +146,11 @@ namespace Server.Tests
         public void PurchaseOrderIsMailedWithItsSheetAndSkippedWithoutMail()
         {
             string supplier = "{\"Name\":\"Acme Supply\",\"Email\":\"orders@acme.example\",\"Contact\":\"Bob\",\"Street\":\"2 Side St\",\"City\":\"Town\",\"State\":\"NY\",\"Zipcode\":\"10001\",\"Phone\":\"555-0199\"}";
+            string shipping = "{\"Contact\":\"Carol\",\"Street\":\"1 Main St\",\"City\":\"Town\"}";
             string sentId = Guid.NewGuid().ToString("N"), skippedId = Guid.NewGuid().ToString("N");
             foreach (var id in new[] { sentId, skippedId })
             {
-                MySqlORM.DB.Insert(new PurchaseOrderLists { Id = id, ReferenceId = "PO-" + id, SupplierName = "Acme Supply", ShippingName = "Test Store", SupplierDetail = supplier, Status = 0, CreatedAt = DateTime.Now }).ExecuteAffrows();
+                MySqlORM.DB.Insert(new PurchaseOrderLists { Id = id, ReferenceId = "PO-" + id, SupplierName = "Acme Supply", ShippingName = "Test Store", SupplierDetail = supplier, ShippingDetail = shipping, Status = 0, CreatedAt = DateTime.Now }).ExecuteAffrows();
                 MySqlORM.DB.Insert(new PurchaseOrderItems { Id = Guid.NewGuid().ToString("N"), OrderId = id, ItemId = "item-1", ItemName = "Cola", Sku = "SKU-1", Quantity = 12, Unit = "Case" }).ExecuteAffrows();
             }
             string Sheet(string id) => Path.Combine($"Purchase/{DateTime.Now:yyyyMMdd}", $"PO-{id}.xlsx");
@@ -174,6 +175,7 @@ namespace Server.Tests
                         var sheet = workbook.Worksheet("Purchase Order");
                         Assert.Equal("PO-" + sentId, sheet.Cell("B3").GetString());
                         Assert.Equal("Cola", sheet.Cell("B16").GetString());
+                        Assert.Equal(new[] { "2 Side St", "1 Main St" }, new[] { sheet.Cell("B7").GetString(), sheet.Cell("E7").GetString() });
                     }
                     Assert.Equal(1, MySqlORM.DB.Select<PurchaseOrderLists>().Where(p => p.Id == sentId).ToOne().IsSended);
 

@@ -19,9 +19,9 @@ namespace Server.Tests
             JObject.FromObject(new { RedisId = (string)order["RedisId"], Order = new { Items = new[] { change } } });
 
         // A menu item with one sku of the given barcode and price, in a category.
-        private static (string item, string sku) MenuSku(string barcode, decimal price)
+        private static (string item, string sku) MenuSku(string barcode, decimal price, string brand = null)
         {
-            var item = MySqlORM.DB.GetRepository<MenuItems>().InsertOrUpdate(new MenuItems { Name = Unique("Juice"), IsDiscountable = 1, Status = 1 });
+            var item = MySqlORM.DB.GetRepository<MenuItems>().InsertOrUpdate(new MenuItems { Name = Unique("Juice"), IsDiscountable = 1, Status = 1, BrandId = brand });
             var sku = MySqlORM.DB.GetRepository<MenuItemSku>().InsertOrUpdate(new MenuItemSku { ItemId = item.Id, Barcode = barcode, SkuPrice = price, SkuCost = 1m, SkuStock = 10, Status = 1 });
             var category = MySqlORM.DB.GetRepository<MenuCategories>().InsertOrUpdate(new MenuCategories { Name = Unique("Drinks"), DepartmentId = "", Status = 1 });
             MySqlORM.DB.GetRepository<MenuCategoriesToItems>().InsertOrUpdate(new MenuCategoriesToItems { ItemId = item.Id, CategoryId = category.Id, DepartmentId = "" });
@@ -147,22 +147,26 @@ namespace Server.Tests
         }
 
         [Fact]
-        // A known coupon on an order with items stops in CalculateOrder (DiscountCouponItems reads the split items that
-        // DiscountPromotionItems' background delete has just removed from Redis): left, see the report; its checks are tested.
+        // A valid coupon recalculates the cart each time it is added (the promotion and coupon steps share one Redis key).
         public void CouponIsCheckedByCodeAndDates()
         {
             Licensed(() =>
             {
-                var order = AddItems(NewOrder(NewStation()), Item("Cake", 5m, 1));
+                string barcode = Unique("0").Replace(" ", "");
+                MenuSku(barcode, 5m);
+                var order = Ok(Job("AddItemByBarcode", Line(NewOrder(NewStation()), new { Barcode = barcode, ItemType = 0 })));
                 var coupons = MySqlORM.DB.GetRepository<CouponLists>();
-                string early = Unique("NEW").Replace(" ", ""), expired = Unique("OLD").Replace(" ", "");
+                string early = Unique("NEW").Replace(" ", ""), expired = Unique("OLD").Replace(" ", ""), valid = Unique("NOW").Replace(" ", "");
                 coupons.InsertOrUpdate(new CouponLists { Code = early, Status = 1, Title = "new", StartDate = DateTime.Now.AddDays(1) });
                 coupons.InsertOrUpdate(new CouponLists { Code = expired, Status = 1, Title = "old", ExpiredDate = DateTime.Now.AddDays(-1) });
+                coupons.InsertOrUpdate(new CouponLists { Code = valid, Status = 1, Title = "now" });
                 JObject With(string code) => JObject.FromObject(new { RedisId = (string)order["RedisId"], Order = new { CouponCode = code } });
 
                 Assert.Equal("Invalid Coupon", (string)Job("AddCoupon", With(early.ToLower()))["Message"]);
                 Assert.Equal("Coupon Expired", (string)Job("AddCoupon", With(expired))["Message"]);
                 Assert.Equal("Invalid Coupon", (string)Job("AddCoupon", With("NO-SUCH"))["Message"]);
+                for (int i = 0; i < 50; i++)
+                    Assert.Equal(5m, (decimal)Ok(Job("AddCoupon", With(valid.ToLower())))["Order"]["Total"]);
             });
         }
 
@@ -308,16 +312,17 @@ namespace Server.Tests
             Assert.Equal(new[] { 10m, 4m, 42m }, new[] { (decimal)row[2], (decimal)row[3], (decimal)row[4] });
         }
 
+        // The summary takes a date range, which gift-card transactions share: the orders are moved to a day of their own.
         [Fact]
-        public void HourlySummaryPutsTheStationsOrdersInTheirHour()
+        public void HourlySummaryPutsTheDaysOrdersInTheirHour()
         {
             Licensed(() =>
             {
                 string station = NewStation();
-                SavedOrder(station, Item("Soda", 2m, 3));
-                SavedOrder(station, Item("Chips", 1.5m, 2));
+                var ids = new[] { SavedOrder(station, Item("Soda", 2m, 3)), SavedOrder(station, Item("Chips", 1.5m, 2)) }.Select(o => (string)o["Order"]["Id"]).ToArray();
+                MySqlORM.DB.Update<OrderLists>().Set(o => o.CreatedAt, new DateTime(2001, 2, 4, 10, 0, 0)).Where(o => ids.Contains(o.Id)).ExecuteAffrows();
 
-                var hours = (JObject)Report("Sales.ReportSummary", "GetHourlySummary", Filter("StationId", station))["Data"];
+                var hours = (JObject)Report("Sales.ReportSummary", "GetHourlySummary", Filter("CreatedAt", "2001-02-04,2001-02-04 23:59:59", "Between"))["Data"];
                 Assert.Equal(24, hours.Count);
                 var hour = hours.Properties().Single(h => (decimal)h.Value["Total"] != 0).Value;
                 Assert.Equal(9m, (decimal)hour["Total"]);
@@ -342,21 +347,26 @@ namespace Server.Tests
         [Fact]
         public void BrandAndSupplierReportsSumTheSoldItemsOfTheirBrandAndSupplier()
         {
-            string order = Unique("order");
-            var brand = MySqlORM.DB.GetRepository<SettingBrand>().InsertOrUpdate(new SettingBrand { Name = Unique("Brand") });
-            var item = MySqlORM.DB.GetRepository<MenuItems>().InsertOrUpdate(new MenuItems { Name = Unique("Cola"), BrandId = brand.Id, Status = 1 });
-            var supplier = MySqlORM.DB.GetRepository<InventorySuppliers>().InsertOrUpdate(new InventorySuppliers { Name = Unique("Supplier"), CreatedAt = DateTime.Now });
-            MySqlORM.DB.GetRepository<MenuItemSupplier>().InsertOrUpdate(new MenuItemSupplier { ItemId = item.Id, SupplierId = supplier.Id });
-            var lines = MySqlORM.DB.GetRepository<OrderItems>();
-            lines.InsertOrUpdate(new OrderItems { OrderId = order, ItemId = item.Id, BrandId = brand.Id, CategoryId = Unique("cat"), Name = "Cola", Quantity = 3, Price = 2m, Total = 6m, CreatedAt = DateTime.Now });
-            lines.InsertOrUpdate(new OrderItems { OrderId = order, ItemId = Unique("item"), Name = "Gum", Quantity = 1, Price = 2m, Total = 2m, CreatedAt = DateTime.Now });
+            Licensed(() =>
+            {
+                var brand = MySqlORM.DB.GetRepository<SettingBrand>().InsertOrUpdate(new SettingBrand { Name = Unique("Brand") });
+                string barcode = Unique("0").Replace(" ", "");
+                var item = MySqlORM.DB.Select<MenuItems>().Where(i => i.Id == MenuSku(barcode, 6m, brand.Id).item).ToOne();
+                var supplier = MySqlORM.DB.GetRepository<InventorySuppliers>().InsertOrUpdate(new InventorySuppliers { Name = Unique("Supplier"), CreatedAt = DateTime.Now });
+                MySqlORM.DB.GetRepository<MenuItemSupplier>().InsertOrUpdate(new MenuItemSupplier { ItemId = item.Id, SupplierId = supplier.Id });
+                string station = NewStation();
+                var order = AddItems(Ok(Job("AddItemByBarcode", Line(NewOrder(station), new { Barcode = barcode, ItemType = 0 }))), Item("Gum", 2m, 1));
+                string id = (string)Ok(Job("SaveOrder", order, station))["Order"]["Id"];
 
-            var brands = Report("Inventory.ReportBrand", "GetBrandSummary", Filter("OrderId", order))["Data"];
-            Assert.Equal(6m, (decimal)brands[brand.Id + "-" + brand.Name][item.Id + "-" + item.Name]["Total"]);
+                var brands = Report("Inventory.ReportBrand", "GetBrandSummary", Filter("OrderId", id))["Data"];
+                Assert.Equal(6m, (decimal)brands[brand.Id + "-" + brand.Name][item.Id + "-" + item.Name]["Total"]);
 
-            var suppliers = Report("Inventory.ReportSupplier", "GetSupplierSummary", Filter("OrderId", order))["Data"];
-            Assert.Equal(6m, (decimal)suppliers[supplier.Id + "-" + supplier.Name]["Total"]);
-            Assert.Equal(75m, (decimal)suppliers[supplier.Id + "-" + supplier.Name]["Percentage"]);
+                var suppliers = Report("Inventory.ReportSupplier", "GetSupplierSummary", Filter("OrderId", id))["Data"];
+                Assert.Equal(6m, (decimal)suppliers[supplier.Id + "-" + supplier.Name]["Total"]);
+                Assert.Equal(75m, (decimal)suppliers[supplier.Id + "-" + supplier.Name]["Percentage"]);
+                var supplied = Report("Inventory.ReportSupplier", "GetSupplierItems", Filter("OrderId", id))["Data"];
+                Assert.Equal(item.Id, (string)supplied[supplier.Id + "-" + supplier.Name].Single()["Id"]);
+            });
         }
 
         [Fact]

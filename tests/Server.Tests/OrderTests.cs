@@ -61,14 +61,14 @@ namespace Server.Tests
         }
 
         // As the server's socket session calls it: with the session's send, which OrderRefund/OrderExchange take before their job.
-        internal static JObject CallFromSession(string key, string method, object body = null, string parameters = null)
+        internal static JObject CallFromSession(string key, string method, object body = null, string parameters = null, string stationId = null)
         {
-            var request = new telviRo.Model.RequestModel { Key = key, Method = method, Parameters = parameters, Body = body == null ? null : JsonConvert.SerializeObject(body) };
+            var request = new telviRo.Model.RequestModel { Key = key, Method = method, Parameters = parameters, Body = body == null ? null : JsonConvert.SerializeObject(body), StationId = stationId };
             return JObject.Parse(new telviRo.Core.CoreFactory().Run(request, message => 0).Body);
         }
 
-        internal static string Filter(string field, object value) =>
-            "filter=" + Uri.EscapeDataString(JsonConvert.SerializeObject(new { Filters = new[] { new { Field = field, Operator = "Equal", Value = value } } }));
+        internal static string Filter(string field, object value, string op = "Equal") =>
+            "filter=" + Uri.EscapeDataString(JsonConvert.SerializeObject(new { Filters = new[] { new { Field = field, Operator = op, Value = value } } }));
 
         [Fact]
         public void OrderIsCreatedFilledSavedAndRead()
@@ -161,6 +161,26 @@ namespace Server.Tests
             Assert.Single((JArray)summary["OrderItemRefunds"]);
             Assert.Equal(0, (int)CallFromSession("Orders.OrderRefund", "Remove", parameters: (string)created["Id"])["Code"]);
             Assert.Empty((JArray)Ok(ServerFixture.Call("Orders.OrderList", "GetRefundSummary", order))["OrderItemRefunds"]);
+        }
+
+        [Fact]
+        public void PaidItemsAreRefundedUnderOneNewSummary()
+        {
+            Licensed(() =>
+            {
+                string station = NewStation();
+                string id = (string)PaidOrder(station, Item("Soda", 2.5m, 2))["Order"]["Id"];
+                var line = MySqlORM.DB.Select<OrderItems>().Where(i => i.OrderId == id).ToOne();
+                var body = new
+                {
+                    OrderId = id, PaymentType = 1, PaymentProcessor = "CASH", PaymentAmount = 2.5m, Total = 2.5m, Order = new { Id = id },
+                    Items = new[] { new { RefId = line.Id, line.ItemId, line.Name, Quantity = 1, Price = 2.5m, Amount = 2.5m } }
+                };
+                var refund = Ok(CallFromSession("Orders.OrderRefund", "RefundItems", body, stationId: station));
+                string summary = (string)refund["OrderItemRefundSummary"].Single()["Id"];
+                Assert.Equal(summary, (string)refund["OrderItemRefunds"].Single()["SummaryId"]);
+                Assert.Equal(2.5m, MySqlORM.DB.Select<OrderItemRefundSummary>().Where(s => s.Id == summary).ToOne().Amount);
+            });
         }
 
         [Fact]

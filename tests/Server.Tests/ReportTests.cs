@@ -22,18 +22,24 @@ namespace Server.Tests
         private static JObject SavedOrderOf(string station, string itemId) =>
             SavedOrder(station, Item("Soda", 2m, 3, new { ItemId = itemId, SkuCode = "S1" }), Item("Chips", 1.5m, 1, new { ItemId = Unique("item"), SkuCode = "C1" }));
 
+        // The summary's date range holds the two orders and one of two gift-card sales (moved to a day of their own).
         [Fact]
-        public void SalesSummaryAndOrderReportAddUpTheStationsOrders()
+        public void SalesSummaryAndOrderReportAddUpTheDaysOrdersAndGiftCards()
         {
             Licensed(() =>
             {
                 string station = NewStation();
-                SavedOrderOf(station, Unique("item"));
-                SavedOrderOf(station, Unique("item"));
+                var day = new DateTime(2001, 2, 3, 10, 0, 0);
+                var ids = new[] { SavedOrderOf(station, Unique("item")), SavedOrderOf(station, Unique("item")) }.Select(o => (string)o["Order"]["Id"]).ToArray();
+                MySqlORM.DB.Update<OrderLists>().Set(o => o.CreatedAt, day).Where(o => ids.Contains(o.Id)).ExecuteAffrows();
+                string sale = (string)Ok(ServerFixture.Call("GiftCard.CardTransaction", "Create", new { CardNumber = Unique("card"), Sales = 5m, Type = 1, Status = 1 }))["Id"];
+                Ok(ServerFixture.Call("GiftCard.CardTransaction", "Create", new { CardNumber = Unique("card"), Sales = 7m, Type = 1, Status = 1 }));
+                MySqlORM.DB.Update<GiftCardTransactions>().Set(g => g.CreatedAt, day).Where(g => g.Id == sale).ExecuteAffrows();
 
-                var summary = Report("Sales.ReportSummary", "GetSummary", Filter("StationId", station))["Data"];
+                var summary = Report("Sales.ReportSummary", "GetSummary", Filter("CreatedAt", "2001-02-03,2001-02-03 23:59:59", "Between"))["Data"];
                 Assert.Equal(15m, (decimal)summary["Subtotal"]);
                 Assert.Equal(15m, (decimal)summary["Total"]);
+                Assert.Equal(5m, (decimal)summary["GiftCardSales"]);
 
                 var orders = Report("Sales.ReportOrder", "GetOrders", Filter("StationId", station));
                 Assert.Equal(2, (int)orders["Total"]);
@@ -85,8 +91,7 @@ namespace Server.Tests
                 Assert.Equal(1.2m, (decimal)Report("Sales.ReportTax", "GetTaxSummary", Filter("StationId", station))["Data"][key]["Tax"]);
 
                 string today = DateTime.Today.ToString("yyyy-MM-dd");
-                var filter = new { Filters = new object[] { new { Field = "StationId", Operator = "Equal", Value = station }, new { Field = "CreatedAt", Operator = "Between", Value = today + "," + today + " 23:59:59" } } };
-                var daily = (JObject)Report("Sales.ReportTax", "GetTaxDailySummary", "filter=" + Uri.EscapeDataString(Newtonsoft.Json.JsonConvert.SerializeObject(filter)))["Data"][key];
+                var daily = (JObject)Report("Sales.ReportTax", "GetTaxDailySummary", Filter("CreatedAt", today + "," + today + " 23:59:59", "Between"))["Data"][key];
                 Assert.Equal(1.2m, daily.Properties().Sum(d => (decimal)d.Value["Tax"]));
             });
         }

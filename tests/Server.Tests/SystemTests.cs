@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using telviRo.Common.Helper;
@@ -95,6 +96,24 @@ namespace Server.Tests
             finally
             {
                 INIFileHelper.IniWriteValue("SETTING", "CloudToken", before ?? string.Empty);
+            }
+        }
+
+        [Fact]
+        public void UploadsLandInTheWebFolderOfTheDayUnderTheAnsweredName()
+        {
+            var png = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 1, 2, 3, 4 };
+            string source = Path.Combine(Path.GetTempPath(), Tag() + ".txt");
+            File.WriteAllText(source, "hello");
+            var uploads = new[]
+            {
+                (ServerFixture.Call("Systems.FileManage", "UploadByBase64", "data:image/png;base64," + Convert.ToBase64String(png)), png),
+                (ServerFixture.Call("Systems.FileManage", "UploadByPath", source), File.ReadAllBytes(source))
+            };
+            foreach (var (answer, content) in uploads)
+            {
+                string name = Path.GetFileName((string)answer["Data"]);
+                Assert.Equal(content, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "www", "web", "uploads", DateTime.Now.ToString("yyyyMMdd"), name)));
             }
         }
     }

@@ -378,6 +378,7 @@ public class OrderRepository
             dbOrderItem.DepartmentId = item.DepartmentId;
             dbOrderItem.OrderId = orderEntity.Id;
             dbOrderItem.CategoryId = item.CategoryId;
+            dbOrderItem.BrandId = item.BrandId;
             dbOrderItem.Name = item.Name;
             dbOrderItem.ItemType = (int)item.ItemType;
             dbOrderItem.ItemId = item.ItemId;

@@ -395,7 +395,7 @@ namespace telviRo.Repository.Purchase
         string GenerateFile(PurchaseOrderLists pOrder)
         {
             var supplier = SerializeData.DeserializeObject<InventorySuppliers>(pOrder.SupplierDetail);
-            var ship = SerializeData.DeserializeObject<InventoryShippingAddress>(pOrder.SupplierDetail);
+            var ship = SerializeData.DeserializeObject<InventoryShippingAddress>(pOrder.ShippingDetail);
 
             var wb = new ClosedXML.Excel.XLWorkbook();
 

@@ -282,11 +282,7 @@ namespace telviRo.Repository.Services
                 }
 
                 orderModel.Order.Items = MergePromotionItems(itemLists);
-                Task.Run(() =>
-                {
-                    string redisId = orderModel.RedisId;
-                    CSRedisORM.DB_SYNC.DelAsync("promotion_items_" + redisId);
-                });
+                CSRedisORM.DB_SYNC.Del("promotion_items_" + orderModel.RedisId);
                 return orderModel;
             }
             else
@@ -553,11 +549,7 @@ namespace telviRo.Repository.Services
                 }
 
                 orderModel.Order.Items = MergePromotionItems(itemLists);
-                Task.Run(() =>
-                {
-                    string redisId = orderModel.RedisId;
-                    CSRedisORM.DB_SYNC.DelAsync("promotion_items_" + redisId);
-                });
+                CSRedisORM.DB_SYNC.Del("promotion_items_" + orderModel.RedisId);
                 return orderModel;
             }
             else

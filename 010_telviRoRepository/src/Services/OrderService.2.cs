@@ -106,6 +106,7 @@ public partial class OrderService
                         DepartmentId = item.DepartmentId,
                         OrderId = sqlOrder.Id,
                         CategoryId = item.CategoryId,
+                        BrandId = item.BrandId,
                         Name = item.Name,
                         Size = item.Size,
                         ItemType = (int)item.ItemType,

@@ -191,6 +191,7 @@ namespace telviRo.Repository.Services
                         orderItem.DepartmentId = menuCategory.DepartmentId;
                         orderItem.CategoryId = menuCategory.Id;
                         orderItem.ItemId = menuItem.Id;
+                        orderItem.BrandId = menuItem.BrandId;
                         if (menuItem.BottleDepositList != null)
                             orderItem.BottleDepositName = menuItem.BottleDepositList.Name;
                         if (menuItem.BottleDepositList != null)

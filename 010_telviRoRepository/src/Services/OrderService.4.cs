@@ -157,6 +157,7 @@ public OrderModel AddItemBySkuId(OrderModel data) {
                         DepartmentId = menuCategory.DepartmentId,
                         CategoryId = menuCategory.Id,
                         ItemId = menuItem.Id,
+                        BrandId = menuItem.BrandId,
                         BottleDepositName = menuItem.BottleDepositList == null ? null : menuItem.BottleDepositList.Name,
                         BottleDeposit = menuItem.BottleDepositList == null ? 0 : menuItem.BottleDepositList.Value,
                         IsCheckId = menuItem.IsCheckId,

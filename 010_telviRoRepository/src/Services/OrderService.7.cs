@@ -80,6 +80,7 @@ namespace telviRo.Repository.Services
                         addItem.DepartmentId = menuCat.DepartmentId;
                         addItem.CategoryId = menuCat.Id;
                         addItem.ItemId = menuItem.Id;
+                        addItem.BrandId = menuItem.BrandId;
                         addItem.IsCheckId = menuItem.IsCheckId;
                         addItem.IsDiscountable = menuItem.IsDiscountable;
                         addItem.IsEbt = item.IsCustomEbt == 1 ? item.IsEbt : menuItem.IsEbt;

@@ -234,6 +234,19 @@ namespace telviRo.Repository.Services
                 var items = new List<OrderItemRefunds>();
                 if (orderModel.Items != null && orderModel.Items.Any())
                 {
+                    refundSummary = MySqlDB.DB.GetRepository<OrderItemRefundSummary>().InsertOrUpdate(new OrderItemRefundSummary
+                    {
+                        Id = orderModel.Id,
+                        OrderId = orderModel.OrderId,
+                        Quantity = orderModel.Items.Count,
+                        Amount = orderModel.Total,
+                        OperatorId = orderModel.OperatorId,
+                        Notes = orderModel.Notes,
+                        StationId = orderModel.StationId,
+                        ShiftId = orderModel.ShiftId,
+                        RefundType = orderModel.RefundType,
+                        AdjustFee = orderModel.Adjust
+                    });
 
                     var previousRefunds = MySqlDB.DB.Select<OrderItemRefunds>().Where(o => o.OrderId == orderModel.OrderId).ToList();
                     foreach (var item in orderModel.Items)

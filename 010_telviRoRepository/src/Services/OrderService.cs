@@ -457,6 +457,7 @@ public partial class OrderService
                         DepartmentId = item.DepartmentId,
                         OrderId = order.Id,
                         CategoryId = item.CategoryId,
+                        BrandId = item.BrandId,
                         Name = item.Name,
                         Size = item.Size,
                         ItemType = (int)item.ItemType,

@@ -57,22 +57,22 @@ namespace telviRo.Repository.Systems
                 string extName = Path.GetExtension(Data);
                 string Todaysdate = DateTime.Now.ToString("yyyyMMdd");
                 string fileName = DateTimeOffset.Now.ToUnixTimeSeconds().ToString();
-                var _wwwFolder = string.Format("{0}\\www\\web\\uploads\\{1}", AppDomain.CurrentDomain.BaseDirectory, Todaysdate);
-                var _virPath = string.Format("{0}\\uploads\\{1}", AppDomain.CurrentDomain.BaseDirectory, Todaysdate);
+                var _wwwFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "www", "web", "uploads", Todaysdate);
+                var _virPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "uploads", Todaysdate);
                 if (!Directory.Exists(_wwwFolder))
                 {
                     Directory.CreateDirectory(_wwwFolder);
                 }
-                var newImage = string.Format("{0}\\{1}{2}", _wwwFolder, fileName, extName);
+                var newImage = Path.Combine(_wwwFolder, fileName + extName);
                 byte[] file = File.ReadAllBytes(Data);
                 File.WriteAllBytes(newImage, file);
-                var _wwwSrc = string.Format("{0}\\{1}{2}", _virPath, fileName, extName);
+                var _wwwSrc = Path.Combine(_virPath, fileName + extName);
                 Task.Run(() =>
                 {
                     StorageFiles storages = new StorageFiles();
                     storages.Name = fileName;
                     storages.File = file;
-                    storages.Path = string.Format("{0}\\{1}{2}", Todaysdate, fileName, extName);
+                    storages.Path = Path.Combine(Todaysdate, fileName + extName);
                     MySqlORM.DB.GetRepository<StorageFiles>().Insert(storages);
                 });
                 return ResponseBuilder.WithRouter(Router).Success(_wwwSrc);
@@ -91,22 +91,22 @@ namespace telviRo.Repository.Systems
                 string extName = HelperFunctions.GetFileExtension(cleanedFile);
                 string Todaysdate = DateTime.Now.ToString("yyyyMMdd");
                 string fileName = DateTimeOffset.Now.ToUnixTimeSeconds().ToString();
-                var _wwwFolder = string.Format("{0}\\www\\web\\uploads\\{1}", AppDomain.CurrentDomain.BaseDirectory, Todaysdate);
-                var _virPath = string.Format("{0}\\uploads\\{1}", AppDomain.CurrentDomain.BaseDirectory, Todaysdate);
+                var _wwwFolder = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "www", "web", "uploads", Todaysdate);
+                var _virPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "uploads", Todaysdate);
                 if (!Directory.Exists(_wwwFolder))
                 {
                     Directory.CreateDirectory(_wwwFolder);
                 }
-                var newImage = string.Format("{0}\\{1}{2}", _wwwFolder, fileName, extName);
+                var newImage = Path.Combine(_wwwFolder, fileName + extName);
                 byte[] file = Convert.FromBase64String(cleanedFile);
                 File.WriteAllBytes(newImage, file);
-                var _wwwSrc = string.Format("{0}\\{1}{2}", _virPath, fileName, extName);
+                var _wwwSrc = Path.Combine(_virPath, fileName + extName);
                 Task.Run(() =>
                 {
                     StorageFiles storages = new StorageFiles();
                     storages.Name = fileName;
                     storages.File = file;
-                    storages.Path = string.Format("{0}\\{1}{2}", Todaysdate, fileName, extName);
+                    storages.Path = Path.Combine(Todaysdate, fileName + extName);
                     MySqlORM.DB.GetRepository<StorageFiles>().Insert(storages);
                 });
                 var result = ResponseBuilder.WithRouter(Router).Success(_wwwSrc);

@@ -106,7 +106,7 @@ namespace telviRo.Repository.Reports.Inventory
                 List<OrderItems> items = sql.ToList();
                 List<string> itemIds = itemSuppliers
                     .Where(s => s.SupplierId == supplier.Id)
-                    .Select(item => item.Id)
+                    .Select(item => item.ItemId)
                     .ToList();
                 List<MenuItems> menuItems = MySqlORM.DB.Select<MenuItems>().Where(i => itemIds.Contains(i.Id)).ToList();
                 response.Add(supplier.Id + "-" + supplier.Name, menuItems);

@@ -135,7 +135,7 @@ namespace telviRo.Repository.Reports.Sales
             var giftcardEntity = DB.MySqlORM.DB.Select<GiftCardTransactions>();
             if (dynamicFilterInfo != null && dynamicFilterInfo.Filters.Count > 0)
             {
-                orderSQL.WhereDynamicFilter(dynamicFilterInfo);
+                giftcardEntity.WhereDynamicFilter(dynamicFilterInfo);
             }
             List<GiftCardTransactions> giftcardList = giftcardEntity.ToList();
 
@@ -252,7 +252,7 @@ namespace telviRo.Repository.Reports.Sales
             var giftcardEntity = DB.MySqlORM.DB.Select<GiftCardTransactions>();
             if (Filter != null && Filter.Filters.Count > 0)
             {
-                orderSQL.WhereDynamicFilter(Filter);
+                giftcardEntity.WhereDynamicFilter(Filter);
             }
 
             List<GiftCardTransactions> giftcardList = giftcardEntity.ToList();
