@@ -116,5 +116,24 @@ namespace Server.Tests
                 Assert.Equal(content, File.ReadAllBytes(Path.Combine(AppContext.BaseDirectory, "www", "web", "uploads", DateTime.Now.ToString("yyyyMMdd"), name)));
             }
         }
+
+        [Fact]
+        public void AScreenImageWhoseUploadIsGoneIsRestoredToTheWebFolder()
+        {
+            System.Threading.Thread.Sleep(1000); // uploads are named by the second: keep this one's name its own
+            var png = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 5, 6, 7, 8 };
+            string name = Path.GetFileName((string)ServerFixture.Call("Systems.FileManage", "UploadByBase64", "data:image/png;base64," + Convert.ToBase64String(png))["Data"]);
+            string image = "uploads/" + DateTime.Now.ToString("yyyyMMdd") + "/" + name;
+            string file = Path.Combine(AppContext.BaseDirectory, "www", "web", "uploads", DateTime.Now.ToString("yyyyMMdd"), name);
+            Assert.Equal(0, (int)ServerFixture.Call("Setting.Images", "Create", new { Title = "screen" + Tag(), Image = image, Sort = 1, Status = 1 })["Code"]);
+            File.Delete(file);
+
+            for (int i = 0; i < 50 && !File.Exists(file); i++)
+            {
+                ServerFixture.Call("Setting.Images", "GetAll");
+                System.Threading.Thread.Sleep(200);
+            }
+            Assert.Equal(png, File.ReadAllBytes(file));
+        }
     }
 }

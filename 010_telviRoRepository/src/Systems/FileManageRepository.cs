@@ -148,7 +148,7 @@ namespace telviRo.Repository.Systems
                 {
                     lock (syncLock)
                     {
-                        var strFileName = string.Format("{0}\\www\\web\\{1}", AppDomain.CurrentDomain.BaseDirectory, str_file);
+                        var strFileName = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "www", "web", str_file);
                         if (!File.Exists(strFileName))
                         {
                             string fileName = Path.GetFileNameWithoutExtension(strFileName);
@@ -156,7 +156,7 @@ namespace telviRo.Repository.Systems
                             var storages = MySqlORM.DB.Select<StorageFiles>().Where(f => f.Name == fileName).ToOne();
                             if (storages == null) return;
                             {
-                                var _wwwSource = string.Format("{0}\\www\\web\\{1}", AppDomain.CurrentDomain.BaseDirectory, str_file);
+                                var _wwwSource = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "www", "web", str_file);
                                 var directoryName = Path.GetDirectoryName(_wwwSource);
                                 if (!Directory.Exists(directoryName))
                                 {
