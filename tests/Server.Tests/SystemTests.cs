@@ -123,8 +123,9 @@ namespace Server.Tests
             System.Threading.Thread.Sleep(1000); // uploads are named by the second: keep this one's name its own
             var png = new byte[] { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 5, 6, 7, 8 };
             string name = Path.GetFileName((string)ServerFixture.Call("Systems.FileManage", "UploadByBase64", "data:image/png;base64," + Convert.ToBase64String(png))["Data"]);
-            string image = "uploads/" + DateTime.Now.ToString("yyyyMMdd") + "/" + name;
-            string file = Path.Combine(AppContext.BaseDirectory, "www", "web", "uploads", DateTime.Now.ToString("yyyyMMdd"), name);
+            string day = DateTime.Now.ToString("yyyyMMdd");
+            string image = "uploads/" + day + "/" + name;
+            string file = Path.Combine(AppContext.BaseDirectory, "www", "web", "uploads", day, name);
             Assert.Equal(0, (int)ServerFixture.Call("Setting.Images", "Create", new { Title = "screen" + Tag(), Image = image, Sort = 1, Status = 1 })["Code"]);
             File.Delete(file);
 
