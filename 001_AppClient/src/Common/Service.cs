@@ -102,7 +102,7 @@ namespace AppClient.Common
                     {
                         display = new PoleDisplayM2(com, rate);
                     }
-                    display = new PoleDisplayM2(com, rate);
+                    if (display == null) display = new PoleDisplayM2(com, rate);
                     display?.Display(str, 1);
                 }
             }
@@ -136,7 +136,7 @@ namespace AppClient.Common
                     {
                         display = new PoleDisplayM2(com, rate);
                     }
-                    display = new PoleDisplayM2(com, rate);
+                    if (display == null) display = new PoleDisplayM2(com, rate);
                     display?.Display(str, 1);
                 }
             }
