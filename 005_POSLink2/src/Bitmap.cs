@@ -151,11 +151,13 @@ namespace POSLink2
         #region Calculate BMP Param
         private void CalculateBmpSize()
         {
-            int minX = _points[0].X;
-            int maxX = _points[0].X;
-            int minY = _points[0].Y;
-            int maxY = _points[0].Y;
-            for (int i = 1; i < _points.Length; i++)
+            int first = 0;
+            while (first < _points.Length - 1 && _points[first].X == 0 && _points[first].Y == 65535) first++;
+            int minX = _points[first].X;
+            int maxX = _points[first].X;
+            int minY = _points[first].Y;
+            int maxY = _points[first].Y;
+            for (int i = first + 1; i < _points.Length; i++)
             {
                 if (_points[i].X != 0 || _points[i].Y != 65535)
                 {
