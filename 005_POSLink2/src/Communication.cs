@@ -201,7 +201,7 @@ namespace POSLink2
                         {
                             string strRecv = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(recv);
                             string[] terminal_s = strRecv.Split('\u001C');
-                            if (terminal_s.Length >= 5)
+                            if (terminal_s.Length > 5)
                             {
                                 if (terminal_s[1] == "A35")
                                 {
@@ -333,7 +333,7 @@ namespace POSLink2
                         {
                             string strRecv = System.Text.Encoding.GetEncoding("iso-8859-1").GetString(recv);
                             string[] terminal_s = strRecv.Split('\u001C');
-                            if (terminal_s.Length >= 5)
+                            if (terminal_s.Length > 5)
                             {
                                 if (terminal_s[1] == "A35")
                                 {
