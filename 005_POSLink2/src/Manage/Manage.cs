@@ -364,6 +364,14 @@ namespace POSLink2.Manage
                         response.UnPack(response_list[response_list.Count - 1]);
                 }
             }
+            else
+            {
+                jobj_request_list = request.PackJson();
+                jobj_respons_list = null;
+                execution_result = _terminal.Communication.DoJsonProcess(jobj_request_list, out jobj_respons_list);
+                if (execution_result.GetErrorCode() == ErrorCode.Normal) //請求指令 ioctrl為0
+                    response = (UpdateResourceFileRsp)jobj_respons_list[jobj_respons_list.Count - 1];
+            }
             return execution_result;
         }
 
