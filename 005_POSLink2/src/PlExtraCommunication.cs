@@ -12,7 +12,7 @@ namespace POSLink2
         private CommSetting.CustomerCommSetting _customerCommSetting;
         public PlExtraCommunication(Terminal terminal)
         {
-            if (terminal.CommSetting.GetType().BaseType == typeof(CommSetting.CustomerCommSetting))
+            if (terminal.CommSetting is CommSetting.CustomerCommSetting)
             {
                 _customerCommSetting = (CommSetting.CustomerCommSetting)terminal.CommSetting;
             }
@@ -91,7 +91,7 @@ namespace POSLink2
                 {
                     if (buffer[0] == 0x06) // ack
                     {
-                        break;
+                        return SendErrorCode.Ok;
                     }
                     else if (buffer[0] != 0x00 && buffer[0] != 0x15) // unknown or nak
                     {
@@ -99,7 +99,7 @@ namespace POSLink2
                     }
                 }
             }
-            return SendErrorCode.Ok;
+            return SendErrorCode.ReceiveAckError;
         }
 
         public override SendErrorCode SendJson(byte[] msg, int index)
@@ -159,7 +159,7 @@ namespace POSLink2
                 {
                     if (System.Text.Encoding.UTF8.GetString(buffer) == System.Text.Encoding.UTF8.GetString(ackBytes))
                     {
-                        break;
+                        return SendErrorCode.Ok;
                     }
                     else
                     {
@@ -171,7 +171,7 @@ namespace POSLink2
                     return SendErrorCode.ReceiveAckError;
                 }
             }
-            return SendErrorCode.Ok;
+            return SendErrorCode.ReceiveAckError;
         }
 
         public override ReceiveErrorCode Receive(out byte[] buffer, int timeout)
