@@ -240,12 +240,12 @@ namespace POSLink2
                     }
                     if (isServerReturnPacketStart && isPacketStart && (!isPacketData)) // received ']'
                     {
-                        for (int i = 0; i < recvBuffer.Length; i++)
+                        for (int i = 0; i < length; i++)
                         {
                             if (recvBuffer[i] == 3)
                             {
                                 isPacketData = true;
-                                if (i != recvBuffer.Length - 1)
+                                if (i != length - 1)
                                 {
                                     isLrc = true;
                                 }
@@ -261,6 +261,10 @@ namespace POSLink2
                         isLrc = true;
                     }
 
+                    if (!isPacketStart)
+                    {
+                        continue;
+                    }
                     byte[] recvAppendBuffer = new byte[length];
                     Array.Copy(recvBuffer, 0, recvAppendBuffer, 0, length);
                     recvAllBuffer = Common.ConcatArray(recvAllBuffer, recvAppendBuffer);
@@ -310,6 +314,12 @@ namespace POSLink2
                 }
             }
 
+            if (_httpResponseMessage.IsFaulted || _httpResponseMessage.IsCanceled)
+            {
+                _log.WriteLog(Common.LogTypeEnum.ERROR, _httpResponseMessage.Exception != null ? _httpResponseMessage.Exception.Message : "Request canceled");
+                return ReceiveErrorCode.ReceiveDataError;
+            }
+
             if (_httpResponseMessage.Result.ReasonPhrase != "OK")
             {
                 return ReceiveErrorCode.ReceiveDataError;
@@ -348,7 +358,10 @@ namespace POSLink2
         {
             if (_httpResponseMessage != null)
             {
-                _httpResponseMessage.Dispose();
+                if (_httpResponseMessage.IsCompleted)
+                {
+                    _httpResponseMessage.Dispose();
+                }
                 _httpResponseMessage = null;
             }
             if (_httpClient != null)
