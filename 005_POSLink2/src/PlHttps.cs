@@ -222,6 +222,7 @@ namespace POSLink2
                     }
                     if ((AsyncResult != null) && AsyncResult.IsCompleted)
                     {
+                        hasAsyncRequest = false;
                         recLen = _sslStream.EndRead(AsyncResult);
                     }
                     else
@@ -306,12 +307,12 @@ namespace POSLink2
                     if ((isFirst) && (isStarted) && (!isEnded))
                     {
 
-                        for (int i = 0; i < recData.Length; i++)
+                        for (int i = 0; i < recLen; i++)
                         {
                             if (recData[i] == 0x03)
                             {
                                 isEnded = true;
-                                if (i != recData.Length - 1)
+                                if (i != recLen - 1)
                                 {
                                     isFinished = true;
                                 }
@@ -375,6 +376,11 @@ namespace POSLink2
                 }
             } while (!_httpResponseMessage.IsCompleted);
 
+            if (_httpResponseMessage.IsFaulted || _httpResponseMessage.IsCanceled)
+            {
+                return ReceiveErrorCode.ReceiveDataError;
+            }
+
             if (_httpResponseMessage.Result.ReasonPhrase != "OK")
             {
                 return ReceiveErrorCode.ReceiveDataError;
@@ -415,10 +421,16 @@ namespace POSLink2
         public override void CloseJson()
         {
             // Dispose all HttpClient by http request
-            _httpResponseMessage.Dispose();
+            if (_httpResponseMessage != null && _httpResponseMessage.IsCompleted)
+            {
+                _httpResponseMessage.Dispose();
+            }
             _httpResponseMessage = null;
 
-            _httpClient.Dispose();
+            if (_httpClient != null)
+            {
+                _httpClient.Dispose();
+            }
             _httpClient = null;
         }
 
@@ -431,7 +443,7 @@ namespace POSLink2
         {
             byte[] cancelArray = new byte[11];
             //STX FS field_delimiter
-            string cancelStr = "A14\x1C1.62\x03";
+            string cancelStr = "A14\u001C1.62\x03";
             byte cancelLrc = Common.CreateLrc(Encoding.ASCII.GetBytes(cancelStr));
             
             //real ASX
