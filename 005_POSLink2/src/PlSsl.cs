@@ -187,7 +187,7 @@ namespace POSLink2
                 {
                     if (buf[0] == 0x06) //ack
                     {
-                        break;
+                        return SendErrorCode.Ok;
                     }
                     else if ((buf[0] != 0x00) && (buf[0] != 0x15)) //NUL , NAK
                     {
@@ -196,7 +196,7 @@ namespace POSLink2
                 }
             }
 
-            return SendErrorCode.Ok;
+            return SendErrorCode.ReceiveAckError;
         }
 
         public override SendErrorCode SendJson(byte[] msg, int index)
@@ -303,7 +303,7 @@ namespace POSLink2
                     }
                     else
                     {
-                        break;
+                        return SendErrorCode.Ok;
                     }
                 }
                 else if ((recData[recData.Length - 1] != 0x00) && (recData[recData.Length - 1] != 0x15)) //NUL , NAK
@@ -312,7 +312,7 @@ namespace POSLink2
                 }
             }
 
-            return SendErrorCode.Ok;
+            return SendErrorCode.ReceiveAckError;
         }
 
         public override ReceiveErrorCode Receive(out byte[] buffer, int timeout)
@@ -372,6 +372,7 @@ namespace POSLink2
                     if ((AsyncResult != null) && AsyncResult.IsCompleted)
                     {
                         recLen = _sslStream.EndRead(AsyncResult);
+                        hasAsyncRequest = false;
                     }
                     else
                     {
@@ -424,12 +425,12 @@ namespace POSLink2
                     // 判斷封包結束位置
                     if (!isEnded)
                     {
-                        for (int i = 0; i < recData.Length; i++)
+                        for (int i = 0; i < recLen; i++)
                         {
                             if (recData[i] == 0x03)
                             {
                                 isEnded = true;
-                                if (i != recData.Length - 1)
+                                if (i != recLen - 1)
                                 {
                                     isFinished = true;
                                 }
@@ -529,18 +530,27 @@ namespace POSLink2
 
                 int recLen = -1;
 
-                if (!hasAsyncRequest)
+                try
                 {
-                    AsyncResult = _sslStream.BeginRead(recData, 0,  maxBufferSize, null, recData);
-                    hasAsyncRequest = true;
+                    if (!hasAsyncRequest)
+                    {
+                        AsyncResult = _sslStream.BeginRead(recData, 0,  maxBufferSize, null, recData);
+                        hasAsyncRequest = true;
+                    }
+                    if ((AsyncResult != null) && AsyncResult.IsCompleted)
+                    {
+                        recLen = _sslStream.EndRead(AsyncResult);
+                        hasAsyncRequest = false;
+                    }
+                    else
+                    {
+                        recLen = 0;
+                    }
                 }
-                if ((AsyncResult != null) && AsyncResult.IsCompleted)
+                catch (Exception ex)
                 {
-                    recLen = _sslStream.EndRead(AsyncResult);
-                }
-                else
-                {
-                    recLen = 0;
+                    _log.WriteLog(Common.LogTypeEnum.ERROR, ex.Message);
+                    return ReceiveErrorCode.ReceiveDataError;
                 }
 
                 if (recLen < 0)
@@ -788,7 +798,7 @@ namespace POSLink2
         {
             byte[] cancelArray = new byte[11];
             //STX FS field_delimiter
-            string cancelStr = "A14\x1C1.62\x03";
+            string cancelStr = "A14\u001C1.62\x03";
             byte cancelLrc = Common.CreateLrc(Encoding.ASCII.GetBytes(cancelStr));
 
             //real ASX
