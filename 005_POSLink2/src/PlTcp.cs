@@ -163,6 +163,10 @@ namespace POSLink2
                     else if (ack[0] == 0x00 ||
                         ack[0] == (byte)Const.ASCII.NAK)
                     {
+                        if (i == 2)
+                        {
+                            return SendErrorCode.ReceiveAckError;
+                        }
                         continue;
                     }
                     else
@@ -286,6 +290,10 @@ namespace POSLink2
 
                     if (ackData[ackData.Length - 1] != 0x00 &&
                         ackData[ackData.Length - 1] != (byte)Const.ASCII.NAK)
+                    {
+                        return SendErrorCode.ReceiveAckError;
+                    }
+                    if (i == 2)
                     {
                         return SendErrorCode.ReceiveAckError;
                     }
