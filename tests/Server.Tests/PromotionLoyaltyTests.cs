@@ -60,16 +60,18 @@ namespace Server.Tests
         [Fact]
         public void CustomerGetsAMemberIdAndIsFoundByIt()
         {
-            var created = ServerFixture.Call("Loyalty.Customer", "Create", new { Name = Unique("Ann"), Phone = "5550100", Status = 1 });
+            string token = AccountTests.Login(AccountTests.CreateUserWithRouter("Loyalty.Customer", "Create").Pin);
+            Assert.NotEqual(0, (int)ServerFixture.Call("Loyalty.Customer", "Create", new { Name = Unique("Ann"), Phone = "5550100", Status = 1 })["Code"]);
+            var created = ServerFixture.Call("Loyalty.Customer", "Create", new { Name = Unique("Ann"), Phone = "5550100", Status = 1 }, token: token);
             Assert.Equal(0, (int)created["Code"]);
             string id = (string)created["Data"]["Id"], memberId = (string)created["Data"]["MemberId"];
             Assert.False(string.IsNullOrEmpty(memberId));
-            Assert.Equal(id, (string)ServerFixture.Call("Loyalty.Customer", "GetByMemberId", parameters: memberId)["Data"]["Id"]);
+            Assert.Equal(id, (string)ServerFixture.Call("Loyalty.Customer", "GetByMemberId", parameters: memberId, token: token)["Data"]["Id"]);
 
-            Assert.Equal(0, (int)ServerFixture.Call("Loyalty.Customer", "Update", new { Id = id, MemberId = memberId, Name = "Ann B", Points = 12m, Status = 1 })["Code"]);
-            Assert.Equal(12m, (decimal)ServerFixture.Call("Loyalty.Customer", "GetOne", parameters: id)["Data"]["Points"]);
-            Assert.Equal(0, (int)ServerFixture.Call("Loyalty.Customer", "Remove", parameters: id)["Code"]);
-            Assert.NotEqual(0, (int)ServerFixture.Call("Loyalty.Customer", "GetByMemberId", parameters: memberId)["Code"]);
+            Assert.Equal(0, (int)ServerFixture.Call("Loyalty.Customer", "Update", new { Id = id, MemberId = memberId, Name = "Ann B", Points = 12m, Status = 1 }, token: token)["Code"]);
+            Assert.Equal(12m, (decimal)ServerFixture.Call("Loyalty.Customer", "GetOne", parameters: id, token: token)["Data"]["Points"]);
+            Assert.Equal(0, (int)ServerFixture.Call("Loyalty.Customer", "Remove", parameters: id, token: token)["Code"]);
+            Assert.NotEqual(0, (int)ServerFixture.Call("Loyalty.Customer", "GetByMemberId", parameters: memberId, token: token)["Code"]);
         }
 
         [Fact]

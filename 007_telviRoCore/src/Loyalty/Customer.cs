@@ -50,7 +50,7 @@ namespace telviRo.Core.Loyalty
             {
                 IsLogin = false;
                 if (MySqlORM.DB.Queryable<UserAccessTokens>().Where(tk => tk.TokenableId == Request.UserId).Any()) IsLogin = true;
-                if (!IsLogin && IgnoreLogin.Contains(Request.Method ?? string.Empty)) throw new InvalidOperationException("Login Failed");
+                if (!IsLogin && !IgnoreLogin.Contains(Request.Method ?? string.Empty)) throw new InvalidOperationException("Login Failed");
                 Repository = new CustomerRepository(Request)
                 {
                     IsLogin = IsLogin
