@@ -213,7 +213,7 @@ namespace telviRo.Entity
         public List<Transactions> TransactionList { get; set; }
 
         /// <summary>每购物车Tax记录</summary>
-        [JsonProperty, Navigate("OrderId")]
+        [JsonProperty, Navigate("Id", TempPrimary = "OrderId")]
         public OrderItemTax ItemTax { get; set; }
 
         [JsonProperty, Navigate("HouseAccount")]
