@@ -48,7 +48,7 @@ namespace telviRo.RazorTemplate
 
             CoreHtmlToImage.HtmlConverter converter = new CoreHtmlToImage.HtmlConverter();
             var bytes = converter.FromHtmlString(html, PageSize, CoreHtmlToImage.ImageFormat.Png, 100);
-            using (var ms = new MemoryStream(bytes))
+            var ms = new MemoryStream(bytes);
             {
                 try
                 {
