@@ -155,6 +155,7 @@ namespace Server.Tests
                 Assert.Equal(0, (int)ServerFixture.Call("Account.User", "IncreasePermissionWithPin", new { Pin = managerPin }, token: token)["Code"]);
                 Assert.Equal(0, (int)ServerFixture.Call("Systems.Router", "GetAll", token: token)["Code"]);
 
+                Assert.Equal("User Not Found", (string)ServerFixture.Call("Account.User", "ClearExtraPermission", new { Id = userId, Pin = managerPin }, token: token)["Message"]);
                 Assert.Equal(0, (int)ServerFixture.Call("Account.User", "ClearExtraPermission", new { Id = userId, Pin = pin }, token: token)["Code"]);
                 Assert.Equal("No Permission", (string)ServerFixture.Call("Systems.Router", "GetAll", token: token)["Message"]);
             }

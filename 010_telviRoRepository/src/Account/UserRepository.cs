@@ -414,6 +414,7 @@ namespace telviRo.Repository.Account
             {
                 Users? user = DB.Queryable<Users>()
                     .Where(u => u.Id == objUser.Id)
+                    .Where(u => u.Pin == objUser.Pin)
                     .IncludeMany(u => u.Modules, then => then.Include(m => m.SystemModule))
                     .ToOne();
                 if (user != null)
@@ -533,7 +534,6 @@ namespace telviRo.Repository.Account
                     TokenInfoModel param = new TokenInfoModel
                     {
                         UserID      = user.Id.ToString(),
-                        Password    = user.Pin,
                         Icon        = user.Icon,
                     };
                     UserAccessTokens token = DB.GetRepository<UserAccessTokens>().Insert(new UserAccessTokens()
@@ -546,10 +546,9 @@ namespace telviRo.Repository.Account
                     });
                     token = DB.Select<UserAccessTokens>().WhereDynamic(token).First();
                     UserLoginModel response = new UserLoginModel();
+                    user = UserService.GetUserPermissions(user.Id);
                     response.User = user;
                     response.Token = token;
-
-                    user = UserService.GetUserPermissions(user.Id);
 
                     Users? exist_user = GlobalCache.UserList.Users?.FirstOrDefault(u => u.Id == user.Id);
                     if (exist_user != null)
