@@ -172,15 +172,15 @@ namespace telviRo.Repository.Board
                 return ResponseBuilder.WithRouter(Router).Error("Shift Out Already");
             }
 
-            List<BoardShiftTansactions> BoardShiftTansactions = DB.MySqlORM.DB.Select<BoardShiftTansactions>().Where(u => u.ShiftId == ShiftList.Id)
+            List<BoardShiftTansactions> BoardShiftTansactions = DB.MySqlORM.DB.Select<BoardShiftTansactions>().Where(u => u.ShiftId == ShiftList.Id || string.IsNullOrEmpty(u.ShiftId))
                 .Where(u => u.StationId == StationId)
                 .Where(u => u.Status == 1)
                 .ToList();
-            List<Transactions> Transactions = DB.MySqlORM.DB.Select<Transactions>().Where(u => u.ShiftId == ShiftList.Id)
+            List<Transactions> Transactions = DB.MySqlORM.DB.Select<Transactions>().Where(u => u.ShiftId == ShiftList.Id || string.IsNullOrEmpty(u.ShiftId))
                 .Where(u => u.StationId == StationId)
                 .Where(u => u.Status == 1)
                 .ToList();
-            List<LotteryTransactions> lotteryTransactions = DB.MySqlORM.DB.Select<LotteryTransactions>().Where(u => u.ShiftId == ShiftList.Id)
+            List<LotteryTransactions> lotteryTransactions = DB.MySqlORM.DB.Select<LotteryTransactions>().Where(u => u.ShiftId == ShiftList.Id || string.IsNullOrEmpty(u.ShiftId))
                 .Where(u => u.StationId == StationId)
                 .Where(u => u.Status == 1)
                 .ToList();
@@ -194,7 +194,7 @@ namespace telviRo.Repository.Board
             decimal payout = BoardShiftTansactions.Where(u => u.Type == (int)ShiftEnums.ShiftTransactionType.Payout).Sum(s => s.Amount);
 
             List<OrderLists> Orders = DB.MySqlORM.DB.Select<OrderLists>().Where(o => o.StationId == StationId)
-                .Where(o => o.ShiftId == ShiftList.Id)
+                .Where(o => o.ShiftId == ShiftList.Id || string.IsNullOrEmpty(o.ShiftId))
                 .Where(o => o.Status == 1)
                 .IncludeMany(o => o.Items)
                 .ToList();
@@ -218,13 +218,13 @@ namespace telviRo.Repository.Board
                 {
                     foreach (var tenderType in Enum.GetValues(typeof(TransactionEnum.TerminalTenderTypeName)))
                     {
-                        var BoardShiftTransactions = Transactions.Where(t => t.TenderType == (int)TransactionEnum.TenderType.CreditCard).Where(t => t.TenderName == tenderType.ToString()).Where(u => u.ShiftId == ShiftList.Id).Where(u => u.StationId == StationId).Sum(t => t.ApproveAmount);
+                        var BoardShiftTransactions = Transactions.Where(t => t.TenderType == (int)TransactionEnum.TenderType.CreditCard).Where(t => t.TenderName == tenderType.ToString()).Where(u => u.ShiftId == ShiftList.Id || string.IsNullOrEmpty(u.ShiftId)).Where(u => u.StationId == StationId).Sum(t => t.ApproveAmount);
                         movementReport.Add(tenderType, BoardShiftTransactions);
                     }
                 }
                 else
                 {
-                    var BoardShiftTransactions = Transactions.Where(t => t.TenderType == (int)item).Where(u => u.ShiftId == ShiftList.Id).Where(u => u.StationId == StationId).Sum(t => t.ApproveAmount);
+                    var BoardShiftTransactions = Transactions.Where(t => t.TenderType == (int)item).Where(u => u.ShiftId == ShiftList.Id || string.IsNullOrEmpty(u.ShiftId)).Where(u => u.StationId == StationId).Sum(t => t.ApproveAmount);
                     movementReport.Add(item, BoardShiftTransactions);
                 }
             }
@@ -301,7 +301,7 @@ namespace telviRo.Repository.Board
 
             var movementReport = new Dictionary<dynamic, decimal?>();
             List<BoardShiftTansactions> BoardShiftTansactions = DB.MySqlORM.DB.Select<BoardShiftTansactions>().Where(u => u.ShiftId == shiftData.Id)
-                .Where(u => u.StationId == StationId)
+                .Where(u => u.StationId == shiftData.StationId)
                 .Where(u => u.Status == 1)
                 .ToList();
             List<Transactions> Transactions = DB.MySqlORM.DB.Select<Transactions>().Where(u => u.ShiftId == shiftData.Id)
@@ -309,7 +309,7 @@ namespace telviRo.Repository.Board
                 .Where(u => u.Status == 1)
                 .ToList();
             List<LotteryTransactions> lotteryTransactions = DB.MySqlORM.DB.Select<LotteryTransactions>().Where(u => u.ShiftId == shiftData.Id)
-                .Where(u => u.StationId == StationId)
+                .Where(u => u.StationId == shiftData.StationId)
                 .Where(u => u.Status == 1)
                 .ToList();
 
@@ -328,13 +328,13 @@ namespace telviRo.Repository.Board
                 {
                     foreach (var tenderType in Enum.GetValues(typeof(TransactionEnum.TerminalTenderTypeName)))
                     {
-                        var BoardShiftTransactions = Transactions.Where(t => t.TenderType == (int)TransactionEnum.TenderType.CreditCard).Where(t => t.TenderName == tenderType.ToString()).Where(u => u.ShiftId == shiftData.Id).Where(u => u.StationId == StationId).Sum(t => t.ApproveAmount);
+                        var BoardShiftTransactions = Transactions.Where(t => t.TenderType == (int)TransactionEnum.TenderType.CreditCard).Where(t => t.TenderName == tenderType.ToString()).Where(u => u.ShiftId == shiftData.Id).Where(u => u.StationId == shiftData.StationId).Sum(t => t.ApproveAmount);
                         movementReport.Add(tenderType, BoardShiftTransactions);
                     }
                 }
                 else
                 {
-                    var BoardShiftTransactions = Transactions.Where(t => t.TenderType == (int)item).Where(u => u.ShiftId == shiftData.Id).Where(u => u.StationId == StationId).Sum(t => t.ApproveAmount);
+                    var BoardShiftTransactions = Transactions.Where(t => t.TenderType == (int)item).Where(u => u.ShiftId == shiftData.Id).Where(u => u.StationId == shiftData.StationId).Sum(t => t.ApproveAmount);
                     movementReport.Add(item, BoardShiftTransactions);
                 }
             }
