@@ -117,11 +117,11 @@ namespace telviRo.Repository.Board
 
             order.Order.StationId = StationId;
 
-            result.OperatorName = user.Name;
             order.PayoutReport = result;
 
             if (result != null)
             {
+                result.OperatorName = user?.Name;
                 PrinterService printerService = new PrinterService(this.StationId);
                 if (result.Type == (int)ShiftTransactionType.SafeDrop)
                 {
