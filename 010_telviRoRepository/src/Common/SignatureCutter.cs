@@ -69,10 +69,10 @@ namespace telviRo.Repository.Common
             Rectangle cropRectangle = new Rectangle(x, y, sourceWidth, sourceHeight);
 
             // 绘制白色矩形背景
-            graphics.FillRectangle(Brushes.White, cropRectangle);
+            graphics.FillRectangle(Brushes.White, new Rectangle(0, 0, width, height));
 
             // 绘制裁剪后的图片    
-            graphics.DrawImage(image, new Rectangle(0, 0, width, height), cropRectangle, GraphicsUnit.Pixel);
+            graphics.DrawImage(image, new Rectangle(0, 0, sourceWidth, sourceHeight), cropRectangle, GraphicsUnit.Pixel);
 
             // 释放Graphics对象
             graphics.Dispose();
@@ -103,7 +103,10 @@ namespace telviRo.Repository.Common
                 image.Save(ms, codecInfo, encoderParams);
 
                 // 返回压缩后的图片对象
-                return Image.FromStream(ms);
+                using (Image streamImage = Image.FromStream(ms))
+                {
+                    return new Bitmap(streamImage);
+                }
             }
         }
 
