@@ -240,7 +240,14 @@ public class HouseAccountTransactionRepository
                 });
             if (printTask != null)
             {
-                printTask.Wait();
+                try
+                {
+                    printTask.Wait();
+                }
+                catch (Exception)
+                {
+                    // payment already committed; a receipt failure must not report the payment as failed
+                }
             }
             return ResponseBuilder.WithRouter(Router).Success(orderModel);
         }
