@@ -111,7 +111,7 @@ namespace telviRo.Repository
                             var result2 = JsonConvert.DeserializeObject<OrderSyncResponseModel>(response);
                             if (result2 != null && result2.success)
                             {
-                                CSRedisORM.DB_SYNC.Del("OrderLists");
+                                CSRedisORM.DB_SYNC.SRem("OrderLists", orderLists.Cast<object>().ToArray());
                             }
                         }
 
