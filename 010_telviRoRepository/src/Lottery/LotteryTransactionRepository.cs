@@ -137,6 +137,7 @@ namespace telviRo.Repository.Lottery
         {
             var transaction = MySqlORM.DB.Select<LotteryTransactions>().Where(item => item.Id == transactionId).ToOne();
             var response = 0;
+            if (transaction == null) return ResponseBuilder.WithRouter(Router).Error("Remove Failed");
             MySqlORM.DB.Transaction(() =>
             {
                 MySqlORM.DB.Update<Entity.Transactions>().Set(o => o.Status == -1).Where(t=>t.Id == transaction.TransId).ExecuteAffrows();
