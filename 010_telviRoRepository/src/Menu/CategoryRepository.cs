@@ -189,6 +189,7 @@ namespace telviRo.Repository.Menu
             DB.Transaction(() =>
             {
                 response = DB.GetRepository<MenuCategories>().InsertOrUpdate(item);
+                if (oldCategory != null)
                 DB.Update<MenuCategoriesToItems>()
                     .Where(c => c.DepartmentId == oldCategory.DepartmentId)
                     .Where(c => c.CategoryId == oldCategory.Id)
