@@ -280,6 +280,7 @@ public class ItemRepository
                         }
 
                         MenuItemSku res = MySqlORM.DB.GetRepository<MenuItemSku>().InsertOrUpdate(sku);
+                        mskus.Add(res);
                     }
 
                     response.Sku = mskus;
@@ -495,6 +496,7 @@ public class ItemRepository
 
                             sku.Key = ProductService.KeyGenerator(sku.Variants);
                             var res = MySqlORM.DB.GetRepository<MenuItemSku>().InsertOrUpdate(sku);
+                            mskus.Add(res);
                             newMenuSkus.Add(res.Id);
                         }
 
@@ -598,7 +600,7 @@ public class ItemRepository
                 }
 
                 /* delete units which not contain in payload */
-                if (currentUnits.Any())
+                if (currentUnits.Any() && response.Item.Units != null)
                 {
                     var unitsToDelete = currentUnits.Where(unit => !response.Item.Units.Any(u => u.Id == unit.Id));
                     if (unitsToDelete.Any())
@@ -765,6 +767,7 @@ public class ItemRepository
 
                             sku.Key = ProductService.KeyGenerator(sku.Variants);
                             var resSku = MySqlORM.DB.GetRepository<MenuItemSku>().InsertOrUpdate(sku);
+                            mskus.Add(resSku);
                             newMenuSkus.Add(resSku.Id);
                         }
 
@@ -860,6 +863,7 @@ public class ItemRepository
         catch (Exception ex)
         {
             LogRecorder.WriteLog(ex.Message);
+            return ResponseBuilder.WithRouter(Router).Error("Get Item Failed");
         }
 
         return ResponseBuilder.WithRouter(Router).Success(item);
