@@ -356,20 +356,20 @@
                           //如：需向客户折扣2次，则折扣后的订单金额应该为93.68，需向客户额外收取的现金折扣为6.32（借记卡折扣除外）。如：需向客户折扣1次，则折扣后的订单金额应该为96.88，需向客户额外收取的现金折扣为3.12。
                         if (ParameterCache.IsItemPriceWithCdp == (int)BoolEnum.AddEbtCdpWithAddCdp)
                           {
-                                  orderTransaction.CDP = ParameterCache.CdpRate;
+                                  orderTransaction.CDP = tendered * ParameterCache.CdpRate;
 
                                   if (orderTransaction.TenderType == (int)TendeyType.Elect &&
                                  orderTransaction.TerminalTenderType == (int)TerminalCardType.Visa)
                                   {
                                       orderTransaction.CDP = 0;
-                                      orderTransaction.SDP = ParameterCache.CdpRate;
+                                      orderTransaction.SDP = tendered * ParameterCache.CdpRate;
                                   }
 
                                   if (orderTransaction.TenderType == (int)TendeyType.Elect &&
                                  orderTransaction.TerminalTenderType == (int)CardType.Debit && ParameterCache.IsCdpForDebit == (int)BoolEnum.Yes)
                                   {
                                       orderTransaction.CDP = 0;
-                                      orderTransaction.SDP = ParameterCache.CdpRate;
+                                      orderTransaction.SDP = tendered * ParameterCache.CdpRate;
                                   }
 
                                   if (orderTransaction.IsLocked == 1)
@@ -660,6 +660,7 @@
                           //更新以后订单为创建订单，打印的时候重新生成订单
                           task = Task.Run(() =>
                           {
+                              if (orderModel.OrderCreditPrintData == null) orderModel.OrderCreditPrintData = new OrderCreditPrintDataModel();
                               orderModel.OrderCreditPrintData.OrderCreditBalance = creditBalance;
                               //订单未支付结清，打印付款小票
                               var settingsParameters = ParameterCache.Parameters.FirstOrDefault(p => p.Key == "ReceiptPrintConfirm");
@@ -775,7 +776,7 @@
                       MySqlORM.DB.Update<OrderLists>(transaction.OrderId).Set(o => o.AdjustFee, AdjustFee).ExecuteAffrows();
                       //2.获取CDP
                       decimal total = orderModel.Order.Total;
-                      decimal totalCDP = paymentAll.Where(t => t.CDP > 0).Sum(p => p.CDP);
+                      decimal totalCDP = paymentAll.Sum(p => p.CDP);
                       decimal totalSDP = paymentAll.Where(t => t.SDP > 0).Sum(p => p.SDP);
                       decimal paid = paymentAll.Sum(p => p.ApproveAmount);
                       total = total - (paid - totalCDP);
