@@ -341,7 +341,7 @@ namespace telviRo.Repository.Orders
 
                         DB.MySqlORM.DB
                             .Update<GiftcardLists>()
-                            .Set(g => g.Credits, giftCardLogs.Balance)
+                            .Set(g => g.Credits + card.Transaction)
                             .Where(g=> g.Id == card.CardId)
                             .ExecuteAffrows();
                         orderModel.GiftCardTransaction = giftCardLogs;
