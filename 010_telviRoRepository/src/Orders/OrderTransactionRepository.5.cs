@@ -151,6 +151,10 @@ namespace telviRo.Repository.Orders
                 MySqlORM.DB.Transaction(() =>
                 {
                     var payResult = paymentService.Execute();
+                    if (payResult == null || string.IsNullOrEmpty(payResult.Id))
+                    {
+                        throw new InvalidOperationException(payResult == null ? "Transaction Not Found" : payResult.Notes);
+                    }
 
                     order_ = orderPayService.SetOrderLists(orderLists);
                 });
