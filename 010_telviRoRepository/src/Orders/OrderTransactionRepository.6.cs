@@ -134,7 +134,7 @@ namespace telviRo.Repository.Orders
             }
             else
             {
-                return this.ResponseBuilder.WithRouter(this.Router).Error(orderTransaction.Notes);
+                return this.ResponseBuilder.WithRouter(this.Router).Error(orderTransaction == null ? "Transaction Not Found" : orderTransaction.Notes);
             }
 
 
@@ -366,14 +366,15 @@ namespace telviRo.Repository.Orders
             }
             var orderTransactionService = new TransactionService(transaction);
             var orderTransaction = orderTransactionService.Execute();
-            orderTransaction.OrderId = transaction.OrderId;
+            if (orderTransaction != null)
+                orderTransaction.OrderId = transaction.OrderId;
             if (orderTransaction != null && orderTransaction.Id != null && !string.IsNullOrEmpty(orderTransaction.Id))
             {
 
             }
             else
             {
-                return this.ResponseBuilder.WithRouter(this.Router).Error(orderTransaction.Notes);
+                return this.ResponseBuilder.WithRouter(this.Router).Error(orderTransaction == null ? "Transaction Not Found" : orderTransaction.Notes);
             }
 
 
