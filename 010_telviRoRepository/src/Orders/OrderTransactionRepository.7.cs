@@ -72,8 +72,9 @@ namespace telviRo.Repository.Orders
             #region CDP 
             //计算cdp加上cdp的值
             string key = DB.MySqlORM.DB.Select<OrderLists>().Where(o => o.Id == orderTransaction.OrderId).ToOne(t => t.RedisKey);
-            string str= DB.CSRedisORM.DB.Get(key);
-            OrderModel order = str.DeserializeObject<OrderModel>();
+            string str= string.IsNullOrEmpty(key) ? null : DB.CSRedisORM.DB.Get(key);
+            OrderModel order = string.IsNullOrEmpty(str) ? null : str.DeserializeObject<OrderModel>();
+            if (order == null) return ResponseBuilder.WithRouter(Router).Success(test);
             List<Transactions> ts = DB.MySqlORM.DB.Select<Transactions>()
                 .Where(t => t.OrderId == orderTransaction.OrderId)
                 .Where(t=>t.Status==(sbyte?)TransStatusEnum.Success)
