@@ -293,7 +293,6 @@ namespace telviRo.Repository.Orders
                 {
                     throw new InvalidDataException(e.Message);
                 }
-                _ = Task.Run(print);
             }
             #endregion
 
