@@ -40,7 +40,7 @@ public partial class OrderTransactionRepository
     public List<string> IgnoreShiftIn { get; set; }
     protected TransactionService orderPayService { get; set; }
 
-    private readonly object lockObject = new object();
+    private static readonly object lockObject = new object();
 
     private readonly telviRo.LicenseBase.License license = telviRo.LicenseBase.License.GetLicense();
 
@@ -102,12 +102,15 @@ public partial class OrderTransactionRepository
             if (item.TransType.GetValueOrDefault() == 16 && item.TransRefId != null && !string.IsNullOrEmpty(item.TransRefId))
             {
                 var transaction = MySqlORM.DB.Select<Entity.Transactions>(item.TransRefId).IncludeMany(t => t.Tips).ToOne();
-                item.CDP = transaction.CDP;
-                item.SDP = transaction.SDP;
-                item.Amount = transaction.Amount;
-                item.ApproveAmount = transaction.ApproveAmount;
-                item.Tips = transaction.Tips;
-                item.Change = transaction.Change;
+                if (transaction != null)
+                {
+                    item.CDP = transaction.CDP;
+                    item.SDP = transaction.SDP;
+                    item.Amount = transaction.Amount;
+                    item.ApproveAmount = transaction.ApproveAmount;
+                    item.Tips = transaction.Tips;
+                    item.Change = transaction.Change;
+                }
 
             }
             transactionsCopy.Add(item);
