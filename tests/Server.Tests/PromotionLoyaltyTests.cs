@@ -38,6 +38,8 @@ namespace Server.Tests
             var pushed = ServerFixture.Call("Promotions.Coupon", "PushItem", new[] { new { CouponId = couponId, ItemId = itemId, SkuId = skuId } });
             Assert.Equal(skuId, (string)pushed["Data"][0]["MenuItemSku"]["Id"]);
             Assert.Single(ServerFixture.Call("Promotions.Coupon", "GetOne", parameters: couponId)["Data"]["CouponItem"]);
+            Assert.Equal(0, (int)ServerFixture.Call("Promotions.Coupon", "Update", new { Id = couponId, Title = Unique("Ten off"), Type = "1", Status = 1, RuleDetail = Rule() })["Code"]);
+            Assert.Equal((string)created["Data"]["Code"], (string)ServerFixture.Call("Promotions.Coupon", "GetOne", parameters: couponId)["Data"]["Code"]);
 
             ServerFixture.Call("Promotions.Coupon", "RemoveItem", new[] { new { CouponId = couponId, ItemId = itemId } });
             Assert.Empty(ServerFixture.Call("Promotions.Coupon", "GetOne", parameters: couponId)["Data"]["CouponItem"]);

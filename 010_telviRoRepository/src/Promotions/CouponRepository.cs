@@ -146,6 +146,7 @@ namespace telviRo.Repository.Promotions
             var item = new CouponLists
             {
                 Id = model.Id,
+                Code = string.IsNullOrEmpty(model.Code) ? DB.MySqlORM.DB.Select<CouponLists>().Where(c => c.Id == model.Id).ToOne(c => c.Code) : model.Code,
                 Period = JsonConvert.SerializeObject(model.Period),
                 Title = model.Title,
                 Type = model.Type,
