@@ -96,7 +96,7 @@ namespace telviRo.Repository.Reports.Sales
                 select1.WhereDynamicFilter(filter);
             }
 
-            foreach (var flt in filter.Filters)
+            foreach (var flt in filter?.Filters ?? Enumerable.Empty<DynamicFilterInfo>())
             {
                 if (flt.Field == "CreatedAt" && flt.Operator == DynamicFilterOperator.DateRange)
                 {
@@ -117,7 +117,7 @@ namespace telviRo.Repository.Reports.Sales
                 select2.WhereDynamicFilter(filter);
             }
 
-            foreach (var flt in filter.Filters)
+            foreach (var flt in filter?.Filters ?? Enumerable.Empty<DynamicFilterInfo>())
             {
                 if (flt.Field == "CreatedAt" && flt.Operator == DynamicFilterOperator.DateRange)
                 {
@@ -141,7 +141,7 @@ namespace telviRo.Repository.Reports.Sales
                 select3.WhereDynamicFilter(filter);
             }
 
-            foreach (var flt in filter.Filters)
+            foreach (var flt in filter?.Filters ?? Enumerable.Empty<DynamicFilterInfo>())
             {
                 if (flt.Field == "CreatedAt" && flt.Operator == DynamicFilterOperator.DateRange)
                 {
@@ -157,7 +157,7 @@ namespace telviRo.Repository.Reports.Sales
 
             var response3 = select3.ToList();
 
-            var result = dates.ToDictionary(
+            var result = (dates ?? Enumerable.Empty<DateTime>()).ToDictionary(
                    currentDate => currentDate.ToString(),
                    currentDate =>
                    {
