@@ -231,7 +231,7 @@ namespace telviRo.Repository.Reports.Sales
             orderSQL.IncludeMany(o => o.Items)
                 .IncludeMany(t => t.TransactionList,
                     then =>
-                        then.Where(s => s.Status == 1).Where(s => s.TransType == 1));
+                        then.Where(s => s.Status == 1));
 
             List<OrderLists> orders = orderSQL.ToList();
 
@@ -283,6 +283,7 @@ namespace telviRo.Repository.Reports.Sales
                 {
                     decimal amount = transactions
                         .Where(o => o.CreatedAt.Hour == hour.Hour)
+                        .Where(t => t.TransType == 1)
                         .Where(t => t.TenderType == tender.Key)
                         .Sum(t => t.ApproveAmount);
                     payment.Add(tender.Key.ToString(), amount);
