@@ -455,7 +455,7 @@ public class ReportTransactionRepository
 
         foreach (var o in orders)
         {
-            transactions.AddRange(o.TransactionList);
+            transactions.AddRange(o.TransactionList.Where(t => !transactions.Any(x => x.Id == t.Id)).ToList());
             resultOrder.Add(o);
         }
 
