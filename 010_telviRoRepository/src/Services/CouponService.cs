@@ -45,7 +45,7 @@ namespace telviRo.Repository.Services
             if (coupon.Period != null)
             {
                 DateTime dt = DateTime.Today;
-                int IsToday = (int)dt.DayOfWeek - 1;
+                int IsToday = ((int)dt.DayOfWeek + 6) % 7;
                 var dicPeriod = JsonConvert.DeserializeObject<Dictionary<int, bool>>(coupon.Period);
                 if (coupon.Period != null && dicPeriod.ContainsKey(IsToday) && !dicPeriod[IsToday]) return;
             }
@@ -102,8 +102,7 @@ namespace telviRo.Repository.Services
                     {
                         var curCount = temp;
                         var getCount = Math.Min(itemCount3, (((curCount + loop) / RuleDetail.Rules.Buy) - (loop / RuleDetail.Rules.Buy)) * RuleDetail.Rules.Buy - loop % RuleDetail.Rules.Buy);
-                        item.CouponDiscount += getCount * item.Price / IsDiscountForCashApplied() * (RuleDetail.Rules.Value / 100);
-                        item.CouponDiscount *= IsDiscountForCashApplied();
+                        item.CouponDiscount += getCount * item.Price / IsDiscountForCashApplied() * (RuleDetail.Rules.Value / 100) * IsDiscountForCashApplied();
                         if (item.Coupon == null)
                         {
                             item.Coupon = new List<CouponLists>();
@@ -145,7 +144,7 @@ namespace telviRo.Repository.Services
                 }
                 foreach (var item in ItemList)
                 {
-                    var itemCount3 = item.Quantity;
+                    var itemCount3 = item.CouponDiscountableItemLeft;
                     if (temp > 0)
                     {
                         var curCount = Math.Min(itemCount3, temp);
@@ -290,7 +289,7 @@ namespace telviRo.Repository.Services
                     foreach (var item in ItemList)
                     {
                         if (itemCount3 == 0) break;
-                        if (item.CouponDiscountableItemLeft > 0 && !item.CouponBinded)
+                        if (item.CouponDiscountableItemLeft > 0)
                         {
                             var curCount = Math.Min(item.CouponDiscountableItemLeft, itemCount3);
                             item.CouponDiscountableItemLeft -= curCount;
@@ -338,7 +337,7 @@ namespace telviRo.Repository.Services
                         if ((item.Price / IsDiscountForCashApplied() - RuleDetail.Rules.Value) > 0)
                             disValue = RuleDetail.Rules.Value;
                         else
-                            disValue = item.Price;
+                            disValue = item.Price / IsDiscountForCashApplied();
 
                         if (curcount > 0)
                         {
@@ -407,7 +406,7 @@ namespace telviRo.Repository.Services
                         var curcount = Math.Min(itemCount5, itemCount4);
                         var disValue = 0m;
                         if (item.Price / IsDiscountForCashApplied() - RuleDetail.Rules.Value > 0)
-                            disValue = item.Price - RuleDetail.Rules.Value;
+                            disValue = item.Price / IsDiscountForCashApplied() - RuleDetail.Rules.Value;
 
 
                         if (curcount > 0)
