@@ -57,7 +57,8 @@ namespace telviRo.Repository.Services
                     var OrderItemTotalCalc = orderItem.Total
                                              - itemDiscountTotalAmount
                                              - orderItem.CouponDiscount
-                                             - orderItem.PromotionDiscount;
+                                             - orderItem.PromotionDiscount
+                                             - orderItem.LoyaltyPromotionDiscount;
                     decimal BottleDepositAmount = 0;
                     decimal ItemTaxTotal = 0;
                     decimal ItemTotalCalc = OrderItemTotalCalc;
@@ -349,7 +350,7 @@ namespace telviRo.Repository.Services
                         itemTotal = (OrderItemTotalCalc);
                     }
                     ebtTotal += itemTotal + BottleDepositAmount;
-                    ebtTax += orderItem.Tax;
+                    ebtTax += ItemTaxTotal;
                     ebtDiscountAmount += (orderItem.PromotionDiscount + orderItem.LoyaltyPromotionDiscount + orderItem.CouponDiscount + orderItem.Discount);
                 }
                 #endregion
