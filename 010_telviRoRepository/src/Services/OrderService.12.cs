@@ -257,7 +257,7 @@ namespace telviRo.Repository.Services
                 // Sort the list of dictionaries based on the "discountItemGroupSum" and "discountItemGroupGet" values
                 promotionDictionaryLists = promotionDictionaryLists
                     .OrderByDescending(p => int.Parse(p["discountItemGroupSum"]))
-                    .OrderByDescending(p => int.Parse(p["discountItemGroupGet"]))
+                    .ThenByDescending(p => int.Parse(p["discountItemGroupGet"]))
                     .ToList();
 
 
@@ -524,7 +524,7 @@ namespace telviRo.Repository.Services
                 // Sort the list of dictionaries based on the "discountItemGroupSum" and "discountItemGroupGet" values
                 couponDictionaryLists = couponDictionaryLists
                     .OrderByDescending(p => int.Parse(p["discountItemGroupSum"]))
-                    .OrderByDescending(p => int.Parse(p["discountItemGroupGet"]))
+                    .ThenByDescending(p => int.Parse(p["discountItemGroupGet"]))
                     .ToList();
 
 
