@@ -65,9 +65,9 @@ namespace telviRo.Repository.Services
             {
                 transaction.TenderName = ((TransactionEnum.TenderType)transaction.TenderType).ToString();
 
-                if ((orderModel.RefundType == 1 && transaction.TenderType == (int)TransactionEnum.TenderType.Visa)
+                if (orderModel.RefundType == 1 && (transaction.TenderType == (int)TransactionEnum.TenderType.Visa
                        || transaction.TenderType == (int)TransactionEnum.TenderType.Master
-                       || transaction.TenderType == (int)TransactionEnum.TenderType.Amex)
+                       || transaction.TenderType == (int)TransactionEnum.TenderType.Amex))
                 {
 
                     if (transaction.TerminalTenderType != null && transaction.TerminalTenderType != -1)
@@ -75,7 +75,7 @@ namespace telviRo.Repository.Services
                         transaction.TenderName = ((TransactionEnum.TerminalTenderTypeName)transaction.TerminalTenderType).ToString();
                     }
                     transaction.Terminal = terminal;
-                    if (transaction.Terminal.IsStandAlone == 1)
+                    if (transaction.Terminal?.IsStandAlone == 1)
                     {
                         Transactions orderTransaction1 = new Transactions();
                         orderTransaction1.OrderId = transaction.OrderId;
@@ -142,10 +142,10 @@ namespace telviRo.Repository.Services
                             if (response == null || response.Id == null || String.IsNullOrEmpty(response.Id))
                             {
                                 this.HasPaymentError = true;
-                                orderModel.Message = response.Notes;
+                                orderModel.Message = response?.Notes;
                                 orderModel.Code = 402;
 
-                                throw new InvalidOperationException(response.Notes);
+                                throw new InvalidOperationException(response?.Notes);
                             }
                             orderTransactions = response;
                         }
