@@ -55,13 +55,13 @@ namespace telviRo.Repository.Services
                     //修改当前交易为退款交易
                     transaction.TransactionType = (short)TransactionType.Refund;
                     transaction.TenderName=((TransactionEnum.TenderType)transaction.TenderType).ToString();
-                    if (orderModel.RefundType == (sbyte)OrderRefundType.OriginalPayment && transaction.TenderType == (short)TransactionEnum.TenderType.CreditCard || transaction.TenderType == (short)TransactionEnum.TenderType.DebitCard || transaction.TenderType == (short)TransactionEnum.TenderType.LoyaltyPoints)
+                    if (orderModel.RefundType == (sbyte)OrderRefundType.OriginalPayment && (transaction.TenderType == (short)TransactionEnum.TenderType.CreditCard || transaction.TenderType == (short)TransactionEnum.TenderType.DebitCard || transaction.TenderType == (short)TransactionEnum.TenderType.LoyaltyPoints))
                     {
                         if (transaction.TerminalTenderType!=null && transaction.TerminalTenderType != (short)TransactionEnum.TerminalTenderType.Auto)
                             transaction.TenderName = ((TransactionEnum.TerminalTenderTypeName)transaction.TerminalTenderType!).ToString();
 
                         transaction.Terminal = terminal;
-                        if (transaction.Terminal.IsStandAlone == 1)
+                        if (transaction.Terminal?.IsStandAlone == 1)
                         {
                             //退款处理
                             var addTransaction = new Transactions()
@@ -106,7 +106,8 @@ namespace telviRo.Repository.Services
                                 transactionModel.OrigRefNum = transaction.OrigRefNum;
                                 transactionModel.EcrRefNum = transaction.EcrRefNum;
                                 transactionModel.EbtType = transaction.EbtType;
-                                transactionModel.TerminalTenderType = (sbyte)transaction.TerminalTenderType;
+                                if (transaction.TerminalTenderType != null)
+                                    transactionModel.TerminalTenderType = (sbyte)transaction.TerminalTenderType;
                                 transactionModel.Status = 1;
                                 transactionModel.ShiftId = orderModel.ShiftId;
                                 transactionModel.DefinitionId = transaction.DefinitionId;
