@@ -20,7 +20,7 @@ namespace telviRo.Repository.Services
         public void UpdateRefundPoints(RefundItemModel orderModel)
         {
             int[] tenderTypes = new int[] { (int)TenderType.CASH, (int)TenderType.CREDITCARD, (int)TenderType.OTHER };
-            var transactions = MySqlORM.DB.Select<Transactions>().Where(x => x.TransType == (int)TransType.PAYMEN).ToList();
+            var transactions = MySqlORM.DB.Select<Transactions>().Where(x => x.OrderId == orderModel.OrderId).Where(x => x.TransType == (int)TransType.PAYMEN).ToList();
             transactions = transactions.Where(x => tenderTypes.Contains(x.TenderType)).ToList();
 
             var redeemRule = MySqlORM.DB.Select<LoyaltyRules>().ToList().Where(x => x.Name == "POINT_REDEEM").FirstOrDefault();
