@@ -126,7 +126,8 @@ public partial class OrderService
                         Discount = item.Discount,
                         Status = item.Status,
                     };
-                    if (item.IsStock == 1 && !string.IsNullOrEmpty(item.SkuId))
+                    if (item.IsStock == 1 && !string.IsNullOrEmpty(item.SkuId) &&
+                        !DB.MySqlORM.DB.Select<Entity.OrderItems>().Where(o => o.Id == orderItem.Id).Any())
                     {
                         DB.MySqlORM.DB.Update<MenuItemSku>(item.SkuId)
                             .Set(a => a.SkuStock - item.Quantity)
