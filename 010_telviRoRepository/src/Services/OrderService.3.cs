@@ -104,7 +104,7 @@ namespace telviRo.Repository.Services
                             menuItemSku = DB.Select<MenuItemSku>().Where(s => s.ItemId == menuItem.Id).ToOne();
                         }//if (menuItem == null) else
 
-                        if (menuItem == null)
+                        if (menuItem == null || menuItemSku == null)
                             throw new InvalidDataException("Item Not Match");
 
                         if (!string.IsNullOrEmpty(menuItem.BottleDepositId)) //Bottle Deposit
