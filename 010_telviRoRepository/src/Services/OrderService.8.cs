@@ -455,7 +455,7 @@ namespace telviRo.Repository.Services
                 {
                     return result;
                 }
-                SettingParameters attr = ParameterCache.Parameters?.Where(p => p.Key == "IsScaleFollowItemDepartment").First();
+                SettingParameters attr = ParameterCache.Parameters?.Where(p => p.Key == "IsScaleFollowItemDepartment").FirstOrDefault();
 
                 MenuItems menu = null;
                 if (attr != null && attr.Status == 1)
@@ -485,8 +485,11 @@ namespace telviRo.Repository.Services
                         if (!string.IsNullOrEmpty(menu.BottleDepositId))
                             menu.BottleDepositList = MySqlDB.DB.Select<SettingBottleDeposit>(menu.BottleDepositId).ToOne();
                         var category = MySqlDB.DB.Select<MenuCategoriesToItems>().Where(c => c.ItemId == menu.Id).Include(c => c.ItemCategory).ToOne();
-                        menu.CategoryId = category.ItemCategory.Id;
-                        menu.DepartmentId = category.ItemCategory.DepartmentId;
+                        if (category?.ItemCategory != null)
+                        {
+                            menu.CategoryId = category.ItemCategory.Id;
+                            menu.DepartmentId = category.ItemCategory.DepartmentId;
+                        }
                     }
                     result.Item = menu;
                 }
