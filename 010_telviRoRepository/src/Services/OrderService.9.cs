@@ -226,6 +226,19 @@ namespace telviRo.Repository.Services
 
                         MySqlDB.DB.GetRepository<OrderCredits>().InsertOrUpdate(creditData);
                     }
+                    else
+                    {
+                        credit.CreditIssued += orderModel.PaymentAmount;
+                        credit.CurCredit += orderModel.PaymentAmount;
+
+                        orderModel.OrderCreditPrintData = new OrderCreditPrintDataModel()
+                        {
+                            OrderCreditBarcode = credit.GUID,
+                            OrderCreditExpireDate = credit.Expiredate
+                        };
+
+                        MySqlDB.DB.GetRepository<OrderCredits>().InsertOrUpdate(credit);
+                    }
                 }
             });
 
@@ -452,9 +465,6 @@ namespace telviRo.Repository.Services
                         loyaltyPointsLog.OrderId = null;
                         loyaltyPointsLog.Status = 2;
                         loyaltyPointsLog.Point = loyaltyPointsLog.Point * -1;
-
-                        if (orderModel.Order.SalesPointRate >= 1)
-                            loyaltyPointsLog.Point = loyaltyPointsLog.Point * orderModel.Order.SalesPointRate;
 
                         r = loyaltyService.ProcessingLog(loyaltyPointsLog);
 
