@@ -1976,7 +1976,7 @@ namespace telviRo.Repository.Services
                 if(orderModel.OrderCreditPrintData == null) orderModel.OrderCreditPrintData = new OrderCreditPrintDataModel();
                 
                 //获取存单号
-                orderCredits = DB.MySqlORM.DB.Select<Entity.OrderCredits>().Where(o => o.Id == orderModel.OrderTransaction.OrderCreditRefId).ToOne(); 
+                orderCredits = orderModel.OrderTransaction == null ? null : DB.MySqlORM.DB.Select<Entity.OrderCredits>().Where(o => o.Id == orderModel.OrderTransaction.OrderCreditRefId).ToOne(); 
                 if(orderCredits != null) orderModel.OrderCreditPrintData.OrderCreditBarcode = orderCredits.GUID;
                 
                 //加载语言字典
