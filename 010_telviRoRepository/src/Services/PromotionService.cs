@@ -53,7 +53,7 @@ public class PromotionService
 
         if (promotion.Period != null)
         {
-            int today = (int)DateTime.Today.DayOfWeek - 1;
+            int today = ((int)DateTime.Today.DayOfWeek + 6) % 7;
             var period = JsonConvert.DeserializeObject<Dictionary<int, bool>>(promotion.Period);
             if (promotion.Period != null && period.ContainsKey(today))
             {
@@ -110,7 +110,7 @@ public class PromotionService
                     int nowBuy = usingQuantityLeft;
                     int thisTime = Math.Min(itemQuantity, (((nowBuy + countedDone) / RuleDetail.Rules.Buy) - (countedDone / RuleDetail.Rules.Buy)) * RuleDetail.Rules.Buy - countedDone % RuleDetail.Rules.Buy);
 
-                    item.PromotionDiscount += (thisTime * item.Price / IsDiscountForCashApplied()) * (RuleDetail.Rules.Value / 100);
+                    item.PromotionDiscount = item.PromotionDiscount / IsDiscountForCashApplied() + (thisTime * item.Price / IsDiscountForCashApplied()) * (RuleDetail.Rules.Value / 100);
                     item.PromotionDiscount *= IsDiscountForCashApplied();
                     if (item.Promotion == null)
                     {
@@ -158,7 +158,7 @@ public class PromotionService
             }
             foreach (OrderItemModel item in ItemList)
             {
-                int itemQuantity = item.Quantity;
+                int itemQuantity = item.PromotionDiscountableItemLeft;
 
                 if (usingQuantityLeft > 0)
                 {
@@ -391,7 +391,7 @@ public class PromotionService
                     }
                     else
                     {
-                        value = item.Price;
+                        value = item.Price / IsDiscountForCashApplied();
                     }
 
                     if (thisFreeTime > 0)
@@ -476,7 +476,7 @@ public class PromotionService
                     decimal value = 0;
                     if (item.Price / IsDiscountForCashApplied() - RuleDetail.Rules.Value > 0)
                     {
-                        value = item.Price - RuleDetail.Rules.Value;
+                        value = item.Price / IsDiscountForCashApplied() - RuleDetail.Rules.Value;
                     }
 
                     if (thisFreeTime > 0)
