@@ -1283,6 +1283,7 @@ namespace telviRo.Repository.Services
                 if (Transaction.Status.HasValue) transaction.Status = Transaction.Status;
 
                 var tr = MySqlORM.DB.GetRepository<Transactions>().InsertOrUpdate(transaction);
+                orderTransaction = tr;
 
                 var tran = MySqlORM.DB.Select<Transactions>().Where(t => t.Id == Transaction.TransRefId).ToOne();
                 if (tran != null && string.IsNullOrEmpty(tr.DefinitionId))
@@ -1701,6 +1702,9 @@ namespace telviRo.Repository.Services
                 transaction.EntryMode = transactionData.EntryMode;
                 transaction.TransactionResponse = SerializeData.Serialize(transactionData);
                 transaction.Notes = Transaction.Notes;
+                transaction.TransType = Transaction.TransType;
+                transaction.Amount = Transaction.Amount;
+                transaction.TenderType = Transaction.TenderType;
                 transaction.TransRefId = Transaction.Id;
                 transaction.DefinitionId = Transaction.DefinitionId;
                 transaction.Tips = Transaction.Tips;
@@ -1992,7 +1996,8 @@ namespace telviRo.Repository.Services
                         else
                         {
                             decimal sumTax = item.Taxes.Sum(t => TaxCalculator(t));
-                            adjustFeesMax = sumTransActFdpAmount * sumTax;
+                            adjustFeesMax += (sumTransActFdpAmount - itemTotals + sumTotalPrice) * sumTax;
+                            break;
                         }
                     }
                 }
@@ -2131,7 +2136,8 @@ namespace telviRo.Repository.Services
                         else
                         {
                             decimal sumTax = item.Taxes.Sum(t => TaxCalculator(t));
-                            adjustFeesMax = sumTransActFdpAmount * sumTax;
+                            adjustFeesMax += (sumTransActFdpAmount - itemTotals + sumTotalPrice) * sumTax;
+                            break;
                         }
                     }
                 }
