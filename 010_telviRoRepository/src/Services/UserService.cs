@@ -126,6 +126,7 @@ namespace telviRo.Repository.Services
                     }
 
                     user.SystemRouters = systemRouters;
+                    user.SystemPermissions = routerPermissions;
                     users.Add(user);
                 }
             }
