@@ -128,6 +128,7 @@ namespace telviRo.Repository.Setting
             if (resp > 0)
             {
                 GlobalCache.Tax.Taxes = MySqlORM.DB.Select<SettingTax>().ToList();
+                GlobalCache.Tax.DefaultTax = GlobalCache.Tax.Taxes.Where(x => x.IsDefault == 1).FirstOrDefault();
                 MySqlORM.DB.Delete<MenuItemToTax>().Where(t => t.TaxId == id).ExecuteAffrows();
                 MySqlORM.DB.Delete<MenuCategoryToTax>().Where(t => t.TaxId == id).ExecuteAffrows();
                 return ResponseBuilder.WithRouter(Router)
