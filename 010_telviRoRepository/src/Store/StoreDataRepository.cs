@@ -70,7 +70,7 @@ namespace telviRo.Repository.Store
 			
 			if (StoreCache.IsMasterServer)
 			{
-				if (code != checkCode) throw new Exception("Code Not Match");
+				if (checkCode == null || code != checkCode) throw new Exception("Code Not Match");
 				
 				// from database
 				string sourceDb = "melravia_retail";
