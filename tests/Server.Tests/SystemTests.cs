@@ -67,6 +67,8 @@ namespace Server.Tests
             string role = (string)ServerFixture.Call("Systems.Role", "Create", new { Name = "Role" + t, Permissions = new[] { new { PermissionId = permission } } })["Data"]["Id"];
             Assert.Equal("Role" + t, (string)ServerFixture.Call("Systems.Role", "GetOne", parameters: role)["Data"]["Name"]);
             Assert.Equal(permission, (string)ServerFixture.Call("Systems.RolePermission", "GetByRoleId", parameters: role)["Data"].Single()["PermissionId"]);
+            Assert.Equal(0, (int)ServerFixture.Call("Systems.Role", "Update", new { Id = role, Name = "Role" + t })["Code"]);
+            Assert.Empty(ServerFixture.Call("Systems.RolePermission", "GetByRoleId", parameters: role)["Data"]);
 
             string user = (string)ServerFixture.Call("Account.User", "Create", new { Name = "U" + t, Pin = "r" + t, Roles = new[] { new { RoleId = role } } })["Data"]["Id"];
             Assert.Equal(user, (string)ServerFixture.Call("Systems.RoleUser", "GetByRoleId", parameters: role)["Data"].Single()["UserId"]);

@@ -387,6 +387,7 @@ namespace telviRo.Repository.Systems
             };
             var response = MySqlORM.DB.GetRepository<SystemRoles>().InsertOrUpdate(sp);
 
+            MySqlORM.DB.Delete<SystemRolePermissions>().Where(p => p.RoleId == response.Id).ExecuteAffrows();
             List<SystemRolePermissions> spRouter = new List<SystemRolePermissions>();
             if (item.Permissions != null && item.Permissions.Any())
             {
