@@ -144,6 +144,7 @@ public class BatchRepository
         catch (Exception e)
         {
             LogRecorder.WriteLog(e.Message);
+            throw;
         }
 
         return batchResponse;
