@@ -78,7 +78,7 @@ namespace WeightScaleService
             Regex matcher = new Regex(@"[^0-9]+(\d+)[^0-9]+");
             var matches = matcher.Matches(data);
 
-            if (matches.Count > 0)
+            if (IsWeightFrame(matches))
             {
                 var sv = matches[matches.Count - 1].Groups[1].Value;
            
@@ -113,6 +113,13 @@ namespace WeightScaleService
                 
             }
 
+        }
+
+        private static bool IsWeightFrame(MatchCollection matches)
+        {
+            if (matches.Count == 0) return false;
+            var sv = matches[matches.Count - 1].Groups[1].Value;
+            return (sv.Length == 7 || sv.Length == 3) && sv.StartsWith("14");
         }
 
         public void SetWeight(string weight)
