@@ -143,6 +143,7 @@ namespace WeightScaleService
 
         public void Dispose()
         {
+            Exit();
             System.GC.SuppressFinalize(this);
         }
     }
