@@ -14,7 +14,7 @@ using Xunit;
 
 namespace Server.Tests
 {
-    // The server's own socket classes (016_telviRoServer's CoreServer) on a free loopback port.
+    // The server's own socket classes (telviRo.Server's CoreServer) on a free loopback port.
     [Collection("Server")]
     public class WebSocketTests
     {
