@@ -49,6 +49,9 @@ namespace Server.Tests
         internal static JObject PaidOrder(string station, params JObject[] items)
         {
             var order = SavedOrder(station, items);
+            // SaveOrder stores the order's Redis copy, with its ids, in the background: pay once it is there.
+            string key = (string)order["RedisId"];
+            for (int i = 0; i < 50 && (string)JObject.Parse(CSRedisORM.DB.Get(key))["Order"]["Id"] != (string)order["Order"]["Id"]; i++) System.Threading.Thread.Sleep(100);
             var request = new telviRo.Model.RequestModel { Key = "Orders.OrderTransaction", Method = "Pay", StationId = station, ShiftId = "cash-shift",
                 Body = JsonConvert.SerializeObject(new { RedisId = (string)order["RedisId"], TenderType = 1, TransType = 1, Amount = (decimal)order["Order"]["Total"] }) };
             return Ok(JObject.Parse(new telviRo.Core.CoreFactory().Run(request, message => 0).Body));
@@ -63,7 +66,7 @@ namespace Server.Tests
         // As the server's socket session calls it: with the session's send, which OrderRefund/OrderExchange take before their job.
         internal static JObject CallFromSession(string key, string method, object body = null, string parameters = null, string stationId = null)
         {
-            var request = new telviRo.Model.RequestModel { Key = key, Method = method, Parameters = parameters, Body = body == null ? null : JsonConvert.SerializeObject(body), StationId = stationId };
+            var request = new telviRo.Model.RequestModel { Key = key, Method = method, Parameters = parameters, Body = body as string ?? (body == null ? null : JsonConvert.SerializeObject(body)), StationId = stationId };
             return JObject.Parse(new telviRo.Core.CoreFactory().Run(request, message => 0).Body);
         }
 
@@ -186,13 +189,20 @@ namespace Server.Tests
         [Fact]
         public void ExchangeItemsAreRecordedAndRemoved()
         {
-            string order = Unique("order");
-            var created = Ok(ServerFixture.Call("Orders.OrderExchangeItem", "Create", new { OrderId = order, Name = "Cola", Quantity = 1, Price = 2m, Total = 2m, Status = 1 }));
-            string id = (string)created["Id"];
-            var all = CallFromSession("Orders.OrderExchange", "GetAll", parameters: Filter("OrderId", order));
-            Assert.Equal(id, (string)all["Data"][0]["Id"]);
-            Assert.Equal(0, (int)CallFromSession("Orders.OrderExchange", "Remove", parameters: id)["Code"]);
-            Assert.Equal(0, MySqlORM.DB.Select<OrderExchangeItems>().Where(i => i.OrderId == order).ToList().Count);
+            Licensed(() =>
+            {
+                string paid = (string)PaidOrder(NewStation(), Item("Cola", 2m, 2))["Order"]["Id"];
+                string line = MySqlORM.DB.Select<OrderItems>().Where(i => i.OrderId == paid).ToOne().Id;
+                string order = Unique("order");
+                var created = Ok(ServerFixture.Call("Orders.OrderExchangeItem", "Create", new { OrderId = order, RefOrderId = paid, ExchangeItemId = line, Name = "Cola", Quantity = 1, Price = 2m, Total = 2m, Status = 1 }));
+                string id = (string)created["Id"];
+                // The paid order the item came from shows it as exchanged.
+                Assert.Equal(1, (int)Ok(CallFromSession("Orders.OrderExchange", "GetOne", paid))["Order"]["Items"][0]["ExchangedQuantity"]);
+                var all = CallFromSession("Orders.OrderExchange", "GetAll", parameters: Filter("OrderId", order));
+                Assert.Equal(id, (string)all["Data"][0]["Id"]);
+                Assert.Equal(0, (int)CallFromSession("Orders.OrderExchange", "Remove", parameters: id)["Code"]);
+                Assert.Equal(0, MySqlORM.DB.Select<OrderExchangeItems>().Where(i => i.OrderId == order).ToList().Count);
+            });
         }
 
         [Fact]

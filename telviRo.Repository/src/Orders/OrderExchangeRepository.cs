@@ -69,7 +69,7 @@ namespace telviRo.Repository.Orders
                         .Sum(i => i.Quantity));
                         item.ExchangedQuantity = (int)(MySqlORM.DB.Select<OrderExchangeItems>()
                         .Where(o => o.ExchangeItemId == item.Id)
-                        .Where(o => o.OrderId == order.Id)
+                        .Where(o => o.RefOrderId == order.Id)
                         .Sum(i => i.Quantity));
                     }
                 }
