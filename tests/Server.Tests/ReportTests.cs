@@ -46,6 +46,35 @@ namespace Server.Tests
             });
         }
 
+        // A day's card sale, a voided card sale and a card refund: the card-type total holds the sale alone.
+        [Fact]
+        public void DailySummaryTotalsEachCardTypeFromItsConfirmedSales()
+        {
+            string order = Unique("order");
+            var payments = MySqlORM.DB.GetRepository<Transactions>();
+            payments.InsertOrUpdate(new Transactions { OrderId = order, TransType = 1, TenderType = 2, TerminalTenderType = 0, Status = 1, ApproveAmount = 20m });
+            payments.InsertOrUpdate(new Transactions { OrderId = order, TransType = 1, TenderType = 2, TerminalTenderType = 0, Status = -1, ApproveAmount = 6m });
+            payments.InsertOrUpdate(new Transactions { OrderId = order, TransType = 2, TenderType = 2, TerminalTenderType = 0, Status = 1, ApproveAmount = 5m });
+            MySqlORM.DB.Update<Transactions>().Set(t => t.CreatedAt, new DateTime(1999, 3, 4, 10, 0, 0)).Where(t => t.OrderId == order).ExecuteAffrows();
+
+            var day = ((JObject)Report("Sales.ReportOrder", "GetOrdersDailySummary", Filter("CreatedAt", "1999-03-04,1999-03-04", "DateRange"))["Data"]).Properties().Single().Value;
+            Assert.Equal(20m, (decimal)day["Terminal"]["Credit"]);
+        }
+
+        [Fact]
+        public void TransactionSummaryCountsTheVoidedOrders()
+        {
+            Licensed(() =>
+            {
+                string station = NewStation();
+                var saved = SavedOrder(station, Item("Bread", 4m, 1));
+                Ok(ServerFixture.Call("Orders.OrderList", "Void", saved, stationId: station));
+                var summary = Report("Sales.ReportTransaction", "GetSummary", Filter("Id", (string)saved["Order"]["Id"]))["Data"];
+                Assert.Equal(1, (int)summary["VoidOrderCount"]);
+                Assert.Equal(4m, (decimal)summary["VoidOrderAmount"]);
+            });
+        }
+
         [Fact]
         public void ItemsSalesAndRankingGroupTheOrdersItems()
         {

@@ -4,7 +4,7 @@ namespace telviRo.Common.Enum
     {
         public enum Status
         {
-            Disable = 0,
+            Disable = -1,
             Enable = 1
         }
 

@@ -204,6 +204,8 @@ namespace telviRo.Repository.Reports.Sales
                        {
                            var terminalTotalSum = response2
                                .Where(o => o.CreatedAt.Date == currentDate.Date)
+                               .Where(o => o.Status == 1)
+                               .Where(o => o.TransType == 1)
                                .Where(t => t.TerminalTenderType == (int)terminalType)
                                .Sum(t => t.ApproveAmount);
 
