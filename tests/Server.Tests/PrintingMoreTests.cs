@@ -179,6 +179,18 @@ namespace Server.Tests
         }
 
         [Fact]
+        public void PaidOrderCreditPrintsItsReceiptWhenTheSettingAsksNoConfirm()
+        {
+            OrderTests.Licensed(() =>
+            {
+                telviRo.Repository.GlobalCache.ParameterCache.Parameters.Add(new SettingParameters { Key = "ReceiptPrintConfirm", Value = "0" });
+                var order = OrderTests.AddItems(OrderTests.NewOrder(station), OrderTests.Item("Credit item", 4.00m, 1));
+                Ok(Run("Orders.OrderCredit", "Pay", new { RedisId = (string)order["RedisId"], StationId = station, TenderType = 1, TransType = 1, Amount = 4.00m }));
+                AssertPrinted(Assert.Single(standIn.WaitForJobs(1)));
+            });
+        }
+
+        [Fact]
         public void ClockOutPrintsTheTimeClockReceipt()
         {
             var user = Insert(new Users { Name = Unique("Clerk") });

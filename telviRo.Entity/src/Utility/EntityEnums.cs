@@ -70,7 +70,7 @@ namespace telviRo.Entity
     /// </summary>
     public enum PrintReceiptConfirm
     {
-        No = 0,
+        No = -1,
         Yes = 1
     }
 
