@@ -291,10 +291,7 @@ namespace POSLink2
                         {
                             if ((recData[i] == 0x02) && (i != recData.Length - 1))
                             {
-                                byte[] newArray = new byte[recLen - i];
-                                Array.Copy(recData, i, newArray, 0, (recLen - i));
-                                recData = new byte[newArray.Length];
-                                Array.Copy(newArray, 0, recData, 0, newArray.Length);
+                                Array.Copy(recData, i, recData, 0, (recLen - i));
                                 recLen = recLen - i;
                                 isStarted = true;
                                 break;
@@ -328,6 +325,10 @@ namespace POSLink2
                         isFinished = true;
                     }
 
+                    if (!isStarted)
+                    {
+                        continue;
+                    }
                     byte[] newArray2 = new byte[recLen];
                     Array.Copy(recData, 0, newArray2, 0, recLen);
                     // 若有資料收到，則加到後面位置
@@ -450,17 +451,6 @@ namespace POSLink2
             cancelStr = "\x02" + cancelStr;
             Encoding.ASCII.GetBytes(cancelStr).CopyTo(cancelArray, 0);
             cancelArray[10] = cancelLrc;
-
-            // add "https://" before msg
-            string returnStr =
-                        "https://" +
-                         _commSetting._ip +
-                        ":" +
-                        _commSetting._port.ToString() +
-                        "?" +
-                        Convert.ToBase64String(cancelArray);
-
-            cancelArray = Encoding.ASCII.GetBytes(returnStr);
 
             return cancelArray;
         }

@@ -1,6 +1,11 @@
 using System;
 using System.Net;
+using System.Net.Security;
 using System.Net.Sockets;
+using System.Security.Cryptography;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using PaxTerminal;
 using POSLink2;
@@ -229,6 +234,78 @@ namespace POSLink2Tests
 
             Assert.Equal("000000", response.ResponseCode);
             Assert.Equal("880", response.AmountInformation.ApproveAmount);
+        }
+
+        // A terminal that speaks the library's HTTPS mode: a loopback TLS listener with a self-signed certificate, serving one connection.
+        private static (int Port, Task Served) TlsTerminal(Action<SslStream> serve)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var served = Task.Run(() =>
+            {
+                using RSA key = RSA.Create(2048);
+                using X509Certificate2 certificate = new CertificateRequest("CN=127.0.0.1", key, HashAlgorithmName.SHA256, RSASignaturePadding.Pkcs1)
+                    .CreateSelfSigned(DateTimeOffset.Now.AddDays(-1), DateTimeOffset.Now.AddDays(1));
+                using TcpClient client = listener.AcceptTcpClient();
+                listener.Stop();
+                using var tls = new SslStream(client.GetStream());
+                tls.AuthenticateAsServer(certificate);
+                serve(tls);
+            });
+            return (((IPEndPoint)listener.LocalEndpoint).Port, served);
+        }
+
+        // The stand-in's answer comes over TLS in three writes: the HTTP header, then each half of the frame.
+        [Fact]
+        public void HttpsModeReadsAnAnswerThatComesInPieces()
+        {
+            var (port, served) = TlsTerminal(tls =>
+            {
+                var buffer = new byte[4096];
+                int n = tls.Read(buffer, 0, buffer.Length);
+                using var plain = new TcpClient("127.0.0.1", pax.Port);
+                plain.GetStream().Write(buffer, 0, n);
+                int length = 0, etx;
+                while ((etx = Array.IndexOf(buffer, (byte)0x03, 0, length)) < 0 || etx == length - 1)
+                    length += plain.GetStream().Read(buffer, length, buffer.Length - length);
+                int stx = Array.IndexOf(buffer, (byte)0x02), half = (stx + length) / 2;
+                foreach (var (from, to) in new[] { (0, stx), (stx, half), (half, length) })
+                {
+                    tls.Write(buffer, from, to - from);
+                    tls.Flush();
+                    Thread.Sleep(200);
+                }
+            });
+
+            DoCreditRsp response = CreditSale("990", Connect(new HttpsSetting("127.0.0.1", port, 10000)));
+            served.Wait();
+
+            Assert.Equal("000000", response.ResponseCode);
+            Assert.Equal("990", response.AmountInformation.ApproveAmount);
+        }
+
+        [Fact]
+        public void HttpsCancelSendsTheCancelFrame()
+        {
+            string cancel = null;
+            var (port, served) = TlsTerminal(tls =>
+            {
+                var buffer = new byte[4096];
+                tls.Read(buffer, 0, buffer.Length);
+                string query = Encoding.ASCII.GetString(buffer, 0, tls.Read(buffer, 0, buffer.Length));
+                cancel = Encoding.ASCII.GetString(Convert.FromBase64String(query.Substring(query.IndexOf('?') + 1)));
+            });
+            Terminal https = Connect(new HttpsSetting("127.0.0.1", port, 3000));
+            var request = new DoCreditReq { TransactionType = TransType.Sale };
+            request.AmountInformation.TransactionAmount = "100";
+
+            var sale = Task.Run(() => https.Transaction.DoCredit(request, out _));
+            Thread.Sleep(500);
+            https.Cancel();
+            sale.Wait();
+            served.Wait();
+
+            Assert.StartsWith("\u0002A14\u001C1.62\u0003", cancel);
         }
 
         [Fact]
