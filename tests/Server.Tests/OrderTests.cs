@@ -53,7 +53,7 @@ namespace Server.Tests
             string key = (string)order["RedisId"];
             for (int i = 0; i < 50 && (string)JObject.Parse(CSRedisORM.DB.Get(key))["Order"]["Id"] != (string)order["Order"]["Id"]; i++) System.Threading.Thread.Sleep(100);
             var request = new telviRo.Model.RequestModel { Key = "Orders.OrderTransaction", Method = "Pay", StationId = station, ShiftId = "cash-shift",
-                Body = JsonConvert.SerializeObject(new { RedisId = (string)order["RedisId"], TenderType = 1, TransType = 1, Amount = (decimal)order["Order"]["Total"] }) };
+                Body = JsonConvert.SerializeObject(new { RedisId = key, TenderType = 1, TransType = 1, Amount = (decimal)order["Order"]["Total"] }) };
             return Ok(JObject.Parse(new telviRo.Core.CoreFactory().Run(request, message => 0).Body));
         }
 
