@@ -11,8 +11,8 @@ namespace telviRo.Entity
 	    [JsonProperty, Snowflake, Column(Name = "id", DbType = "varchar(45)", IsPrimary = true)]
 	    public String Id {get;set;}
 	
-	    [JsonProperty, Column(Name = "level_id", DbType = "int unsigned")]
-	    public UInt32 LevelId {get;set;}
+	    [JsonProperty, Column(Name = "level_id", DbType = "varchar(45)")]
+	    public String LevelId {get;set;}
 	
 	    [JsonProperty, Column(Name = "status", DbType = "tinyint")]
 	    public SByte Status {get;set;}

@@ -24,14 +24,14 @@ namespace telviRo.Entity
 		/// 菜单id
 		/// </summary>
 		[JsonProperty] 
-		[Column(Name = "item_id",DbType = "int")]
-        public int? ItemId { get; set; }
+		[Column(Name = "item_id",DbType = "varchar(45)")]
+        public string ItemId { get; set; }
 		
 		/// <summary>
 		/// 属性id
 		/// </summary>
 		[JsonProperty] 
-		[Column(Name = "value_id",DbType = "int")]
-        public int? ValueId { get; set; }
+		[Column(Name = "value_id",DbType = "varchar(45)")]
+        public string ValueId { get; set; }
     }
 }

@@ -24,8 +24,8 @@ namespace telviRo.Entity
 		/// 属性id
 		/// </summary>
 		[JsonProperty] 
-		[Column(Name = "attribute_id",DbType = "int")]
-        public int? AttributeId { get; set; }
+		[Column(Name = "attribute_id",DbType = "varchar(45)")]
+        public string AttributeId { get; set; }
 		
 		/// <summary>
 		/// 名称

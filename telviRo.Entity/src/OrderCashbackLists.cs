@@ -32,16 +32,16 @@ namespace telviRo.Entity
         public decimal? Charge { get; set; }
 
         [JsonProperty]
-        [Column(Name = "operator_id", DbType = "int")]
-        public int? OperatorId { get; set; }
+        [Column(Name = "operator_id", DbType = "varchar(45)")]
+        public string OperatorId { get; set; }
 
         [JsonProperty]
-        [Column(Name = "shift_id", DbType = "int unsigned")]
-        public uint? ShiftId { get; set; }
+        [Column(Name = "shift_id", DbType = "varchar(45)")]
+        public string ShiftId { get; set; }
 
         [JsonProperty]
-        [Column(Name = "station_id", DbType = "int")]
-        public int? StationId { get; set; }
+        [Column(Name = "station_id", DbType = "varchar(45)")]
+        public string StationId { get; set; }
 
         [JsonProperty]
         [Column(Name = "created_at", DbType = "timestamp", ServerTime = DateTimeKind.Local, CanUpdate = false)]

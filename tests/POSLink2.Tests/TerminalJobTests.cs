@@ -64,6 +64,33 @@ namespace POSLink2Tests
             Assert.Equal("1111", response.AccountInformation.Account);
         }
 
+        // What a terminal on the port reads of a credit sale with commercial card info: the shipping fields follow the line items.
+        [Fact]
+        public void CreditSaleSendsTheShippingOfItsCommercialInfo()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            var sent = Task.Run(() =>
+            {
+                using TcpClient client = listener.AcceptTcpClient();
+                var frame = new StringBuilder();
+                var buffer = new byte[4096];
+                while (!frame.ToString().Contains('\u0003'))
+                    frame.Append(Encoding.ASCII.GetString(buffer, 0, client.Client.Receive(buffer)));
+                return frame.ToString();
+            });
+            var request = new DoCreditReq { TransactionType = TransType.Sale };
+            request.AmountInformation.TransactionAmount = "100";
+            request.CommercialInformation.PoNumber = "PO7";
+            request.CommercialInformation.ShippingCompany = "UPS";
+            request.CommercialInformation.ShippingTrackingNumber = "1Z99";
+            request.CommercialInformation.AdditionalFees = "250";
+            Connect(new TcpSetting("127.0.0.1", ((IPEndPoint)listener.LocalEndpoint).Port, 3000)).Transaction.DoCredit(request, out _);
+            listener.Stop();
+
+            Assert.Contains("PO7" + new string('\u001F', 16) + "UPS\u001F1Z99\u001F250", sent.Result);
+        }
+
         [Fact]
         public void DebitSaleIsApproved()
         {

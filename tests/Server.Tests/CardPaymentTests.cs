@@ -16,6 +16,8 @@ namespace Server.Tests
     public class CardPaymentTests
     {
         private const string Shift = "card-shift";
+        // A signature as the screen sends it: a base64 PNG (one black pixel).
+        private const string Dot = "iVBORw0KGgoAAAANSUhEUgAAAAEAAAABCAAAAAA6fptVAAAACklEQVR4nGNgAAAAAgABSK+kcQAAAABJRU5ErkJggg==";
 
         private static JObject Run(string key, string method, object body, string station)
         {
@@ -203,6 +205,16 @@ namespace Server.Tests
                 }, lane.Station);
                 Assert.Equal(0, (int)adjusted["Code"]);
                 Assert.Equal(3.00m, MySqlORM.DB.Select<TransactionTips>().Where(t => t.TransactionId == sale.Id).ToOne().Tips);
+
+                // On a stand-alone terminal the adjust is recorded here, with the signature taken on the screen.
+                MySqlORM.DB.Update<DeviceTerminals>().Set(t => t.IsStandAlone, (sbyte)1).Where(t => t.Id == lane.Terminal.Id).ExecuteAffrows();
+                Assert.Equal(0, (int)Run("Orders.OrderTransaction", "AdjustTips", new
+                {
+                    sale.Id, OrderId = saved.Id, StationId = lane.Station, TenderType = 2, TerminalTenderType = 0, TransType = 6, Signature = Dot,
+                    Tips = new[] { new { OrderId = saved.Id, TransactionId = sale.Id, Tips = 4.00m, TenderType = 2 } }
+                }, lane.Station)["Code"]);
+                string signature = MySqlORM.DB.Select<Transactions>().Where(t => t.Id == sale.Id).ToOne().SignatureId;
+                Assert.NotNull(MySqlORM.DB.Select<TransactionSignatures>().Where(t => t.Id == signature).ToOne());
             });
         }
 

@@ -5,6 +5,7 @@ using Newtonsoft.Json.Linq;
 using telviRo.Common.DB;
 using telviRo.Entity;
 using telviRo.Model;
+using telviRo.Repository.GlobalCache;
 using telviRo.Repository.Services;
 using Xunit;
 using static Server.Tests.OrderTests;
@@ -109,6 +110,35 @@ namespace Server.Tests
                 });
             }
             finally { telviRo.Repository.GlobalCache.Tax.DefaultTax = defaultTax; }
+        }
+
+        // With prices that carry the CDP, the price takes the rate once and the item's CDP is the rate on its own price.
+        [Fact]
+        public void PriceWithCdpTakesTheRateOnceAndItsCdpIsTheRateOnThePrice()
+        {
+            var (account, rate, type) = (ParameterCache.IsCdpAccount, ParameterCache.CdpRate, ParameterCache.IsItemPriceWithCdp);
+            (ParameterCache.IsCdpAccount, ParameterCache.CdpRate, ParameterCache.IsItemPriceWithCdp) = (1, 0.04m, 1);
+            try
+            {
+                Licensed(() =>
+                {
+                    var item = AddItems(NewOrder(NewStation()), Item("Milk", 5m, 1))["Order"]["Items"][0];
+                    Assert.Equal(5.2m, (decimal)item["Price"]);
+                    Assert.Equal(0.2m, (decimal)item["ItemCdp"]);
+                    Assert.Equal((decimal)item["ItemRawCdp"], (decimal)item["ItemCdp"]);
+                });
+            }
+            finally { (ParameterCache.IsCdpAccount, ParameterCache.CdpRate, ParameterCache.IsItemPriceWithCdp) = (account, rate, type); }
+        }
+
+        [Fact]
+        public void ItemOfASkuThatIsGoneIsStillAdded()
+        {
+            Licensed(() =>
+            {
+                var order = AddItems(NewOrder(NewStation()), Item("Old size", 3m, 1, new { SkuId = Unique("sku") }));
+                Assert.Equal(3m, (decimal)order["Order"]["Total"]);
+            });
         }
 
         [Fact]

@@ -208,8 +208,12 @@ namespace Server.Tests
         [Fact]
         public void CashbackIsRecordedAndItsRateAddsAFixedOrAPercentageCharge()
         {
-            var list = Ok(ServerFixture.Call("Orders.OrderCashbackList", "Create", new { Amount = 20m, Charge = 1m }));
-            Assert.Equal(20m, (decimal)Ok(ServerFixture.Call("Orders.OrderCashbackList", "GetOne", parameters: (string)list["Id"]))["Amount"]);
+            string shift = MySqlORM.DB.GetRepository<BoardShiftLists>().InsertOrUpdate(new BoardShiftLists()).Id, station = NewStation();
+            string cashier = MySqlORM.DB.GetRepository<Users>().InsertOrUpdate(new Users { Name = Unique("Cashier") }).Id;
+            var list = Ok(ServerFixture.Call("Orders.OrderCashbackList", "Create", new { Amount = 20m, Charge = 1m, ShiftId = shift, OperatorId = cashier, StationId = station }));
+            var read = Ok(ServerFixture.Call("Orders.OrderCashbackList", "GetOne", parameters: (string)list["Id"]));
+            Assert.Equal(20m, (decimal)read["Amount"]);
+            Assert.Equal(new[] { shift, cashier, station }, new[] { (string)read["ShiftId"], (string)read["OperatorId"], (string)read["StationId"] });
 
             var fixedRate = Ok(ServerFixture.Call("Orders.OrderCashbackItem", "Create", new { Name = Unique("Fixed"), Type = 1, Value = 20m, Rate = 1.5m }));
             var percentRate = Ok(ServerFixture.Call("Orders.OrderCashbackItem", "Create", new { Name = Unique("Percent"), Type = 2, Value = 20m, Rate = 5m }));

@@ -91,6 +91,21 @@ namespace Server.Tests
             });
         }
 
+        // One item sold in two SKUs, one of them refunded: the refund stands on its own SKU's row.
+        [Fact]
+        public void ItemsSalesCountEachRefundOnItsOwnSku()
+        {
+            Licensed(() =>
+            {
+                string itemId = Unique("item"), sku = MySqlORM.DB.GetRepository<MenuItemSku>().InsertOrUpdate(new MenuItemSku { SkuCode = "S2" }).Id;
+                string orderId = (string)SavedOrder(NewStation(), Item("Soda", 2m, 3, new { ItemId = itemId, SkuCode = "S1" }), Item("Soda", 2.5m, 1, new { ItemId = itemId, SkuCode = "S2" }))["Order"]["Id"];
+                MySqlORM.DB.GetRepository<OrderItemRefunds>().InsertOrUpdate(new OrderItemRefunds { OrderId = orderId, ItemId = itemId, SkuId = sku, Name = "Soda", Quantity = 1, Amount = 2.5m, CreatedAt = DateTime.Now });
+
+                var sales = (JArray)Report("Sales.ReportItem", "GetItemsSales", Filter("OrderId", orderId))["Data"];
+                Assert.Equal(new[] { 0m, 2.5m }, sales.OrderBy(i => (string)i["SkuCode"]).Select(i => (decimal)i["RefundAmount"]));
+            });
+        }
+
         [Fact]
         public void StockByMonthCountsTheItemsSalesOfThisMonth()
         {

@@ -66,7 +66,10 @@ namespace POSLink2.Util
                 FreightAmount + "\u001F" +
                 DutyAmount + "\u001F" +
                 OrderDate + "\u001F" +
-                MakeLineItemDetailInfo();
+                MakeLineItemDetailInfo() + "\u001F" +
+                ShippingCompany + "\u001F" +
+                ShippingTrackingNumber + "\u001F" +
+                AdditionalFees;
 
             string strRedundantSep = "";
             strRedundantSep += "\u001F";

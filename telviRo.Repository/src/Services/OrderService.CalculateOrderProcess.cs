@@ -367,8 +367,8 @@ namespace telviRo.Repository.Services
                 {
                     var sku = DB.Select<MenuItemSku>().Where(s => s.Id == orderItem.SkuId).ToOne();
                     orderItem.ItemSku = sku;
-                    orderItem.Stock = sku.SkuStock;
-                    orderItem.IsStockOut = sku.IsStockOut;
+                    orderItem.Stock = sku?.SkuStock ?? 0;
+                    orderItem.IsStockOut = sku?.IsStockOut ?? 0;
                 }
                 TotalOrder += OrderItemTotalCalc + BottleDepositAmount;
 

@@ -43,7 +43,7 @@ namespace telviRo.Repository.Services
             {
                 var originalPrice = SetItemPrice(item);
                 item.Price = item.Price + (item.Price * ParameterCache.CdpRate);
-                var itemCdpTotal = item.Price * ParameterCache.CdpRate;
+                var itemCdpTotal = item.Price * ParameterCache.CdpRate / (1 + ParameterCache.CdpRate);
                 var itemCdp = itemCdpTotal;
                 item.ItemCdp = itemCdp;
                 item.ItemRawCdp = originalPrice * ParameterCache.CdpRate;

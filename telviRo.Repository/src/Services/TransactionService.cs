@@ -493,6 +493,8 @@ namespace telviRo.Repository.Services
                 //Tips Adjust Save
                 if (transaction.TransType == (int)TransactionEnum.TransactionType.Adjust)
                 {
+                    if (!string.IsNullOrEmpty(Transaction.Signature))
+                        transaction.SignatureId = MySqlORM.DB.GetRepository<TransactionSignatures>().InsertOrUpdate(new TransactionSignatures { Signature = SignatureCutter.Cut(Transaction.Signature) }).Id;
                     MySqlORM.DB.Update<Transactions>()
                                         .Where(t => t.Id == Transaction.Id)
                                         .Set(t => t.SignatureId, transaction.SignatureId)

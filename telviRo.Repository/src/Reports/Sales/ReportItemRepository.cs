@@ -128,6 +128,7 @@ namespace telviRo.Repository.Reports.Sales
             var items = itemsQuery.ToList();
             var refunds = refundsQuery.ToList();
             var categories = MySqlORM.DB.Select<MenuCategories>().ToList();
+            var skus = MySqlORM.DB.Select<MenuItemSku>().ToList();
 
             return items.GroupBy(t => new { t.ItemId, t.SkuCode })
                 .Select(g => new OrderItemInfo
@@ -141,8 +142,8 @@ namespace telviRo.Repository.Reports.Sales
                     Tax = g.Sum(t => t.Tax),
                     Quantity = g.Sum(t => t.Quantity),
                     Discount = g.Sum(t => t.Discount),
-                    RefundAmount = refunds.Where(r => r.ItemId == g.Key.ItemId).Sum(r => r.Amount),
-                    RefundQuantity = refunds.Where(r => r.ItemId == g.Key.ItemId).Sum(r => r.Quantity)
+                    RefundAmount = refunds.Where(r => r.ItemId == g.Key.ItemId && (string.IsNullOrEmpty(r.SkuId) || skus.Any(s => s.Id == r.SkuId && s.SkuCode == g.Key.SkuCode))).Sum(r => r.Amount),
+                    RefundQuantity = refunds.Where(r => r.ItemId == g.Key.ItemId && (string.IsNullOrEmpty(r.SkuId) || skus.Any(s => s.Id == r.SkuId && s.SkuCode == g.Key.SkuCode))).Sum(r => r.Quantity)
                 })
                 .ToList();
         }
