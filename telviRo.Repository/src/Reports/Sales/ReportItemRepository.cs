@@ -128,7 +128,11 @@ namespace telviRo.Repository.Reports.Sales
             var items = itemsQuery.ToList();
             var refunds = refundsQuery.ToList();
             var categories = MySqlORM.DB.Select<MenuCategories>().ToList();
-            var skus = MySqlORM.DB.Select<MenuItemSku>().ToList();
+            var refundSkuIds = refunds.Select(r => r.SkuId).Where(id => !string.IsNullOrEmpty(id)).Distinct().ToList();
+            var skuCodes = MySqlORM.DB.Select<MenuItemSku>().Where(s => refundSkuIds.Contains(s.Id)).ToList().ToDictionary(s => s.Id, s => s.SkuCode);
+            // A refund stands on the row of its item and, when it names a SKU, of that SKU's code.
+            bool OfRow(OrderItemRefunds r, string itemId, string skuCode) =>
+                r.ItemId == itemId && (string.IsNullOrEmpty(r.SkuId) || (skuCodes.TryGetValue(r.SkuId, out var code) && code == skuCode));
 
             return items.GroupBy(t => new { t.ItemId, t.SkuCode })
                 .Select(g => new OrderItemInfo
@@ -142,8 +146,8 @@ namespace telviRo.Repository.Reports.Sales
                     Tax = g.Sum(t => t.Tax),
                     Quantity = g.Sum(t => t.Quantity),
                     Discount = g.Sum(t => t.Discount),
-                    RefundAmount = refunds.Where(r => r.ItemId == g.Key.ItemId && (string.IsNullOrEmpty(r.SkuId) || skus.Any(s => s.Id == r.SkuId && s.SkuCode == g.Key.SkuCode))).Sum(r => r.Amount),
-                    RefundQuantity = refunds.Where(r => r.ItemId == g.Key.ItemId && (string.IsNullOrEmpty(r.SkuId) || skus.Any(s => s.Id == r.SkuId && s.SkuCode == g.Key.SkuCode))).Sum(r => r.Quantity)
+                    RefundAmount = refunds.Where(r => OfRow(r, g.Key.ItemId, g.Key.SkuCode)).Sum(r => r.Amount),
+                    RefundQuantity = refunds.Where(r => OfRow(r, g.Key.ItemId, g.Key.SkuCode)).Sum(r => r.Quantity)
                 })
                 .ToList();
         }
